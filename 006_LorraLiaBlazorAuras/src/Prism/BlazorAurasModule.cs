@@ -13,7 +13,7 @@ public class BlazorAurasModule : DynamicModule
 {
     protected override void RegisterTypesInternal(IUnityContainer container)
     {
-        container.RegisterType<IWebUIOverlay, WebUIOverlay>();
+        container.RegisterType<IWebUIAuraOverlay, WebUIOverlay>();
         container.RegisterSingleton<IAuraComponentsLibraryInitializationService, BlazorReplInitializationService>();
     }
 
