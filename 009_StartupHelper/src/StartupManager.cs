@@ -31,7 +31,7 @@ namespace StartupHelper
 
         public StartupProviders Provider { get; }
 
-        public bool IsStartedUp => Assembly.StartsWith("cc");
+        public bool IsStartedUp => Environment.GetCommandLineArgs().Skip(1).Contains(StartupSpecialArgument);
 
         /// <summary>
         /// Only arguments before the startup marker are returned, so the marker and anything added
@@ -58,6 +58,7 @@ namespace StartupHelper
             var success_ = PlatformXplat.Unregister(ready);
             if (!success_)
                 telem_.Exception(new InvalidOperationException($"Unregistering startup item for {ApplicationImage} failed for unknown reasons"));
+            IsRegistered = PlatformXplat.IsRegistered(ready);
             return success_;
         }
 
@@ -81,6 +82,7 @@ namespace StartupHelper
             var success_ = PlatformXplat.Register(ready);
             if (!success_)
                 telem_.Exception(new InvalidOperationException($"Registering startup item for {ApplicationImage} with arguments '{UserArguments}' failed for unknown reasons"));
+            IsRegistered = PlatformXplat.IsRegistered(ready);
             return success_;
         }
 
