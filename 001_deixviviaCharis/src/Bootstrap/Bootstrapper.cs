@@ -470,10 +470,10 @@ namespace de.ixvivia.Charis.Bootstrap {
     /// </summary>
     static void migrateMigrationTaskExecutions() {
       try {
-        var migrationTaskEntityName = Names.Entities.MigrationTask;
-        var migrationTaskExecutionEntityName = Names.Entities.MigrationTaskExecution;
-        var refAttributeName = Names.Attributes.MigrationTaskExecution.MigrationTaskRef;
-        var idAttributeName = Names.Attributes.MigrationTaskExecution.MigrationTask;
+        var migrationTaskEntityName = Objects.Names.Entities.MigrationTask;
+        var migrationTaskExecutionEntityName = Objects.Names.Entities.MigrationTaskExecution;
+        var refAttributeName = Objects.Names.Attributes.MigrationTaskExecution.MigrationTaskRef;
+        var idAttributeName = Objects.Names.Attributes.MigrationTaskExecution.MigrationTask;
         Database.ExecuteNonQuery("update mte set mte." + refAttributeName + "=mt.Loid, mte." + idAttributeName + "=null from " + migrationTaskExecutionEntityName + " mte inner join " + migrationTaskEntityName + " mt on mt.Id=mte." + idAttributeName + " where mte." + idAttributeName + " is not null and mte." + refAttributeName + " is null");
       } catch (Exception) {
       }
@@ -481,10 +481,10 @@ namespace de.ixvivia.Charis.Bootstrap {
 
     static void migrateDataMigrationTaskExecutions() {
       try {
-        var dataMigrationTaskEntityName = Names.Entities.DataMigrationTask;
-        var dataMigrationTaskExecutionEntityName = Names.Entities.DataMigrationTaskExecution;
-        var refAttributeName = Names.Attributes.DataMigrationTaskExecution.DataMigrationTaskRef;
-        var idAttributeName = Names.Attributes.DataMigrationTaskExecution.DataMigrationTask;
+        var dataMigrationTaskEntityName = Objects.Names.Entities.DataMigrationTask;
+        var dataMigrationTaskExecutionEntityName = Objects.Names.Entities.DataMigrationTaskExecution;
+        var refAttributeName = Objects.Names.Attributes.DataMigrationTaskExecution.DataMigrationTaskRef;
+        var idAttributeName = Objects.Names.Attributes.DataMigrationTaskExecution.DataMigrationTask;
         Database.ExecuteNonQuery("update dmte set dmte." + refAttributeName + "=dmt.Loid, dmte." + idAttributeName + "=null from " + dataMigrationTaskExecutionEntityName + " dmte inner join " + dataMigrationTaskEntityName + " dmt on dmt.Id=dmte." + idAttributeName + " where dmte." + idAttributeName + " is not null and dmte." + refAttributeName + " is null");
       } catch (Exception) {
       }

@@ -114,7 +114,7 @@ namespace de.ixvivia.Charis.Controls {
       this.label.ForeColor = ColorPalette.BehaviorButtonForeColorHover;
 
       // The application accent colour, when set, overrides the palette hover colour.
-      this.BackColor = global::Application.AccentColor2 ?? ColorPalette.BehaviorButtonBackColorHover;
+      this.BackColor = de.ixvivia.Charis.Application.AccentColor2 ?? ColorPalette.BehaviorButtonBackColorHover;
     }
 
     private void BehaviorButton_MouseLeave(object sender, EventArgs e) {

@@ -11,7 +11,7 @@ using de.ixvivia.Charis.Conf;
 using de.ixvivia.Charis.Controls;
 using de.ixvivia.Charis.Forms.Tools;
 using de.ixvivia.Charis.Interfaces;
-using de.ixvivia.Charis.Interfaces.Factories;
+using static de.ixvivia.Charis.Interfaces.Factories;
 using de.ixvivia.Charis.Objects;
 using de.ixvivia.Charis.Objects.Abstract;
 using de.ixvivia.Charis.Objects.Objects;

@@ -122,7 +122,7 @@ namespace de.ixvivia.Charis.Forms {
             }
             finally
             {
-                MethodBase.GetCurrentMethod().LogDuration(started);
+                Logging.LogDuration(MethodBase.GetCurrentMethod(), started);
             }
         }
 
@@ -147,7 +147,7 @@ namespace de.ixvivia.Charis.Forms {
             }
             finally
             {
-                MethodBase.GetCurrentMethod().LogDuration(started);
+                Logging.LogDuration(MethodBase.GetCurrentMethod(), started);
             }
         }
 

@@ -340,8 +340,8 @@ namespace de.ixvivia.Charis.Forms {
             String databaseServerPassword = credentials.Password;
 
             RuntimeSettings.ApplyUserDatabaseSettings(new Conf.DatabaseSettings(databaseName, databaseServer,
-                                                                databaseServerUser:databaseServerIntegratedSecurity ? null : databaseServerUser,
-                                                                databaseServerPassword:databaseServerIntegratedSecurity ? null : databaseServerPassword), worker);
+                                                                username:databaseServerIntegratedSecurity ? null : databaseServerUser,
+                                                                password:databaseServerIntegratedSecurity ? null : databaseServerPassword), worker);
         }
 
         private void startApplicationUsingSqliteFile(BackgroundWorker worker) {
@@ -355,7 +355,7 @@ namespace de.ixvivia.Charis.Forms {
                 Directory.CreateDirectory(path);
             }
 
-            RuntimeSettings.ApplyUserDatabaseSettings(new Conf.DatabaseSettings(databaseFilePath: filePath), worker);
+            RuntimeSettings.ApplyUserDatabaseSettings(new Conf.DatabaseSettings(null, null, fileName: filePath, isLiteDb: true), worker);
         }
 
         private void startApplicationUsingSqlServer(BackgroundWorker worker) {
@@ -372,8 +372,8 @@ namespace de.ixvivia.Charis.Forms {
             String databaseServerPassword = this.sqlServerPasswortTextEdit.Text;
 
             RuntimeSettings.ApplyUserDatabaseSettings(new Conf.DatabaseSettings(databaseName, databaseServer,
-                                                                databaseServerUser:databaseServerIntegratedSecurity ? null : databaseServerUser,
-                                                                databaseServerPassword:databaseServerIntegratedSecurity ? null : databaseServerPassword), worker);
+                                                                username:databaseServerIntegratedSecurity ? null : databaseServerUser,
+                                                                password:databaseServerIntegratedSecurity ? null : databaseServerPassword), worker);
         }
 
         private void saveSettings() {

@@ -12,7 +12,6 @@ using de.ixvivia.Charis.Tools;
 using de.ixvivia.Charis.Widgets;
 using DevExpress.LookAndFeel;
 using Serilog;
-using WidgetFactory = de.ixvivia.Charis.Interfaces.Factories.Widget;
 
 namespace de.ixvivia.Charis.WidgetLayout
 {
@@ -138,7 +137,7 @@ namespace de.ixvivia.Charis.WidgetLayout
             var start = DateTime.Now;
             try
             {
-                var widget = WidgetFactory.CreateWidget(formViewWidget);
+                var widget = Interfaces.Factories.Widget.CreateWidget(formViewWidget);
                 widget.OwnerFormView = owner;
 
                 configureWidget(formViewWidget, widget);

@@ -364,6 +364,8 @@ public class EmbeddedFormViewWidget : Widget, IObjectAdministration
 
 	public void Quit() => OwnerFormView?.Quit();
 
+	public void Close() => OwnerFormView?.Close();
+
 	public void SetClipboardText(string text)
 	{
 		if (string.IsNullOrEmpty(text)) return;

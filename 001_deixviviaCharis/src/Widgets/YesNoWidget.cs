@@ -121,12 +121,12 @@ namespace de.ixvivia.Charis.Widgets
             if (IsDisposed) return;
             if (MainFormInvokeRequired)
             {
-                Log.Verbose(Fullname(System.Reflection.MethodBase.GetCurrentMethod()) + ", invoke required");
+                Log.Verbose(System.Reflection.MethodBase.GetCurrentMethod().Fullname() + ", invoke required");
                 MainForm.BeginInvoke(new MethodInvoker(RefreshFrontendValueFromObject));
             }
             else
             {
-                Log.Verbose(Fullname(System.Reflection.MethodBase.GetCurrentMethod()) + ", invoked");
+                Log.Verbose(System.Reflection.MethodBase.GetCurrentMethod().Fullname() + ", invoked");
                 AssignValueFromObject();
                 base.RefreshFrontendValueFromObject();
             }
@@ -141,13 +141,13 @@ namespace de.ixvivia.Charis.Widgets
             if (!Visible) return;
             if (MainFormInvokeRequired)
             {
-                Log.Verbose(Fullname(System.Reflection.MethodBase.GetCurrentMethod()) + ", invoke required");
+                Log.Verbose(System.Reflection.MethodBase.GetCurrentMethod().Fullname() + ", invoke required");
                 // Re-queued on the UI thread and returns at once, so callers see the value applied
                 // asynchronously, not on return.
                 MainForm.BeginInvoke(new MethodInvoker(AssignValueFromObject));
                 return;
             }
-            Log.Verbose(Fullname(System.Reflection.MethodBase.GetCurrentMethod()) + ", invoked");
+            Log.Verbose(System.Reflection.MethodBase.GetCurrentMethod().Fullname() + ", invoked");
             
             base.AssignValueFromObject();
             // Quiet suppresses comboBoxClosed while the value is pushed from the object, so

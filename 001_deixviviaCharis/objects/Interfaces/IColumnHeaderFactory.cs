@@ -1,0 +1,5 @@
+namespace de.ixvivia.Charis.Interfaces {
+  public interface IColumnHeaderFactory {
+    int CalculateColumnWidth(object model);
+  }
+}
