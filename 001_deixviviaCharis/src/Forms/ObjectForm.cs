@@ -446,7 +446,8 @@ namespace de.ixvivia.Charis.Forms
 		/// </summary>
 		private void checkUpdate(object state)
 		{
-			Thread.CurrentThread.Name = MethodBase.GetCurrentMethod().Fullname();
+			if (Thread.CurrentThread.Name == null)
+				Thread.CurrentThread.Name = MethodBase.GetCurrentMethod().Fullname();
 
 			Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", waiting before check update: " + TechnicalName + " - " + CurrentObject?.ToIdString());
 

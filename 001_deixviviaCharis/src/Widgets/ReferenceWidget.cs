@@ -1054,7 +1054,8 @@ namespace de.ixvivia.Charis.Widgets
                 $"{Model?.Attribute?.Entity?.TechnicalName}.{Model?.Attribute?.TechnicalName}";
             // Names the pool thread after the widget for logs and debugging; a pool thread keeps
             // the name for later work items.
-            Thread.CurrentThread.Name = $"{MethodBase.GetCurrentMethod().Fullname()} - {AttributeName}";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = $"{MethodBase.GetCurrentMethod().Fullname()} - {AttributeName}";
 
             try
             {

@@ -198,7 +198,8 @@ namespace de.ixvivia.Charis.Widgets
             {
                 // Naming the pool thread keeps MainFormInvokeRequired from logging its non-GUI
                 // warning under an empty name.
-                Thread.CurrentThread.Name = $"{MethodBase.GetCurrentMethod().Fullname()} - {AttributeName}";
+                if (Thread.CurrentThread.Name == null)
+                    Thread.CurrentThread.Name = $"{MethodBase.GetCurrentMethod().Fullname()} - {AttributeName}";
                 UpdateSync();
             }
             catch (Win32Exception e)
