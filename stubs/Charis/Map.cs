@@ -186,6 +186,7 @@ namespace DevExpress.XtraMap {
       BackColor = Color.FromArgb(170, 211, 223);
     }
 
+    protected override Size DefaultSize => new Size(400, 300);
     public LayerCollection Layers { get; }
     public NavigationPanelOptions NavigationPanelOptions { get; } = new NavigationPanelOptions();
     public event MapSelectionChangedEventHandler SelectionChanged;
