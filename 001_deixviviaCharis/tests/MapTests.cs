@@ -23,6 +23,7 @@ namespace de.ixvivia.Charis.Tests {
     public IList<Site> Parcels { get; } = new List<Site>();
     public SqlGeography Shape { get; set; }
     public SqlGeography Center { get; set; }
+    public SqlGeography Region { get; set; }
     public System.Drawing.Color? ItemColor { get; set; }
     public System.Drawing.Color? HighlightedColor { get; set; }
     public System.Drawing.Color? SelectedColor { get; set; }
@@ -54,52 +55,90 @@ namespace de.ixvivia.Charis.Tests {
         System.Diagnostics.Process.Start("import", $"-window root {Path.Combine(folder, name)}.png").WaitForExit();
     }
 
-    static Site parcel(int id, double west) => new Site {
+    static Site parcel(int id, double west, double south = 48.39) => new Site {
       Id = id,
-      Shape = SqlGeography.Parse($"POLYGON(({west} 48.39, {west + 0.05} 48.39, {west + 0.05} 48.43, {west} 48.43, {west} 48.39))"),
+      Shape = SqlGeography.Parse($"POLYGON(({west} {south}, {west + 0.05} {south}, {west + 0.05} {south + 0.04}, {west} {south + 0.04}, {west} {south}))"),
     };
 
-    static void click(Control control, int dx, int clicks) {
-      var e = new MouseEventArgs(MouseButtons.Left, clicks, control.Width / 2 + dx, control.Height / 2, 0);
-      var type = typeof(Control);
-      type.GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
-      type.GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
-      if (clicks == 2)
-        type.GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+    /// <summary>Shows site through a form view holding one map widget; the form saves the site (table [Site]) when it closes.</summary>
+    static (ObjectForm form, MapControl map) show(Site site, string widgetType, string attribute, string comment) {
+      Database.Execute(DatabaseSettings.UserDatabase.ConnectionString(), "create table [Site] ([Id] integer primary key autoincrement not null, [Loid] uniqueidentifier not null, [CreatedOn] datetime, [UpdatedOn] datetime, [SortKey] int)", "test table");
+      var formView = FormView.NewObject();
+      formView.Name = Guid.NewGuid().ToString(); // the factory keeps one window per form view name
+      var widget = FormViewWidget.NewObject();
+      widget.Name = "parcels";
+      widget.Attribute = new Attribute { TechnicalName = attribute };
+      widget.WidgetType = WidgetType.AllObjects(DatabaseSettings.UserDatabase).Single(x => x.TechnicalName == widgetType);
+      widget.Comment = comment;
+      formView.Widgets.Add(widget);
+      formView.Show(site);
+      Pump();
+      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Last();
+      return (form, allControls(form).OfType<MapControl>().Single());
+    }
+
+    static void mouse(Control control, string method, int x, int clicks = 1) =>
+      typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, clicks, control.Width / 2 + x, control.Height / 2, 0) });
+
+    static Site site() {
+      var site = new Site { Center = SqlGeography.Parse("POINT(9.93 48.41)") };
+      site.Parcels.Add(parcel(1, 9.87));
+      site.Parcels.Add(parcel(2, 9.94));
+      return site;
     }
 
     [Fact]
     public void TwoParcelsAreDrawnCentredAndReachTheObjectOnSelectionAndDoubleClick() {
       Start();
-      var site = new Site { Center = SqlGeography.Parse("POINT(9.93 48.41)") };
-      site.Parcels.Add(parcel(1, 9.87));
-      site.Parcels.Add(parcel(2, 9.94));
-
-      var formView = FormView.NewObject();
-      formView.Name = "site";
-      var widget = FormViewWidget.NewObject();
-      widget.Name = "parcels";
-      widget.Attribute = new Attribute { TechnicalName = nameof(Site.Parcels) };
-      widget.WidgetType = WidgetType.AllObjects(DatabaseSettings.UserDatabase).Single(x => x.TechnicalName == "GeographiesMap");
-      widget.Width = 600;
-      widget.Height = 400;
-      widget.Comment = "Shape\n\n\n\n\nCenter\nSelection";
-      formView.Widgets.Add(widget);
-
-      formView.Show(site);
-      Pump();
-      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Last();
+      var site = MapTests.site();
+      var (form, map) = show(site, "GeographiesMap", nameof(Site.Parcels), "Shape\n\n\n\n\nCenter\nSelection");
       try {
-        var map = allControls(form).OfType<MapControl>().First();
         Assert.Equal(12.0, map.ZoomLevel);
         Assert.Equal(48.41, map.CenterPoint.GetY(), 6);
         Assert.Equal(9.93, map.CenterPoint.GetX(), 6);
         Shot("map");
 
-        click(map, -60, 1);
+        mouse(map, "OnMouseDown", -60);
+        mouse(map, "OnMouseUp", -60);
         Assert.Equal("1", site.Selection);
-        click(map, 60, 2);
+        mouse(map, "OnMouseDoubleClick", 60, 2);
         Assert.Same(site.Parcels[1], site.DoubleClicked);
+      } finally {
+        form.Close();
+      }
+    }
+
+    [Fact]
+    public void MovedViewIsWrittenBackAsRegionAndCentreWhenTheObjectIsUpdated() {
+      Start();
+      var site = MapTests.site();
+      var (form, map) = show(site, "GeographiesMap", nameof(Site.Parcels), "Shape\nRegion\n\n\n\nCenter\nSelection");
+      try {
+        mouse(map, "OnMouseDown", 0);
+        mouse(map, "OnMouseMove", 100);
+        mouse(map, "OnMouseUp", 100);
+        var moved = map.CenterPoint.GetX();
+        Assert.True(moved < 9.93);
+        site.RaiseUpdated();
+
+        Assert.StartsWith("POLYGON ((", site.Region.ToString());
+        Assert.Equal(site.Region.EnvelopeCenter().ToString(), site.Center.ToString());
+        Assert.Equal(moved, site.Center.Long.Value, 6);
+        Assert.Equal(moved, map.CenterPoint.GetX(), 6);
+        Assert.Single(Database.FetchAllRows(DatabaseSettings.UserDatabase.ConnectionString(), "select * from [Site]"));
+      } finally {
+        form.Close();
+      }
+    }
+
+    [Fact]
+    public void OneGeographyIsDrawnAndCentred() {
+      Start();
+      var (form, map) = show(parcel(3, 13.4, 52.48), "GeographyMap", nameof(Site.Shape), null);
+      try {
+        Assert.Equal(2, map.Layers.Count);
+        Assert.Equal(52.5, map.CenterPoint.GetY(), 6);
+        Assert.Equal(13.425, map.CenterPoint.GetX(), 6);
       } finally {
         form.Close();
       }
