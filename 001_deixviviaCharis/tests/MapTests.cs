@@ -57,7 +57,7 @@ namespace de.ixvivia.Charis.Tests {
 
     static Site parcel(int id, double west, double south = 48.39) => new Site {
       Id = id,
-      Shape = SqlGeography.Parse($"POLYGON(({west} {south}, {west + 0.05} {south}, {west + 0.05} {south + 0.04}, {west} {south + 0.04}, {west} {south}))"),
+      Shape = SqlGeography.Parse(FormattableString.Invariant($"POLYGON(({west} {south}, {west + 0.05} {south}, {west + 0.05} {south + 0.04}, {west} {south + 0.04}, {west} {south}))")),
     };
 
     /// <summary>Shows site through a form view holding one map widget; the form saves the site (table [Site]) when it closes.</summary>
