@@ -300,10 +300,10 @@ namespace DevExpress.XtraEditors {
     public void PerformClick() { if (CanSelect || Enabled) OnClick(EventArgs.Empty); }
 
     protected override void OnClick(EventArgs e) {
-      base.OnClick(e);
       var form = FindForm();
       if (form != null && DialogResult != DialogResult.None)
         form.DialogResult = DialogResult;
+      base.OnClick(e);
     }
 
     protected override void OnAppearanceChanged() {

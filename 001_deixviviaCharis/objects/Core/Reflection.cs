@@ -75,12 +75,7 @@ namespace de.ixvivia.Charis.Objects {
           throw new MissingMethodException(type.FullName, methodName);
         return null;
       }
-      try {
-        return method.Invoke(target, fit(method, args));
-      } catch (TargetInvocationException e) when (e.InnerException != null) {
-        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-        throw;
-      }
+      return method.Invoke(target, fit(method, args));
     }
 
     public static string InvokeVoidMethod(this object obj, string methodName, params object[] args) => invoke(obj.GetType(), obj, methodName, null, args)?.ToString();

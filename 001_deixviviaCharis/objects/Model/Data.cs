@@ -111,7 +111,7 @@ namespace de.ixvivia.Charis.Objects.Objects {
     public string Description { get => Get<string>(); set => Set(value); }
     public string Sql { get => Get<string>(); set => Set(value); }
 
-    public void Run() {
+    public void Run(IObjectAdministration admin = null) {
       if (!string.IsNullOrWhiteSpace(Sql)) {
         Database.ExecuteNonQuery(DbSettings.ConnectionString(), Sql, "migration task " + Name);
         return;

@@ -152,3 +152,8 @@ update [FormViewWidget] set [Loid] = printf('00000008-0000-4000-8000-%012x', [Id
 update [TableView] set [Loid] = printf('00000009-0000-4000-8000-%012x', [Id]), [CreatedOn] = '2026-01-01 00:00:00', [UpdatedOn] = '2026-01-01 00:00:00';
 update [TableViewColumn] set [Loid] = printf('0000000a-0000-4000-8000-%012x', [Id]), [CreatedOn] = '2026-01-01 00:00:00', [UpdatedOn] = '2026-01-01 00:00:00';
 update [UserEntryPoint] set [Loid] = printf('0000000b-0000-4000-8000-%012x', [Id]), [CreatedOn] = '2026-01-01 00:00:00', [UpdatedOn] = '2026-01-01 00:00:00';
+-- behaviours: a migration task (and a data migration task) runs from its form view, as the bootstrap runs it
+insert into [Behavior] ([Loid], [Entity], [Name], [TechnicalName], [CreatedOn], [UpdatedOn], [SortKey])
+  select printf('0000000c-0000-4000-8000-%012x', e.[Id]), e.[Id], 'run', 'Run', '2026-01-01 00:00:00', '2026-01-01 00:00:00', 1 from [Entity] e where e.[TechnicalName] in ('MigrationTask', 'DataMigrationTask');
+insert into [ViewBehavior] ([Loid], [Behavior], [FormView], [CreatedOn], [UpdatedOn], [SortKey])
+  select printf('0000000d-0000-4000-8000-%012x', b.[Id]), b.[Id], f.[Id], '2026-01-01 00:00:00', '2026-01-01 00:00:00', 1 from [Behavior] b join [FormView] f on f.[Entity] = b.[Entity] where b.[TechnicalName] = 'Run';

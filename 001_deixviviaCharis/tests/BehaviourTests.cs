@@ -1,0 +1,163 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using de.ixvivia.Charis.Conf;
+using de.ixvivia.Charis.Controls;
+using de.ixvivia.Charis.Forms;
+using de.ixvivia.Charis.Interfaces;
+using de.ixvivia.Charis.Objects;
+using de.ixvivia.Charis.Objects.Objects;
+using Xunit;
+
+// the generated classes of a user database named "charisbehaviours" (Entity.CodeType looks for <database>.Objects.Objects.<entity>)
+namespace charisbehaviours.Objects.Objects {
+  public class Shipment : Object<Shipment> {
+    public string Destination { get => Get<string>(); set => Set(value); }
+    public string Carrier { get => Get<string>(); set => Set(value); }
+    public static int AmendedDuringShip;
+
+    public bool Ship_PrepareParameter(IObjectAdministration admin, ShipmentParameter parameter) {
+      if (Destination == "nowhere")
+        throw new Exception("nothing goes nowhere");
+      parameter.Carrier = "post";
+      return true;
+    }
+
+    public void Ship(IObjectAdministration admin, ShipmentParameter parameter) {
+      Amended += count;
+      try {
+        Carrier = parameter.Carrier;
+        Destination = Destination?.ToUpperInvariant();
+      } finally {
+        Amended -= count;
+      }
+    }
+
+    static void count(object sender, EventArgs e) => AmendedDuringShip++;
+
+    public void Fail(IObjectAdministration admin) => throw new InvalidOperationException("cannot fail " + Destination);
+  }
+
+  public class ShipmentParameter : Object<ShipmentParameter> {
+    public string Carrier { get => Get<string>(); set => Set(value); }
+  }
+}
+
+namespace de.ixvivia.Charis.Tests {
+  using charisbehaviours.Objects.Objects;
+
+  public class BehaviourTests : IDisposable {
+    readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+    public BehaviourTests() {
+      Directory.CreateDirectory(folder);
+      RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
+      Application.ApplySettings(new[] { "userDatabaseFileName=" + Path.Combine(folder, "charisbehaviours.db") });
+      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new MyEntryPointsForm());
+      Bootstrap.Bootstrapper.RunWithSplash();
+    }
+
+    public void Dispose() {
+      foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+        form.Dispose();
+      Directory.Delete(folder, true);
+    }
+
+    static Entity entity(string name, params string[] attributes) {
+      var entity = Entity.NewObject();
+      entity.TechnicalName = entity.Name = name;
+      entity.WriteToDatabase();
+      foreach (var attribute in attributes)
+        entity.CreateStringAttribute(attribute, attribute, false);
+      entity.AssureUsable();
+      return entity;
+    }
+
+    static ViewBehavior behaviour(Entity entity, string method, Entity parameter = null, string question = null) {
+      var behavior = Behavior.NewObject();
+      behavior.Entity = entity;
+      behavior.Name = behavior.TechnicalName = method;
+      behavior.ParameterEntity = parameter;
+      behavior.ParameterFormView = parameter?.FormViews.First();
+      behavior.RunCodeForInitParameter = parameter != null;
+      behavior.WriteToDatabase();
+      var viewBehavior = ViewBehavior.NewObject();
+      viewBehavior.Behavior = behavior;
+      viewBehavior.FormView = entity.FormViews.First();
+      viewBehavior.ConfirmationQuestion = question;
+      viewBehavior.WriteToDatabase();
+      return viewBehavior;
+    }
+
+    static ObjectForm show(FormView formView, object obj) {
+      formView.Show(obj);
+      System.Windows.Forms.Application.DoEvents();
+      return System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.Visible && f.CurrentObject == obj);
+    }
+
+    static void click(Control button) => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
+
+    static BehaviorButton button(ObjectForm form, string name) => form.Controls.Find(name, true).OfType<BehaviorButton>().Single();
+
+    /// <summary>
+    /// Runs action on the first open form of type T as soon as one shows (inside the modal loop of a dialog).
+    /// </summary>
+    static Timer whenShown<T>(Action<T> action) where T : Form {
+      var timer = new Timer { Interval = 100 };
+      timer.Tick += (s, e) => {
+        var form = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.Modal);
+        if (form == null)
+          return;
+        timer.Stop();
+        action(form);
+      };
+      timer.Start();
+      return timer;
+    }
+
+    [Fact]
+    public void MigrationTaskRunsFromItsFormView() {
+      var task = MigrationTask.NewObject();
+      task.Name = "create a table";
+      task.Sql = "create table [Ran] ([X] int)";
+      task.WriteToDatabase();
+      var formView = Entity.AllObjects().Single(x => x.TechnicalName == nameof(MigrationTask)).FormViews.Single();
+
+      click(button(show(formView, task), "Run"));
+
+      Assert.Equal(0, Database.FetchAllRows(DatabaseSettings.UserDatabase.ConnectionString(), "select * from [Ran]").Count);
+    }
+
+    [Fact]
+    public void BehaviourAsksForItsParameterAndRunsInBatchMode() {
+      var shipments = entity(nameof(Shipment), nameof(Shipment.Destination), nameof(Shipment.Carrier));
+      behaviour(shipments, nameof(Shipment.Ship), entity(nameof(ShipmentParameter), nameof(ShipmentParameter.Carrier)));
+      var shipment = Shipment.NewObject();
+      shipment.Destination = "harbour";
+      shipment.WriteToDatabase();
+      string prepared = null;
+      whenShown<ObjectForm>(dialog => {
+        var text = FindAll<DevExpress.XtraEditors.TextEdit>(dialog).Single();
+        prepared = text.Text;
+        var ok = FindAll<DevExpress.XtraEditors.SimpleButton>(dialog).First(b => b.Text == "OK");
+        dialog.ActiveControl = text;
+        text.EditValue = "ship";
+        dialog.ActiveControl = ok;
+        ok.PerformClick();
+      });
+
+      click(button(show(shipments.FormViews.Single(), shipment), nameof(Shipment.Ship)));
+
+      Assert.Equal("post", prepared);
+      shipment = Shipment.ObjectById(shipment.Id);
+      Assert.Equal("ship", shipment.Carrier);
+      Assert.Equal("HARBOUR", shipment.Destination);
+      Assert.Equal(0, Shipment.AmendedDuringShip);
+      Assert.Empty(ShipmentParameter.AllObjects());
+    }
+
+    static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control control) => control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(FindAll<T>(c)));
+  }
+}
