@@ -158,6 +158,29 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Empty(ShipmentParameter.AllObjects());
     }
 
+    [Fact]
+    public void ConfirmedFailingBehaviourShowsTheExceptionForm() {
+      var shipments = entity(nameof(Shipment), nameof(Shipment.Destination));
+      behaviour(shipments, nameof(Shipment.Fail), question: "really fail?");
+      var shipment = Shipment.NewObject();
+      shipment.Destination = "home";
+      shipment.WriteToDatabase();
+      var fail = button(show(shipments.FormViews.Single(), shipment), nameof(Shipment.Fail));
+      string title = null, error = null;
+      whenShown<Form>(box => { title = box.Text; box.DialogResult = DialogResult.No; });
+      click(fail);
+      Assert.Equal(nameof(Shipment.Fail), title);
+
+      whenShown<Form>(box => {
+        box.DialogResult = DialogResult.Yes;
+        whenShown<ExceptionForm>(form => { error = form.Controls.OfType<TextBox>().First().Text; form.Close(); });
+      });
+      // the message loop hands an exception of a click to Application.ThreadException
+      var e = Assert.ThrowsAny<Exception>(() => click(fail));
+      System.Windows.Forms.Application.OnThreadException(e.InnerException);
+      Assert.Contains("cannot fail home", error);
+    }
+
     static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control control) => control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(FindAll<T>(c)));
   }
 }
