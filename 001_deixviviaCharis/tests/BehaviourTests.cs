@@ -156,6 +156,15 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal("HARBOUR", shipment.Destination);
       Assert.Equal(0, Shipment.AmendedDuringShip);
       Assert.Empty(ShipmentParameter.AllObjects());
+
+      // a failing preparation cancels the behaviour and shows its message
+      shipment.Destination = "nowhere";
+      shipment.WriteToDatabase();
+      string message = null;
+      whenShown<Form>(box => { message = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box) as string; box.Close(); });
+      click(button(show(shipments.FormViews.Single(), shipment), nameof(Shipment.Ship)));
+      Assert.Equal("nothing goes nowhere", message);
+      Assert.Equal("nowhere", Shipment.ObjectById(shipment.Id).Destination);
     }
 
     [Fact]
@@ -179,6 +188,35 @@ namespace de.ixvivia.Charis.Tests {
       var e = Assert.ThrowsAny<Exception>(() => click(fail));
       System.Windows.Forms.Application.OnThreadException(e.InnerException);
       Assert.Contains("cannot fail home", error);
+    }
+
+    [Fact]
+    public void EmbeddedFormViewEditsTheObjectOfItsForm() {
+      var shipments = entity(nameof(Shipment), nameof(Shipment.Destination));
+      var outer = FormView.NewObject();
+      outer.Entity = shipments;
+      outer.Name = "shipment with address";
+      outer.WriteToDatabase();
+      var embedded = FormViewWidget.NewObject();
+      embedded.FormView = outer;
+      embedded.Name = "address";
+      embedded.WidgetType = WidgetType.AllObjects().Single(x => x.TechnicalName == "EmbeddedFormView");
+      embedded.EmbeddedFormView = shipments.FormViews.First();
+      embedded.WriteToDatabase();
+      var shipment = Shipment.NewObject();
+      shipment.Destination = "home";
+      shipment.WriteToDatabase();
+
+      var form = show(outer, shipment);
+      var widget = FindAll<Widgets.EmbeddedFormViewWidget>(form).Single();
+      var text = FindAll<DevExpress.XtraEditors.TextEdit>(widget).Single();
+      Assert.Equal("home", text.Text);
+      form.ActiveControl = text;
+      text.EditValue = "away";
+      form.ActiveControl = null;
+      form.SaveAmendments();
+
+      Assert.Equal("away", Shipment.ObjectById(shipment.Id).Destination);
     }
 
     static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control control) => control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(FindAll<T>(c)));
