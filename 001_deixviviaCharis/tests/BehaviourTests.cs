@@ -37,6 +37,8 @@ namespace charisbehaviours.Objects.Objects {
 
     static void count(object sender, EventArgs e) => AmendedDuringShip++;
 
+    public void Shout(IObjectAdministration admin) => Destination += "!";
+
     public void Fail(IObjectAdministration admin) => throw new InvalidOperationException("cannot fail " + Destination);
   }
 
@@ -203,6 +205,10 @@ namespace de.ixvivia.Charis.Tests {
       embedded.WidgetType = WidgetType.AllObjects().Single(x => x.TechnicalName == "EmbeddedFormView");
       embedded.EmbeddedFormView = shipments.FormViews.First();
       embedded.WriteToDatabase();
+      var shout = behaviour(shipments, nameof(Shipment.Shout));
+      shout.FormView = null;
+      shout.FormViewWidget = shipments.FormViews.First().Widgets.Single();
+      shout.WriteToDatabase();
       var shipment = Shipment.NewObject();
       shipment.Destination = "home";
       shipment.WriteToDatabase();
@@ -213,10 +219,10 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal("home", text.Text);
       form.ActiveControl = text;
       text.EditValue = "away";
-      form.ActiveControl = null;
-      form.SaveAmendments();
+      // the widget's behaviour button saves the edit, then runs on the embedded object
+      FindAll<Button>(widget).Single(b => b.Tag is DevExpress.XtraEditors.Controls.EditorButton).PerformClick();
 
-      Assert.Equal("away", Shipment.ObjectById(shipment.Id).Destination);
+      Assert.Equal("away!", Shipment.ObjectById(shipment.Id).Destination);
     }
 
     static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control control) => control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(FindAll<T>(c)));
