@@ -184,12 +184,15 @@ namespace de.ixvivia.Charis.Tests {
 
       whenShown<Form>(box => {
         box.DialogResult = DialogResult.Yes;
-        whenShown<ExceptionForm>(form => { error = form.Controls.OfType<TextBox>().First().Text; form.Close(); });
+        whenShown<ExceptionForm>(form => {
+          error = string.Join("|", form.Controls.OfType<ExceptionControl>().OrderBy(c => c.Top).Select(c => c.ExceptionType + ": " + c.ExceptionMessage));
+          form.Close();
+        });
       });
       // the message loop hands an exception of a click to Application.ThreadException
       var e = Assert.ThrowsAny<Exception>(() => click(fail));
       System.Windows.Forms.Application.OnThreadException(e.InnerException);
-      Assert.Contains("cannot fail home", error);
+      Assert.Equal("Invalid operation: cannot fail home|Target invocation: Exception has been thrown by the target of an invocation.", error);
     }
 
     [Fact]
