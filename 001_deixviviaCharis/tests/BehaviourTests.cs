@@ -159,6 +159,12 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal(0, Shipment.AmendedDuringShip);
       Assert.Empty(ShipmentParameter.AllObjects());
 
+      // a cancelled dialog runs nothing
+      whenShown<ObjectForm>(dialog => FindAll<DevExpress.XtraEditors.SimpleButton>(dialog).First(b => b.DialogResult == DialogResult.Cancel).PerformClick());
+      click(button(show(shipments.FormViews.Single(), shipment), nameof(Shipment.Ship)));
+      Assert.Equal("ship", Shipment.ObjectById(shipment.Id).Carrier);
+      Assert.Empty(ShipmentParameter.AllObjects());
+
       // a failing preparation cancels the behaviour and shows its message
       shipment.Destination = "nowhere";
       shipment.WriteToDatabase();
