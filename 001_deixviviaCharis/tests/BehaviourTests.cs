@@ -62,8 +62,10 @@ namespace de.ixvivia.Charis.Tests {
     }
 
     public void Dispose() {
-      foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+      foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList()) {
+        Interfaces.Factories.ObjectAdministration.UnregisterForm(form);
         form.Dispose();
+      }
       Directory.Delete(folder, true);
     }
 
