@@ -37,6 +37,8 @@ namespace charisbehaviours.Objects.Objects {
 
     static void count(object sender, EventArgs e) => AmendedDuringShip++;
 
+    public bool? HasDestination => Destination != null;
+
     public void Shout(IObjectAdministration admin) => Destination += "!";
 
     public void Fail(IObjectAdministration admin) => throw new InvalidOperationException("cannot fail " + Destination);
@@ -234,6 +236,30 @@ namespace de.ixvivia.Charis.Tests {
       FindAll<Button>(widget).Single(b => b.Tag is DevExpress.XtraEditors.Controls.EditorButton).PerformClick();
 
       Assert.Equal("away!", Shipment.ObjectById(shipment.Id).Destination);
+    }
+
+    [Fact]
+    public void BehaviourRunsOnlyWhileItsEnablingConditionHolds() {
+      var shipments = entity(nameof(Shipment), nameof(Shipment.Destination));
+      var shout = behaviour(shipments, nameof(Shipment.Shout));
+      var condition = Objects.Objects.Attribute.NewObject();
+      condition.Entity = shipments;
+      condition.Name = condition.TechnicalName = nameof(Shipment.HasDestination);
+      condition.WriteToDatabase();
+      shout.EnablingCondition = condition;
+      shout.WriteToDatabase();
+      var shipment = Shipment.NewObject();
+      shipment.WriteToDatabase();
+
+      var form = show(shipments.FormViews.Single(), shipment);
+      Assert.False(button(form, nameof(Shipment.Shout)).Enabled);
+      form.ExecuteBehavior(shout);
+      Assert.Null(Shipment.ObjectById(shipment.Id).Destination);
+
+      shipment.Destination = "home";
+      shipment.WriteToDatabase();
+      click(button(show(shipments.FormViews.Single(), shipment), nameof(Shipment.Shout)));
+      Assert.Equal("home!", Shipment.ObjectById(shipment.Id).Destination);
     }
 
     static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control control) => control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(FindAll<T>(c)));
