@@ -110,7 +110,7 @@ namespace de.ixvivia.Charis.Tests {
     /// <summary>
     /// Runs action on the first open form of type T as soon as one shows (inside the modal loop of a dialog).
     /// </summary>
-    static Timer whenShown<T>(Action<T> action) where T : Form {
+    static void whenShown<T>(Action<T> action) where T : Form {
       var timer = new Timer { Interval = 100 };
       timer.Tick += (s, e) => {
         var form = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.Modal);
@@ -120,7 +120,6 @@ namespace de.ixvivia.Charis.Tests {
         action(form);
       };
       timer.Start();
-      return timer;
     }
 
     [Fact]
@@ -145,9 +144,9 @@ namespace de.ixvivia.Charis.Tests {
       shipment.WriteToDatabase();
       string prepared = null;
       whenShown<ObjectForm>(dialog => {
-        var text = FindAll<DevExpress.XtraEditors.TextEdit>(dialog).Single();
+        var text = all<DevExpress.XtraEditors.TextEdit>(dialog).Single();
         prepared = text.Text;
-        var ok = FindAll<DevExpress.XtraEditors.SimpleButton>(dialog).First(b => b.Text == "OK");
+        var ok = all<DevExpress.XtraEditors.SimpleButton>(dialog).First(b => b.Text == "OK");
         dialog.ActiveControl = text;
         text.EditValue = "ship";
         dialog.ActiveControl = ok;
@@ -164,7 +163,7 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Empty(ShipmentParameter.AllObjects());
 
       // a cancelled dialog runs nothing
-      whenShown<ObjectForm>(dialog => FindAll<DevExpress.XtraEditors.SimpleButton>(dialog).First(b => b.DialogResult == DialogResult.Cancel).PerformClick());
+      whenShown<ObjectForm>(dialog => all<DevExpress.XtraEditors.SimpleButton>(dialog).First(b => b.DialogResult == DialogResult.Cancel).PerformClick());
       click(button(show(shipments.FormViews.Single(), shipment), nameof(Shipment.Ship)));
       Assert.Equal("ship", Shipment.ObjectById(shipment.Id).Carrier);
       Assert.Empty(ShipmentParameter.AllObjects());
@@ -227,13 +226,13 @@ namespace de.ixvivia.Charis.Tests {
       shipment.WriteToDatabase();
 
       var form = show(outer, shipment);
-      var widget = FindAll<Widgets.EmbeddedFormViewWidget>(form).Single();
-      var text = FindAll<DevExpress.XtraEditors.TextEdit>(widget).Single();
+      var widget = all<Widgets.EmbeddedFormViewWidget>(form).Single();
+      var text = all<DevExpress.XtraEditors.TextEdit>(widget).Single();
       Assert.Equal("home", text.Text);
       form.ActiveControl = text;
       text.EditValue = "away";
       // the widget's behaviour button saves the edit, then runs on the embedded object
-      FindAll<Button>(widget).Single(b => b.Tag is DevExpress.XtraEditors.Controls.EditorButton).PerformClick();
+      all<Button>(widget).Single(b => b.Tag is DevExpress.XtraEditors.Controls.EditorButton).PerformClick();
 
       Assert.Equal("away!", Shipment.ObjectById(shipment.Id).Destination);
     }
@@ -262,6 +261,6 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal("home!", Shipment.ObjectById(shipment.Id).Destination);
     }
 
-    static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control control) => control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(FindAll<T>(c)));
+    static System.Collections.Generic.IEnumerable<T> all<T>(Control control) => control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(all<T>(c)));
   }
 }
