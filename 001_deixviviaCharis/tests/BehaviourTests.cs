@@ -54,6 +54,7 @@ namespace de.ixvivia.Charis.Tests {
 
   public class BehaviourTests : IDisposable {
     readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+    readonly System.Collections.Generic.List<Timer> timers = new System.Collections.Generic.List<Timer>();
 
     public BehaviourTests() {
       Directory.CreateDirectory(folder);
@@ -64,6 +65,7 @@ namespace de.ixvivia.Charis.Tests {
     }
 
     public void Dispose() {
+      timers.ForEach(x => x.Dispose());
       foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList()) {
         Interfaces.Factories.ObjectAdministration.UnregisterForm(form);
         form.Dispose();
@@ -110,8 +112,9 @@ namespace de.ixvivia.Charis.Tests {
     /// <summary>
     /// Runs action on the first open form of type T as soon as one shows (inside the modal loop of a dialog).
     /// </summary>
-    static void whenShown<T>(Action<T> action) where T : Form {
+    void whenShown<T>(Action<T> action) where T : Form {
       var timer = new Timer { Interval = 100 };
+      timers.Add(timer);
       timer.Tick += (s, e) => {
         var form = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.Modal);
         if (form == null)
