@@ -203,7 +203,10 @@ namespace de.ixvivia.Charis.Objects.Objects {
       }
     }
 
-    public override string ToString() => (Name ?? "") + Extension;
+    /// <summary>
+    /// Ends with the Id, by which the file widgets tell the stored file from a newly chosen path.
+    /// </summary>
+    public override string ToString() => $"{Name}{Extension} #{v_Id.ToTechnicalString()}";
   }
 
   /// <summary>

@@ -105,7 +105,7 @@ namespace de.ixvivia.Charis.Objects.Values {
       if (Equals(oldValue, newValue))
         return;
       target = newValue as Abstract.Object;
-      value = Raw;
+      value = target == null ? null : Raw;
       OnValueAmended(oldValue);
     }
 

@@ -152,3 +152,6 @@ update [FormViewWidget] set [Loid] = printf('00000008-0000-4000-8000-%012x', [Id
 update [TableView] set [Loid] = printf('00000009-0000-4000-8000-%012x', [Id]), [CreatedOn] = '2026-01-01 00:00:00', [UpdatedOn] = '2026-01-01 00:00:00';
 update [TableViewColumn] set [Loid] = printf('0000000a-0000-4000-8000-%012x', [Id]), [CreatedOn] = '2026-01-01 00:00:00', [UpdatedOn] = '2026-01-01 00:00:00';
 update [UserEntryPoint] set [Loid] = printf('0000000b-0000-4000-8000-%012x', [Id]), [CreatedOn] = '2026-01-01 00:00:00', [UpdatedOn] = '2026-01-01 00:00:00';
+-- files: an entry point's image is drawn in the main window, so its form view shows it as an image with upload, show, download and delete
+update [FormViewWidget] set [WidgetType] = (select [Id] from [WidgetType] where [TechnicalName] = 'ImageFileToolbar')
+  where [Attribute] = (select a.[Id] from [Attribute] a join [Entity] e on e.[Id] = a.[Entity] where e.[TechnicalName] = 'UserEntryPoint' and a.[TechnicalName] = 'Image');

@@ -39,7 +39,7 @@ public class EmailAddressWidget : TextBoxWidget
 
         // The address is appended unescaped to the mailto URI and handed to the shell's default
         // handler.
-        Process.Start("mailto:" + emailAddress);
+        Shell.Open("mailto:" + emailAddress);
     }
 
     public override void UpdateState()

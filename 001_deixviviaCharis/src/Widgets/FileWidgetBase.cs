@@ -221,7 +221,7 @@ public abstract class FileWidgetBase : TextBoxWidget
 			return;
 
 		// Opens the local copy of the file with whatever program the shell associates with it.
-		Process.Start(file.GetLocalCopyAsync(ObjectForm));
+		Shell.Open(file.GetLocalCopyAsync(ObjectForm));
 	}
 
 	private void updateLabel()

@@ -2302,7 +2302,7 @@ order by
                 return;
             }
 
-            Process.Start(file.GetLocalCopyAsync(ObjectForm));
+            Shell.Open(file.GetLocalCopyAsync(ObjectForm));
         }
 
         #endregion

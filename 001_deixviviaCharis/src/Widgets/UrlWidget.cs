@@ -50,7 +50,7 @@ namespace de.ixvivia.Charis.Widgets
                 return;
             }
 
-            Process.Start(uri.AbsoluteUri);
+            Shell.Open(uri.AbsoluteUri);
         }
         #endregion protected
         #region public

@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using de.ixvivia.Charis.Conf;
+using de.ixvivia.Charis.Forms;
+using de.ixvivia.Charis.Objects;
+using de.ixvivia.Charis.Objects.Objects;
+using de.ixvivia.Charis.Widgets;
+using Xunit;
+using File = System.IO.File;
+
+namespace de.ixvivia.Charis.Tests {
+  /// <summary>
+  /// Files and images, e-mail, URL and phone widgets on the form of an entry point, in a new user database.
+  /// xdg-open is replaced on PATH by a script that records its argument; the TAPI stand-in records the dialled number.
+  /// </summary>
+  public class FilesTests : IDisposable {
+    readonly string folder = Path.Combine(Path.GetTempPath(), "charis-files-" + Guid.NewGuid().ToString("N"));
+    readonly string opened, dialled;
+    readonly string path = Environment.GetEnvironmentVariable("PATH");
+
+    public FilesTests() {
+      Directory.CreateDirectory(folder);
+      opened = Path.Combine(folder, "opened");
+      dialled = Path.Combine(folder, "dialled");
+      var xdgOpen = Path.Combine(folder, "xdg-open");
+      File.WriteAllText(xdgOpen, $"#!/bin/sh\necho \"$1\" >> '{opened}'\n");
+      System.Diagnostics.Process.Start("chmod", "+x " + xdgOpen).WaitForExit();
+      Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+      Environment.SetEnvironmentVariable("CHARIS_TAPI_CALLS", dialled);
+      RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
+      Application.ApplySettings(new[] { "userDatabaseFileName=" + Path.Combine(folder, "user.db") });
+      var main = new MyEntryPointsForm();
+      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, main);
+      Bootstrap.Bootstrapper.RunWithSplash();
+      main.Show();
+    }
+
+    public void Dispose() {
+      foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+        form.Dispose();
+      Environment.SetEnvironmentVariable("PATH", path);
+      Directory.Delete(folder, true);
+    }
+
+    static void pump(Func<bool> done) {
+      for (var until = DateTime.Now.AddSeconds(10); DateTime.Now < until && !done();)
+        System.Windows.Forms.Application.DoEvents();
+      Assert.True(done());
+    }
+
+    static IEnumerable<T> all<T>(Control control) =>
+      control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(all<T>(c)));
+
+    static ObjectForm show(object obj) {
+      var form = FormView.AllObjects().First(f => f.Entity.TechnicalName == obj.GetType().Name);
+      form.Show(obj);
+      ObjectForm objectForm = null;
+      pump(() => (objectForm = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().FirstOrDefault()) != null);
+      return objectForm;
+    }
+
+    static T widget<T>(ObjectForm form, string name) where T : Widget {
+      T result = null;
+      pump(() => (result = all<T>(form).FirstOrDefault(w => w.LabelText == name + ":")) != null);
+      return result;
+    }
+
+    // Gives the form the input focus as a click would; without a window manager Form.Activate does not.
+    static void activate(Form form) {
+      System.Diagnostics.Process.Start("xdotool", "windowfocus " + form.Handle).WaitForExit();
+      pump(() => Form.ActiveForm == form);
+    }
+
+    // Answers the next file dialog with the given path.
+    static void answerFileDialog(string fileName) {
+      var timer = new Timer { Interval = 200 };
+      timer.Tick += (s, e) => {
+        var dialog = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm");
+        if (dialog == null)
+          return;
+        timer.Dispose();
+        all<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
+        all<Button>(dialog).First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+      };
+      timer.Start();
+    }
+
+    static void clickLabel(Widget widget) {
+      var label = all<DevExpress.XtraEditors.HyperlinkLabelControl>(widget).Single();
+      typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(label, new object[] { EventArgs.Empty });
+    }
+
+    static object storedImage(UserEntryPoint entryPoint) =>
+      Database.ExecuteScalar(DatabaseSettings.UserDatabase.ConnectionString(), "select f.[Content] from [UserEntryPoint] e join [File] f on f.[Id] = e.[Image] where e.[Id] = @p0", null, entryPoint.Id);
+
+    [Fact]
+    public void ImageIsUploadedPreviewedShownSavedOutAndDeleted() {
+      var image = Path.Combine(folder, "red.png");
+      using (var bitmap = new Bitmap(40, 30)) {
+        using (var g = Graphics.FromImage(bitmap))
+          g.Clear(Color.Red);
+        bitmap.Save(image, ImageFormat.Png);
+      }
+      var entryPoint = UserEntryPoint.AllObjects().First();
+      var form = show(entryPoint);
+      var imageWidget = widget<ImageFileToolbarWidget>(form, "Image");
+      ToolStripItem button(string caption) => all<ToolStrip>(imageWidget).SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.Text == caption);
+      var picture = all<DevExpress.XtraEditors.PictureEdit>(imageWidget).Single();
+
+      answerFileDialog(image);
+      button("Upload").PerformClick();
+      pump(() => picture.Image != null);
+      Assert.Equal(new Size(40, 30), picture.Image.Size);
+      form.SaveAmendments();
+      Assert.Equal(File.ReadAllBytes(image), storedImage(entryPoint));
+      Assert.Equal("red.png #" + entryPoint.Image.Id, entryPoint.Image.ToString());
+
+      // the file dialog leaves no window active here (no window manager); a user's click activates the form again
+      activate(form);
+      pump(() => button("Show").Enabled);
+      button("Show").PerformClick();
+      pump(() => File.Exists(opened));
+      Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(File.ReadAllText(opened).Trim()));
+
+      var savedOut = Path.Combine(folder, "saved", "copy.png");
+      Directory.CreateDirectory(Path.GetDirectoryName(savedOut));
+      answerFileDialog(savedOut);
+      button("Download").PerformClick();
+      pump(() => File.Exists(savedOut));
+      Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(savedOut));
+
+      button("Delete").PerformClick();
+      pump(() => picture.Image == null);
+      form.SaveAmendments();
+      Assert.Null(storedImage(entryPoint));
+    }
+  }
+}
