@@ -140,5 +140,31 @@ namespace de.ixvivia.Charis.Tests {
       form.SaveAmendments();
       Assert.Null(storedImage(entryPoint));
     }
+
+    [Fact]
+    public void MailAddressUrlAndPhoneNumberAreOpenedAndDialled() {
+      foreach (var (attribute, widgetClass) in new[] { ("FirstName", "EmailAddress"), ("LastName", "PhoneNumber"), ("Comment", "Url") })
+        Database.Execute(DatabaseSettings.UserDatabase.ConnectionString(),
+          "update [FormViewWidget] set [WidgetClass] = @p0 where [Attribute] = (select a.[Id] from [Attribute] a join [Entity] e on e.[Id] = a.[Entity] where e.[TechnicalName] = 'User' and a.[TechnicalName] = @p1)",
+          null, "de.ixvivia.Charis.Widgets." + widgetClass + "Widget", attribute);
+      var user = Objects.Abstract.Object.CurrentUser();
+      user.FirstName = "info@company.example";
+      user.LastName = "+49 30 1234567";
+      user.Comment = "127.0.0.1/start?x=1";
+      user.WriteToDatabase(true);
+      var form = show(user);
+
+      clickLabel(widget<EmailAddressWidget>(form, "FirstName"));
+      clickLabel(widget<PhoneNumberWidget>(form, "LastName"));
+      var url = widget<UrlWidget>(form, "Comment");
+      url.StringValue = "file:///etc/passwd";
+      clickLabel(url);
+      url.StringValue = user.Comment;
+      clickLabel(url);
+      pump(() => File.Exists(opened) && File.ReadAllText(opened).Contains("http"));
+
+      Assert.Equal(new[] { "mailto:info@company.example", "http://127.0.0.1/start?x=1" }, File.ReadAllLines(opened));
+      Assert.Equal("+49 30 1234567\t" + Product.Identification, File.ReadAllText(dialled).TrimEnd('\n'));
+    }
   }
 }
