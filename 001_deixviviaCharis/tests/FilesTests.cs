@@ -142,6 +142,28 @@ namespace de.ixvivia.Charis.Tests {
     }
 
     [Fact]
+    public void FileIsAttachedThroughItsButtonAndItsOwnTextLoadsNothingAgain() {
+      var notes = Path.Combine(folder, "notes.txt");
+      File.WriteAllText(notes, "some notes");
+      var viewBehavior = ViewBehavior.NewObject();
+      viewBehavior.WriteToDatabase(true);
+      var fileWidget = widget<FileWidget>(show(viewBehavior), "Image");
+
+      answerFileDialog(notes);
+      all<Button>(fileWidget).Single().PerformClick();
+      pump(() => viewBehavior.Image != null);
+      var file = viewBehavior.Image;
+      Assert.Equal(File.ReadAllBytes(notes), file.Content);
+      Assert.Equal("notes.txt #" + file.Id, fileWidget.StringValue);
+
+      fileWidget.WriteFrontendValueToObject();
+      Assert.Same(file, viewBehavior.Image);
+      Assert.Equal(1, count("File"));
+    }
+
+    static int count(string table) => Database.FetchAllRows(DatabaseSettings.UserDatabase.ConnectionString(), "select * from [" + table + "]").Count;
+
+    [Fact]
     public void MailAddressUrlAndPhoneNumberAreOpenedAndDialled() {
       foreach (var (attribute, widgetClass) in new[] { ("FirstName", "EmailAddress"), ("LastName", "PhoneNumber"), ("Comment", "Url") })
         Database.Execute(DatabaseSettings.UserDatabase.ConnectionString(),
