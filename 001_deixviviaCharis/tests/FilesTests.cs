@@ -16,7 +16,7 @@ using File = System.IO.File;
 
 namespace de.ixvivia.Charis.Tests {
   /// <summary>
-  /// Files and images, e-mail, URL and phone widgets on the form of an entry point, in a new user database.
+  /// Files and images, e-mail, URL and phone widgets on the forms of the framework's own objects, in a new user database.
   /// xdg-open is replaced on PATH by a script that records its argument; the TAPI stand-in records the dialled number.
   /// </summary>
   public class FilesTests : IDisposable {
@@ -45,6 +45,7 @@ namespace de.ixvivia.Charis.Tests {
       foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
         form.Dispose();
       Environment.SetEnvironmentVariable("PATH", path);
+      Environment.SetEnvironmentVariable("CHARIS_TAPI_CALLS", null);
       Directory.Delete(folder, true);
     }
 
