@@ -100,14 +100,19 @@ namespace de.ixvivia.Charis.Tests {
     static object storedImage(UserEntryPoint entryPoint) =>
       Database.ExecuteScalar(DatabaseSettings.UserDatabase.ConnectionString(), "select f.[Content] from [UserEntryPoint] e join [File] f on f.[Id] = e.[Image] where e.[Id] = @p0", null, entryPoint.Id);
 
-    [Fact]
-    public void ImageIsUploadedPreviewedShownSavedOutAndDeleted() {
-      var image = Path.Combine(folder, "red.png");
-      using (var bitmap = new Bitmap(40, 30)) {
+    string png(string name, int width, int height, Color color) {
+      var fileName = Path.Combine(folder, name);
+      using (var bitmap = new Bitmap(width, height)) {
         using (var g = Graphics.FromImage(bitmap))
-          g.Clear(Color.Red);
-        bitmap.Save(image, ImageFormat.Png);
+          g.Clear(color);
+        bitmap.Save(fileName, ImageFormat.Png);
       }
+      return fileName;
+    }
+
+    [Fact]
+    public void ImageIsUploadedPreviewedShownSavedOutReplacedByDropAndDeleted() {
+      var image = png("red.png", 40, 30, Color.Red);
       var entryPoint = UserEntryPoint.AllObjects().First();
       var form = show(entryPoint);
       var imageWidget = widget<ImageFileToolbarWidget>(form, "Image");
@@ -135,6 +140,13 @@ namespace de.ixvivia.Charis.Tests {
       button("Download").PerformClick();
       pump(() => File.Exists(savedOut));
       Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(savedOut));
+
+      var blue = png("blue.png", 20, 10, Color.Blue);
+      var dropped = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { blue }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+      typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(all<PictureBox>(picture).Single(), new object[] { dropped });
+      pump(() => picture.Image.Width == 20);
+      form.SaveAmendments();
+      Assert.Equal(File.ReadAllBytes(blue), storedImage(entryPoint));
 
       button("Delete").PerformClick();
       pump(() => picture.Image == null);
