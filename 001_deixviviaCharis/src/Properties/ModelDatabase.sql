@@ -157,3 +157,6 @@ insert into [Behavior] ([Loid], [Entity], [Name], [TechnicalName], [CreatedOn], 
   select printf('0000000c-0000-4000-8000-%012x', e.[Id]), e.[Id], 'run', 'Run', '2026-01-01 00:00:00', '2026-01-01 00:00:00', 1 from [Entity] e where e.[TechnicalName] in ('MigrationTask', 'DataMigrationTask');
 insert into [ViewBehavior] ([Loid], [Behavior], [FormView], [CreatedOn], [UpdatedOn], [SortKey])
   select printf('0000000d-0000-4000-8000-%012x', b.[Id]), b.[Id], f.[Id], '2026-01-01 00:00:00', '2026-01-01 00:00:00', 1 from [Behavior] b join [FormView] f on f.[Entity] = b.[Entity] where b.[TechnicalName] = 'Run';
+-- files: an entry point's image is drawn in the main window, so its form view shows it as an image with upload, show, download and delete
+update [FormViewWidget] set [WidgetType] = (select [Id] from [WidgetType] where [TechnicalName] = 'ImageFileToolbar')
+  where [Attribute] = (select a.[Id] from [Attribute] a join [Entity] e on e.[Id] = a.[Entity] where e.[TechnicalName] = 'UserEntryPoint' and a.[TechnicalName] = 'Image');
