@@ -135,9 +135,16 @@ namespace de.ixvivia.Charis.Objects.Abstract {
         return values.Values.Any(x => x.IsAmended());
     }
 
+    /// <summary>
+    /// Compares with the stored row: invalid when it is gone, changed when it was written since it was read.
+    /// </summary>
     public void Check(out bool invalid, out bool changed) {
-      invalid = false;
-      changed = IsAmended();
+      invalid = changed = false;
+      if (isNew)
+        return;
+      var row = Database.FetchAllRows(DbSettings.ConnectionString(), $"select [UpdatedOn] from [{TableName}] where [{(Id != null ? nameof(Id) : nameof(Loid))}]=@p0", Id != null ? (object)Id : Loid).FirstOrDefault();
+      invalid = row == null;
+      changed = row != null && !Equals(ConvertTo(row[nameof(UpdatedOn)], typeof(DateTime?)), ValueHolder(nameof(UpdatedOn)).Raw);
     }
 
     public void ResetTransientValues() {

@@ -152,3 +152,6 @@ update [FormViewWidget] set [Loid] = printf('00000008-0000-4000-8000-%012x', [Id
 update [TableView] set [Loid] = printf('00000009-0000-4000-8000-%012x', [Id]), [CreatedOn] = '2026-01-01 00:00:00', [UpdatedOn] = '2026-01-01 00:00:00';
 update [TableViewColumn] set [Loid] = printf('0000000a-0000-4000-8000-%012x', [Id]), [CreatedOn] = '2026-01-01 00:00:00', [UpdatedOn] = '2026-01-01 00:00:00';
 update [UserEntryPoint] set [Loid] = printf('0000000b-0000-4000-8000-%012x', [Id]), [CreatedOn] = '2026-01-01 00:00:00', [UpdatedOn] = '2026-01-01 00:00:00';
+-- forms: the model-data entry points (window of F8) and the count of attributes on the entities entry point
+update [UserEntryPoint] set [ModelData] = 1 where [Name] in ('widget types', 'attribute types');
+update [UserEntryPoint] set [QuantityAttribute] = (select a.[Id] from [Attribute] a join [Entity] e on e.[Id] = a.[Entity] where e.[TechnicalName] = 'Entity' and a.[TechnicalName] = 'Attributes') where [Name] = 'entities';
