@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using de.ixvivia.Charis.Conf;
 using de.ixvivia.Charis.Forms;
+using de.ixvivia.Charis.Interfaces;
 using de.ixvivia.Charis.Objects;
 using de.ixvivia.Charis.Objects.Objects;
 using de.ixvivia.Charis.Widgets;
@@ -49,25 +50,98 @@ namespace de.ixvivia.Charis.Tests {
     internal static void key(Form form, Keys keys) =>
       typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new KeyEventArgs(keys) });
 
-    static ObjectForm open(string entryPoint) {
-      Object.CurrentUser().GetUserEntryPoints().Concat(Object.CurrentUser().GetModelDataEntryPoints()).First(x => x.Name == entryPoint).Activate();
+    static UserEntryPoint entryPoint(string name) => Object.CurrentUser().GetUserEntryPoints().First(x => x.Name == name);
+
+    static ObjectForm open(string name) {
+      entryPoint(name).Activate();
       pump(300);
       return System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Last(x => x.Visible);
+    }
+
+    static StringWidget edit(ObjectForm form, string attributeName, string text) {
+      var widget = widget<StringWidget>(form, attributeName);
+      widget.ValueControl.Text = text;
+      widget.CommitChange();
+      pump(100);
+      return widget;
     }
 
     [Fact]
     public void EditedValuesAreSavedOnEscapeAndShownAgain() {
       var form = open("users");
-      var firstName = widget<StringWidget>(form, "FirstName");
-      firstName.ValueControl.Text = "Anna";
-      pump(100);
+      Assert.Equal(WidgetMode.Amended, edit(form, "FirstName", "Anna").Mode);
+      Assert.True(Object.CurrentUser().FirstName == null);
       key(form, Keys.Escape);
       pump(100);
       Assert.False(form.Visible);
       Assert.Equal("Anna", Object.CurrentUser().FirstName);
 
       form = open("users");
-      Assert.Equal("Anna", widget<StringWidget>(form, "FirstName").ValueControl.Text);
+      var firstName = widget<StringWidget>(form, "FirstName");
+      Assert.Equal("Anna", firstName.ValueControl.Text);
+      Assert.NotEqual(WidgetMode.Amended, firstName.Mode);
+    }
+
+    [Fact]
+    public void ShiftEscapeClosesWithoutSaving() {
+      var form = open("users");
+      edit(form, "FirstName", "Anna");
+      key(form, Keys.Escape | Keys.Shift);
+      pump(100);
+      Assert.False(form.Visible);
+      Assert.Null(Object.CurrentUser().FirstName);
+    }
+
+    [Fact]
+    public void AutoSaveFormViewSavesWhileOpen() {
+      var formView = entryPoint("users").FormView;
+      formView.AutoSave = true;
+      formView.WriteToDatabase();
+      var form = open("users");
+      edit(form, "LastName", "Berg");
+      pump(3500);
+      Assert.True(form.Visible);
+      Assert.Equal("Berg", Object.CurrentUser().LastName);
+    }
+
+    [Fact]
+    public void ObjectChangedOrDeletedElsewhereIsReloadedOrClosed() {
+      var form = open("users");
+      Thread.Sleep(1000);
+      var user = Object.CurrentUser();
+      user.Comment = "elsewhere";
+      user.WriteToDatabase();
+      form.AssureUpToDate();
+      pump(300);
+      Assert.Equal("elsewhere", widget<StringWidget>(form, "Comment").ValueControl.Text);
+
+      user.DeleteInDatabase();
+      form.AssureUpToDate();
+      Assert.False(form.Visible);
+    }
+
+    [Fact]
+    public void KeyboardShortcutRunsTheViewBehavior() {
+      var user = Object.CurrentUser();
+      var behavior = Behavior.NewObject();
+      var formView = entryPoint("users").FormView;
+      behavior.Entity = formView.Entity;
+      behavior.Name = "copy";
+      behavior.TechnicalName = nameof(Object.CopyToClipboard);
+      behavior.WriteToDatabase();
+      var viewBehavior = ViewBehavior.NewObject();
+      viewBehavior.Behavior = behavior;
+      viewBehavior.FormView = formView;
+      viewBehavior.KeyboardShortcut = "Ctrl+K";
+      viewBehavior.WriteToDatabase();
+
+      var form = open("users");
+      Clipboard.Clear();
+      key(form, Keys.K | Keys.Control | Keys.Shift);
+      Assert.False(Clipboard.ContainsText());
+      key(form, Keys.K | Keys.Control);
+      pump(100);
+      Assert.Equal(user.ToTechnicalString(), Clipboard.GetText());
     }
   }
 }
