@@ -21,7 +21,9 @@ namespace de.ixvivia.Charis.Tests {
   public class ObjectFormTests : IDisposable {
     readonly string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
 
-    public ObjectFormTests() {
+    public ObjectFormTests() => start(fileName);
+
+    internal static void start(string fileName) {
       RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
       Application.ApplySettings(new[] { "userDatabaseFileName=" + fileName });
       typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new MyEntryPointsForm());
