@@ -7,7 +7,7 @@ namespace de.ixvivia.Charis.Forms.Tools.Tests {
   public class FormsToolsTests {
     [Fact]
     public void ShowAndBringToFrontShowsAHiddenFormAndSkipsADisposedOne() {
-      using (var form = new Form) {
+      using (var form = new Form()) {
         form.ShowAndBringToFront();
         Assert.True(form.Visible);
         form.Dispose();
