@@ -123,10 +123,13 @@ namespace de.ixvivia.Charis.Tests {
     }
 
     [Fact]
-    public void KeyboardShortcutRunsTheViewBehavior() {
+    public void KeyboardShortcutRunsTheViewBehaviorOnceTheFormIsValid() {
       var user = Object.CurrentUser();
-      var behavior = Behavior.NewObject();
       var formView = entryPoint("users").FormView;
+      var firstName = formView.Widgets.Single(x => x.Attribute.TechnicalName == "FirstName");
+      firstName.Mandatory = true;
+      firstName.WriteToDatabase();
+      var behavior = Behavior.NewObject();
       behavior.Entity = formView.Entity;
       behavior.Name = "copy";
       behavior.TechnicalName = nameof(Object.CopyToClipboard);
@@ -135,10 +138,19 @@ namespace de.ixvivia.Charis.Tests {
       viewBehavior.Behavior = behavior;
       viewBehavior.FormView = formView;
       viewBehavior.KeyboardShortcut = "Ctrl+K";
+      viewBehavior.RequiresValidity = true;
       viewBehavior.WriteToDatabase();
 
       var form = open("users");
       Clipboard.Clear();
+      key(form, Keys.K | Keys.Control);
+      Assert.False(form.IsValid);
+      Assert.False(Clipboard.ContainsText());
+
+      // the active form updates its widgets' states after a change; no window manager makes it active here
+      edit(form, "FirstName", "Anna").UpdateState();
+      pump(400);
+      Assert.True(form.IsValid);
       key(form, Keys.K | Keys.Control | Keys.Shift);
       Assert.False(Clipboard.ContainsText());
       key(form, Keys.K | Keys.Control);

@@ -250,6 +250,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
       var row = query(GetType(), $"select * from [{TableName}] where [{(Id != null ? nameof(Id) : nameof(Loid))}]=@p0", DbSettings, Id != null ? (object)Id : Loid).FirstOrDefault();
       if (row != null)
         Load(row.values.ToDictionary(x => x.Key, x => x.Value.Raw));
+      ObjectService.Unregister(this);
     }
 
     public void ReadFromDatabase() => Refresh();
