@@ -82,6 +82,13 @@ namespace de.ixvivia.Charis.Tests {
       var firstName = widget<StringWidget>(form, "FirstName");
       Assert.Equal("Anna", firstName.ValueControl.Text);
       Assert.NotEqual(WidgetMode.Amended, firstName.Mode);
+
+      // closing the window hides it for reuse and saves as well
+      edit(form, "Comment", "closed");
+      form.Close();
+      pump(100);
+      Assert.False(form.Visible || form.IsDisposed);
+      Assert.Equal("closed", Object.CurrentUser().Comment);
     }
 
     [Fact]

@@ -172,7 +172,7 @@ namespace de.ixvivia.Charis.Forms
 		    Focus();
         }
 
-        private UserEntryPoint SelectedUserEntryPoint => userEntryPointsListView.SelectedItems[ 0 ].Tag as UserEntryPoint;
+        private UserEntryPoint SelectedUserEntryPoint => userEntryPointsListView.SelectedItems.Cast<ListViewItem>().FirstOrDefault()?.Tag as UserEntryPoint;
 
 	    private void MyEntryPointsForm_KeyDown( object sender, KeyEventArgs e )
         {
