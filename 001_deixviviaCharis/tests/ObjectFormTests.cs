@@ -72,7 +72,7 @@ namespace de.ixvivia.Charis.Tests {
     public void EditedValuesAreSavedOnEscapeAndShownAgain() {
       var form = open("users");
       Assert.Equal(WidgetMode.Amended, edit(form, "FirstName", "Anna").Mode);
-      Assert.True(Object.CurrentUser().FirstName == null);
+      Assert.Null(Object.CurrentUser().FirstName);
       key(form, Keys.Escape);
       pump(100);
       Assert.False(form.Visible);
@@ -163,6 +163,33 @@ namespace de.ixvivia.Charis.Tests {
       key(form, Keys.K | Keys.Control);
       pump(100);
       Assert.Equal(user.ToTechnicalString(), Clipboard.GetText());
+    }
+
+    [Fact]
+    public void CtrlPageDownAndUpWalkTheListTheObjectCameFrom() {
+      var tableView = open("table views");
+      var columns = widget<ReferencesWidget>(tableView, "Columns");
+      columns.Select(0);
+      columns.ActivateSelectedRow();
+      pump(300);
+      var column = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Last(x => x.Visible && x != tableView);
+      var first = column.CurrentObject;
+      key(column, Keys.PageDown | Keys.Control);
+      pump(300);
+      Assert.NotEqual(first, column.CurrentObject);
+      key(column, Keys.PageUp | Keys.Control);
+      pump(300);
+      Assert.Equal(first, column.CurrentObject);
+
+
+      // Ctrl+N adds an item to that list and shows it here; closing saves it
+      var count = ((TableView)tableView.CurrentObject).Columns.Count;
+      key(column, Keys.N | Keys.Control);
+      pump(300);
+      Assert.Null(column.CurrentObject.Id);
+      key(column, Keys.Escape);
+      tableView.CurrentObject.Refresh();
+      Assert.Equal(count + 1, ((TableView)tableView.CurrentObject).Columns.Count);
     }
   }
 }
