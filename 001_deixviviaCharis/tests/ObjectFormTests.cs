@@ -37,12 +37,12 @@ namespace de.ixvivia.Charis.Tests {
       System.IO.File.Delete(fileName);
     }
 
-    internal static void pump(int milliseconds) {
+    internal static void pump(int milliseconds, Func<bool> done = null) {
       var end = DateTime.Now.AddMilliseconds(milliseconds);
       do {
         System.Windows.Forms.Application.DoEvents();
         Thread.Sleep(10);
-      } while (DateTime.Now < end);
+      } while (DateTime.Now < end && done?.Invoke() != true);
     }
 
     internal static IEnumerable<Control> controls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(controls(c)));
@@ -108,7 +108,7 @@ namespace de.ixvivia.Charis.Tests {
       formView.WriteToDatabase();
       var form = open("users");
       edit(form, "LastName", "Berg");
-      pump(3500);
+      pump(10000, () => Object.CurrentUser().LastName != null);
       Assert.True(form.Visible);
       Assert.Equal("Berg", Object.CurrentUser().LastName);
     }
