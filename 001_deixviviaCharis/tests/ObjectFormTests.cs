@@ -191,5 +191,31 @@ namespace de.ixvivia.Charis.Tests {
       tableView.CurrentObject.Refresh();
       Assert.Equal(count + 1, ((TableView)tableView.CurrentObject).Columns.Count);
     }
+
+    [Fact]
+    public void ValueThatCannotBeWrittenShowsPanicAndIsNotSaved() {
+      var users = entryPoint("users");
+      Object.ObjectByValue<FormView>("[Name]='entry point'").Show(users);
+      pump(300);
+      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Last(x => x.Visible);
+      var loid = widget<GuidWidget>(form, "StartingObjectLoid");
+      loid.ValueControl.Text = "no guid";
+      var modeWhileShown = WidgetMode.Normal;
+      var timer = new System.Windows.Forms.Timer { Interval = 200 };
+      timer.Tick += (s, e) => {
+        var exceptionForm = System.Windows.Forms.Application.OpenForms.OfType<ExceptionForm>().FirstOrDefault();
+        if (exceptionForm == null)
+          return;
+        timer.Stop();
+        modeWhileShown = loid.Mode;
+        exceptionForm.Close();
+      };
+      timer.Start();
+      loid.CommitChange();
+      Assert.Equal(WidgetMode.Panic, modeWhileShown);
+      Assert.Equal("", loid.ValueControl.Text);
+      key(form, Keys.Escape);
+      Assert.Null(Object.ObjectById<UserEntryPoint>(users.Id).StartingObjectLoid);
+    }
   }
 }

@@ -42,11 +42,31 @@ namespace DevExpress.XtraEditors {
     public FormBorderEffect FormBorderEffect { get; set; }
     public Color ActiveGlowColor { get; set; }
     public Color InactiveGlowColor { get; set; }
+
+    internal bool EnabledChanging { get; private set; }
+
+    /// <summary>
+    /// Mono's modal loop disables the other forms through Form.Enabled; Windows disables them beneath Control.Enabled, so the
+    /// user controls on them see no change (see XtraUserControl.OnParentEnabledChanged).
+    /// </summary>
+    protected override void OnEnabledChanged(EventArgs e) {
+      EnabledChanging = true;
+      try {
+        base.OnEnabledChanged(e);
+      } finally {
+        EnabledChanging = false;
+      }
+    }
   }
 
   public class XtraUserControl : UserControl {
     public XtraUserControl() { Appearance.Changed += (s, e) => Appearance.ApplyTo(this); }
     public AppearanceObject Appearance { get; } = new AppearanceObject();
+
+    protected override void OnParentEnabledChanged(EventArgs e) {
+      if ((FindForm() as XtraForm)?.EnabledChanging != true)
+        base.OnParentEnabledChanged(e);
+    }
   }
 
   public class XtraScrollableControl : ContainerControl {
