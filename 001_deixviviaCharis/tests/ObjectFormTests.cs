@@ -9,6 +9,7 @@ using de.ixvivia.Charis.Conf;
 using de.ixvivia.Charis.Forms;
 using de.ixvivia.Charis.Interfaces;
 using de.ixvivia.Charis.Objects;
+using de.ixvivia.Charis.Objects.Abstract;
 using de.ixvivia.Charis.Objects.Objects;
 using de.ixvivia.Charis.Widgets;
 using Xunit;
@@ -92,13 +93,26 @@ namespace de.ixvivia.Charis.Tests {
     }
 
     [Fact]
-    public void ShiftEscapeClosesWithoutSaving() {
-      var form = open("users");
-      edit(form, "FirstName", "Anna");
-      key(form, Keys.Escape | Keys.Shift);
-      pump(100);
-      Assert.False(form.Visible);
-      Assert.Null(Object.CurrentUser().FirstName);
+    public void ShiftEscapeClosesWithoutSavingAndReloadingForgetsTheEdit() {
+      var unsaved = -1;
+      VoidIntMethod counted = count => unsaved = count;
+      ObjectService.AmendedValuesCountChanged += counted;
+      try {
+        var form = open("users");
+        var user = form.CurrentObject;
+        edit(form, "FirstName", "Anna");
+        Assert.Equal(1, unsaved);
+        key(form, Keys.Escape | Keys.Shift);
+        pump(100);
+        Assert.False(form.Visible);
+        Assert.Null(Object.CurrentUser().FirstName);
+        // showing the object again activates the form, which reloads it
+        user.Refresh();
+        Assert.Null(((User)user).FirstName);
+        Assert.Equal(0, unsaved);
+      } finally {
+        ObjectService.AmendedValuesCountChanged -= counted;
+      }
     }
 
     [Fact]
