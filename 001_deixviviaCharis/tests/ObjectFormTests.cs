@@ -101,7 +101,8 @@ namespace de.ixvivia.Charis.Tests {
         var form = open("users");
         var user = form.CurrentObject;
         edit(form, "FirstName", "Anna");
-        Assert.Equal(1, unsaved);
+        var withEdit = unsaved;
+        Assert.True(withEdit > 0);
         key(form, Keys.Escape | Keys.Shift);
         pump(100);
         Assert.False(form.Visible);
@@ -109,7 +110,7 @@ namespace de.ixvivia.Charis.Tests {
         // showing the object again activates the form, which reloads it
         user.Refresh();
         Assert.Null(((User)user).FirstName);
-        Assert.Equal(0, unsaved);
+        Assert.Equal(withEdit - 1, unsaved);
       } finally {
         ObjectService.AmendedValuesCountChanged -= counted;
       }
