@@ -131,7 +131,7 @@ namespace de.ixvivia.Charis.Tests {
     [Fact]
     public void ObjectChangedOrDeletedElsewhereIsReloadedOrClosed() {
       var form = open("users");
-      Thread.Sleep(1000);
+      Thread.Sleep(1000); // UpdatedOn holds whole seconds
       var user = Object.CurrentUser();
       user.Comment = "elsewhere";
       user.WriteToDatabase();
@@ -196,7 +196,6 @@ namespace de.ixvivia.Charis.Tests {
       pump(300);
       Assert.Equal(first, column.CurrentObject);
 
-
       // Ctrl+N adds an item to that list and shows it here; closing saves it
       var count = ((TableView)tableView.CurrentObject).Columns.Count;
       key(column, Keys.N | Keys.Control);
@@ -230,7 +229,10 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal(WidgetMode.Panic, modeWhileShown);
       Assert.Equal("", loid.ValueControl.Text);
       key(form, Keys.Escape);
-      Assert.Null(Object.ObjectById<UserEntryPoint>(users.Id).StartingObjectLoid);
+      var stored = Object.ObjectById<UserEntryPoint>(users.Id);
+      Assert.Null(stored.StartingObjectLoid);
+      // the modal error dialog left the form's other values alone
+      Assert.Equal("users", stored.Name);
     }
   }
 }
