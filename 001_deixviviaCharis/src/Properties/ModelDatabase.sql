@@ -160,3 +160,6 @@ insert into [ViewBehavior] ([Loid], [Behavior], [FormView], [CreatedOn], [Update
 -- files: an entry point's image is drawn in the main window, so its form view shows it as an image with upload, show, download and delete
 update [FormViewWidget] set [WidgetType] = (select [Id] from [WidgetType] where [TechnicalName] = 'ImageFileToolbar')
   where [Attribute] = (select a.[Id] from [Attribute] a join [Entity] e on e.[Id] = a.[Entity] where e.[TechnicalName] = 'UserEntryPoint' and a.[TechnicalName] = 'Image');
+-- forms: the model-data entry points (window of F8) and the count of attributes on the entities entry point
+update [UserEntryPoint] set [ModelData] = 1 where [Name] in ('widget types', 'attribute types');
+update [UserEntryPoint] set [QuantityAttribute] = (select a.[Id] from [Attribute] a join [Entity] e on e.[Id] = a.[Entity] where e.[TechnicalName] = 'Entity' and a.[TechnicalName] = 'Attributes') where [Name] = 'entities';
