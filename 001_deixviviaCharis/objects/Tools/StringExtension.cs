@@ -25,9 +25,12 @@ namespace de.ixvivia.Charis.Tools {
 
     public static DateTime? ToDateTime(this string s) => DateTime.TryParse(s, CultureInfo.CurrentCulture, DateTimeStyles.None, out var value) ? value : (DateTime?)null;
 
-    public static int? ToInteger(this string s) => int.TryParse(s, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out var value) ? value : (int?)null;
+    /// <summary>
+    /// Null for an empty text; a text that is no number throws a FormatException (the widgets show it and keep the old value).
+    /// </summary>
+    public static int? ToInteger(this string s) => string.IsNullOrWhiteSpace(s) ? (int?)null : int.Parse(s, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture);
 
-    public static decimal? ToReal(this string s) => decimal.TryParse(s, NumberStyles.Number, CultureInfo.CurrentCulture, out var value) ? value : (decimal?)null;
+    public static decimal? ToReal(this string s) => string.IsNullOrWhiteSpace(s) ? (decimal?)null : decimal.Parse(s, NumberStyles.Number, CultureInfo.CurrentCulture);
 
     /// <summary>
     /// Accepts "h:mm[:ss]" and a plain number of hours, e.g. "7" gives 07:00.
@@ -35,7 +38,7 @@ namespace de.ixvivia.Charis.Tools {
     public static TimeSpan? ToTimeSpan(this string s) {
       if (int.TryParse(s, out var hours) && hours >= 0 && hours < 24)
         return TimeSpan.FromHours(hours);
-      return TimeSpan.TryParse(s, CultureInfo.CurrentCulture, out var value) ? value : (TimeSpan?)null;
+      return string.IsNullOrWhiteSpace(s) ? (TimeSpan?)null : TimeSpan.Parse(s, CultureInfo.CurrentCulture);
     }
 
     public static List<string> ToStringList(this string s) => (s ?? "").Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToList();

@@ -874,7 +874,9 @@ namespace de.ixvivia.Charis.Widgets
             }
             else
             {
-                if (disabled != true)
+                // Mono disables the whole owner form while a modal dialog is open (Windows does
+                // not); that is no change of this widget and must not delete its value.
+                if (disabled != true && FindForm()?.Enabled != false)
                 {
                     SetDisabled();
                 }
