@@ -13,6 +13,21 @@ using Attribute = de.ixvivia.Charis.Objects.Objects.Attribute;
 using Object = de.ixvivia.Charis.Objects.Abstract.Object;
 
 namespace de.ixvivia.Charis.Tests {
+  /// <summary>
+  /// A business class with the value kinds that the framework's own entities lack.
+  /// </summary>
+  public class Sample : Object<Sample> {
+    public string Text { get => Get<string>(); set => Set(value); }
+    public decimal? Real { get => Get<decimal?>(); set => Set(value); }
+    public TimeSpan? Time { get => Get<TimeSpan?>(); set => Set(value); }
+    public DateTime? Date { get => Get<DateTime?>(); set => Set(value); }
+    public bool? YesNo { get => Get<bool?>(); set => Set(value); }
+    public string Shortcut { get => Get<string>(); set => Set(value); }
+    public int? Light { get => Get<int?>(); set => Set(value); }
+    public int Touched;
+    public void Touch() => Touched++;
+  }
+
   public class WidgetTests : IDisposable {
     readonly string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
     readonly Timer closer = new Timer { Interval = 100 };
@@ -84,6 +99,103 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal(2, reloaded.MinimumCardinality);
       Assert.Equal("Colour", reloaded.Name);
       Assert.True(reloaded.Transient);
+    }
+  
+    static Attribute attributeOf(string entity, string name) => byName<Entity>(entity).Attributes.Single(a => a.TechnicalName == name);
+
+    [Fact]
+    public void ConditionsEnableShowAndLockWidgetsAndMandatoryAndCardinalityAreErrors() {
+      void condition(string name, string kind, string by) {
+        var a = attributeOf("attribute", name);
+        a.SetProperty(kind, attributeOf("attribute", by));
+        a.WriteToDatabase();
+      }
+      condition("Comment", "EnablingCondition", "Transient");
+      condition("TechnicalName", "VisibilityCondition", "Inherited");
+      condition("MaximumCardinality", "EditableCondition", "LanguageSpecific");
+      var referenced = attributeOf("attribute", "ReferencedEntity");
+      referenced.MinimumCardinality = 1;
+      referenced.WriteToDatabase();
+      var name = byName<FormView>("attribute").Widgets.Single(w => w.Name == "Name");
+      name.Mandatory = true;
+      name.WriteToDatabase();
+
+      var attribute = Object.NewObject<Attribute>(DatabaseSettings.UserDatabase);
+      attribute.Comment = "kept only while enabled";
+      byName<FormView>("attribute").Show(attribute);
+      pump();
+      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
+      Assert.True(find(form, "Comment").IsDisabled());
+      Assert.Null(attribute.Comment);
+      Assert.False(find(form, "TechnicalName").Visible);
+      Assert.True(find(form, "MaximumCardinality").ReadOnly);
+      Assert.Equal("Der Wert darf nicht leer sein.", find(form, "Name").ErrorMessage);
+      Assert.Equal("Wert darf nicht leer sein.", find(form, "ReferencedEntity").ErrorMessage);
+      Assert.False(form.IsValid);
+
+      attribute.Transient = true;
+      attribute.Inherited = true;
+      attribute.LanguageSpecific = true;
+      attribute.ReferencedEntity = byName<Entity>("user");
+      type(find(form, "Name"), "Colour");
+      // without a window manager no form becomes active, so the states are renewed by showing the object again
+      byName<FormView>("attribute").Show(attribute);
+      pump();
+      Assert.False(find(form, "Comment").IsDisabled());
+      Assert.True(find(form, "TechnicalName").Visible);
+      Assert.False(find(form, "MaximumCardinality").ReadOnly);
+      Assert.Null(find(form, "Name").ErrorMessage);
+      Assert.True(form.IsValid);
+    }
+
+    static FormViewWidget named(FormView view, string widgetType, string attribute) {
+      var widget = FormViewWidget.NewObject();
+      widget.FormView = view;
+      widget.Name = attribute ?? widgetType;
+      widget.WidgetType = Object.ObjectByValue<WidgetType>($"[TechnicalName]='{widgetType}'", DatabaseSettings.UserDatabase);
+      if (attribute != null) {
+        widget.Attribute = Attribute.NewObject();
+        widget.Attribute.TechnicalName = widget.Attribute.Name = attribute;
+      }
+      view.Widgets.Add(widget);
+      return widget;
+    }
+
+    [Fact]
+    public void WidgetTypesNoEntityUsesParseShowAndWriteTheirValues() {
+      var view = FormView.NewObject();
+      view.Name = "sample";
+      foreach (var (widgetType, attribute) in new[] { ("TextBox", "Text"), ("Real", "Real"), ("Time", "Time"), ("Date", "Date"), ("YesNo", "YesNo"),
+        ("KeyboardShortcut", "Shortcut"), ("TrafficLight", "Light"), ("Label", "Text"), ("Panel", null), ("Behavior", null) })
+        named(view, widgetType, attribute);
+      var behavior = ViewBehavior.NewObject();
+      behavior.Behavior = Behavior.NewObject();
+      behavior.Behavior.TechnicalName = behavior.Behavior.Name = "Touch";
+      view.Widgets.Last().ViewBehaviors.Add(behavior);
+      var sample = new Sample { Text = "first line", Light = 1, Date = new DateTime(2026, 12, 24) };
+      view.Show(sample);
+      pump();
+      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
+      var widgets = all(form).OfType<Widget>().ToList();
+      Assert.Equal(new[] { "TextBoxWidget", "RealWidget", "TimeWidget", "DateWidget", "YesNoWidget", "KeyboardShortcutWidget", "TrafficLightWidget", "LabelWidget", "PanelWidget", "BehaviorWidget" },
+        widgets.Select(w => w.GetType().Name));
+
+      Assert.Equal("first line", widgets[0].ValueControl.Text);
+      Assert.Equal("first line", widgets[7].ValueControl.Text);
+      type(widgets[1], (2.5m).ToString());
+      Assert.Equal(2.5m, sample.Real);
+      type(widgets[1], "many");
+      Assert.Equal(2.5m, sample.Real);
+      type(widgets[2], "7");
+      Assert.Equal(TimeSpan.FromHours(7), sample.Time);
+      type(widgets[2], "half past");
+      Assert.Equal(TimeSpan.FromHours(7), sample.Time);
+      type(widgets[5], "shift+ctrl+k");
+      Assert.Equal("Ctrl+Shift+K", sample.Shortcut);
+      ((DevExpress.XtraEditors.LookUpEdit)widgets[4].ValueControl).EditValue = "Yes";
+      pump();
+      Assert.True(sample.YesNo);
+      Assert.Equal(2, errors);
     }
   }
 }

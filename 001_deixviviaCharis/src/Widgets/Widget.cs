@@ -570,7 +570,7 @@ namespace de.ixvivia.Charis.Widgets
             try
             {
                 var externalErrorMessage = getErrorMessage();
-                var mandatorinessViolationMessage = getMandatorinessViolationMessage();
+                var mandatorinessViolationMessage = getMandatorinessViolationMessage() ?? getCardinalityViolationMessage();
 
                 if (externalErrorMessage != null)
                 {
@@ -2605,6 +2605,7 @@ namespace de.ixvivia.Charis.Widgets
 
             Height = height;
             MinHeight = minHeight;
+            Visible = true;
         }
 
         /// <summary>
@@ -2624,6 +2625,8 @@ namespace de.ixvivia.Charis.Widgets
 
             Height = 0;
             MinHeight = 0;
+            // Mono cannot give an X11 window a size of 0 and later restores the old size.
+            Visible = false;
         }
 
         public virtual void SetEnabled()
