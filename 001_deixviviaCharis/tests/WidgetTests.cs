@@ -197,5 +197,27 @@ namespace de.ixvivia.Charis.Tests {
       Assert.True(sample.YesNo);
       Assert.Equal(2, errors);
     }
+  
+    [Fact]
+    public void TickedPrivilegesOfTheCheckboxGroupBecomeUserPrivileges() {
+      foreach (var name in new[] { "read", "write" }) {
+        var privilege = Privilege.NewObject();
+        privilege.Name = name;
+        privilege.WriteToDatabase();
+      }
+      var user = Object.CurrentUser();
+      byName<FormView>("user").Show(user);
+      pump();
+      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
+      var group = (DevExpress.XtraEditors.CheckedListBoxControl)find(form, "Privileges").ValueControl;
+      group.SetItemChecked(1, true);
+      pump();
+      Assert.Equal(new[] { "write" }, Object.ObjectById<User>(user.Id).Privileges.Select(p => p.Privilege.Name));
+      group.SetItemChecked(0, true);
+      group.SetItemChecked(1, false);
+      pump();
+      Assert.Equal(new[] { "read" }, Object.ObjectById<User>(user.Id).Privileges.Select(p => p.Privilege.Name));
+      Assert.Equal(0, errors);
+    }
   }
 }

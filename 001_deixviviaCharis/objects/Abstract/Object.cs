@@ -310,9 +310,13 @@ namespace de.ixvivia.Charis.Objects.Abstract {
     /// </summary>
     public static User CurrentUser() => (User)query(typeof(User), "select * from [User] where [UserName]=@p0", DatabaseSettings.UserDatabase, UserEnvironment.CurrentUserName()).FirstOrDefault();
 
+    /// <summary>
+    /// A new part of this object, written at once: its callers read it back from the database.
+    /// </summary>
     public T NewComposition<T>(string inverseAttribute) where T : Object, new() {
       var obj = NewObject<T>(DbSettings);
       obj.ValueHolder(inverseAttribute)._Value = this;
+      obj.WriteToDatabase();
       return obj;
     }
 

@@ -865,6 +865,9 @@ namespace de.ixvivia.Charis.Widgets
         /// </summary>
         private void enabledChanged(object sender, EventArgs e)
         {
+            // Mono disables a form's controls while a modal dialog is open over it; that is no change of this widget.
+            if (FindForm()?.Enabled == false) return;
+
             if (Enabled)
             {
                 if (disabled == true)
@@ -874,9 +877,7 @@ namespace de.ixvivia.Charis.Widgets
             }
             else
             {
-                // Mono disables the whole owner form while a modal dialog is open (Windows does
-                // not); that is no change of this widget and must not delete its value.
-                if (disabled != true && FindForm()?.Enabled != false)
+                if (disabled != true)
                 {
                     SetDisabled();
                 }
