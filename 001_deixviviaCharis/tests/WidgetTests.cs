@@ -25,7 +25,7 @@ namespace de.ixvivia.Charis.Tests {
     public string Shortcut { get => Get<string>(); set => Set(value); }
     public int? Light { get => Get<int?>(); set => Set(value); }
     public int Touched;
-    public void Touch() => Touched++;
+    public void Touch(Interfaces.IObjectAdministration admin) => Touched++;
   }
 
   public class WidgetTests : IDisposable {
@@ -172,7 +172,12 @@ namespace de.ixvivia.Charis.Tests {
       behavior.Behavior = Behavior.NewObject();
       behavior.Behavior.TechnicalName = behavior.Behavior.Name = "Touch";
       view.Widgets.Last().ViewBehaviors.Add(behavior);
-      var sample = new Sample { Text = "first line", Light = 1, Date = new DateTime(2026, 12, 24) };
+      Database.Execute(DatabaseSettings.UserDatabase.ConnectionString(), "create table [Sample] ([Id] integer primary key autoincrement not null, [Loid] uniqueidentifier not null, [CreatedOn] datetime, [UpdatedOn] datetime, [SortKey] int, "
+        + "[Text] nvarchar(4000), [Real] float, [Time] datetime, [Date] datetime, [YesNo] bit, [Shortcut] nvarchar(4000), [Light] int)", "sample table");
+      var sample = Sample.NewObject();
+      sample.Text = "first line";
+      sample.Light = 1;
+      sample.Date = new DateTime(2026, 12, 24);
       view.Show(sample);
       pump();
       var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
@@ -196,6 +201,12 @@ namespace de.ixvivia.Charis.Tests {
       pump();
       Assert.True(sample.YesNo);
       Assert.Equal(2, errors);
+      all(widgets[9]).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == "Touch").PerformClick();
+      pump();
+      Assert.Equal(1, sample.Touched);
+      form.SaveAmendments();
+      var reloaded = Sample.ObjectById(sample.Id);
+      Assert.Equal((2.5m, TimeSpan.FromHours(7), true, "Ctrl+Shift+K", new DateTime(2026, 12, 24)), (reloaded.Real, reloaded.Time, reloaded.YesNo, reloaded.Shortcut, reloaded.Date));
     }
   
     [Fact]

@@ -21,7 +21,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
   /// equal when they are rows of the same table with the same Loid.
   /// </summary>
   public abstract class Object {
-    static readonly Type[] simpleTypes = { typeof(string), typeof(int?), typeof(long?), typeof(bool?), typeof(double?), typeof(decimal?), typeof(DateTime?), typeof(Guid?), typeof(byte[]) };
+    static readonly Type[] simpleTypes = { typeof(string), typeof(int?), typeof(long?), typeof(bool?), typeof(double?), typeof(decimal?), typeof(DateTime?), typeof(TimeSpan?), typeof(Guid?), typeof(byte[]) };
 
     static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, string> identifyingAttributes = new System.Collections.Concurrent.ConcurrentDictionary<Type, string>();
 
@@ -112,6 +112,8 @@ namespace de.ixvivia.Charis.Objects.Abstract {
         return raw is byte[] bytes ? new Guid(bytes) : Guid.Parse(raw.ToString());
       if (target == typeof(bool))
         return raw is string s ? s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToInt64(raw, CultureInfo.InvariantCulture) != 0;
+      if (target == typeof(TimeSpan))
+        return raw is DateTime time ? time.TimeOfDay : TimeSpan.Parse(raw.ToString(), CultureInfo.InvariantCulture);
       if (target == typeof(DateTime) && raw is string text)
         return DateTime.Parse(text, CultureInfo.InvariantCulture);
       if (target == typeof(string))
