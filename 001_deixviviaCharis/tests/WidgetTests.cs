@@ -230,5 +230,29 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal(new[] { "read" }, Object.ObjectById<User>(user.Id).Privileges.Select(p => p.Privilege.Name));
       Assert.Equal(0, errors);
     }
+  
+    [Fact]
+    public void InstantAndGuidOfTheModelsFormsAreParsedAndAWrongTextIsRefused() {
+      var execution = MigrationTaskExecution.NewObject();
+      byName<FormView>("migration task execution").Show(execution);
+      pump();
+      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
+      type(find(form, "ExecutionStartedOn"), "2026-12-24 18:30");
+      Assert.Equal(new DateTime(2026, 12, 24, 18, 30, 0), execution.ExecutionStartedOn);
+      type(find(form, "ExecutionStartedOn"), "soon");
+      Assert.Equal(new DateTime(2026, 12, 24, 18, 30, 0), execution.ExecutionStartedOn);
+      form.Dispose();
+
+      var entryPoint = UserEntryPoint.NewObject();
+      byName<FormView>("entry point").Show(entryPoint);
+      pump();
+      form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
+      var loid = Guid.NewGuid();
+      type(find(form, "StartingObjectLoid"), loid.ToString());
+      Assert.Equal(loid, entryPoint.StartingObjectLoid);
+      type(find(form, "StartingObjectLoid"), "no guid");
+      Assert.Equal(loid, entryPoint.StartingObjectLoid);
+      Assert.Equal(2, errors);
+    }
   }
 }
