@@ -46,6 +46,8 @@ namespace DevExpress.Utils {
         }
       if (Options.UseForeColor && !foreColor.IsEmpty)
         control.ForeColor = foreColor;
+      else if (foreColor.IsEmpty)
+        control.ResetForeColor();
       if (Options.UseFont && font != null)
         control.Font = font;
     }
