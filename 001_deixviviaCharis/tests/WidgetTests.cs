@@ -100,6 +100,22 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal("Colour", reloaded.Name);
       Assert.True(reloaded.Transient);
     }
+
+    [Fact]
+    public void TheLinkLabelOfALanguageSpecificTextOpensItsTranslationForm() {
+      var name = attributeOf("entity", "Name");
+      name.LanguageSpecific = true;
+      name.WriteToDatabase();
+      var entity = byName<Entity>("user");
+      byName<FormView>("entity").Show(entity);
+      pump();
+      var link = all(find(System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(), "Name")).OfType<DevExpress.XtraEditors.HyperlinkLabelControl>().Single();
+      typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { EventArgs.Empty });
+      pump();
+      var translations = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.Text.Contains("Übersetzungen für Name"));
+      type(all(translations).OfType<StringWidget>().Single(), "member");
+      Assert.Equal("member", entity.Name);
+    }
   
     static Attribute attributeOf(string entity, string name) => byName<Entity>(entity).Attributes.Single(a => a.TechnicalName == name);
 
