@@ -69,6 +69,11 @@ namespace de.ixvivia.Charis.Tests {
 
     static Widget find(Control form, string attribute) => all(form).OfType<Widget>().First(w => w.AttributeName == attribute);
 
+    static void key(Control control, Keys key) {
+      typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
+      pump();
+    }
+
     void type(Widget w, string text) {
       w.ValueControl.Focus();
       w.ValueControl.Text = text;
@@ -91,6 +96,12 @@ namespace de.ixvivia.Charis.Tests {
       type(find(form, "MinimumCardinality"), "2");
       Assert.Equal(2, attribute.MinimumCardinality);
       Assert.Equal("Colour", attribute.Name);
+      var maximum = find(form, "MaximumCardinality").ValueControl;
+      maximum.Text = "5";
+      key(maximum, Keys.Return);
+      Assert.Equal(5, attribute.MaximumCardinality);
+      key(maximum, Keys.F3);
+      Assert.Equal(42, attribute.MaximumCardinality);
       ((DevExpress.XtraEditors.CheckEdit)find(form, "Transient").ValueControl).Checked = true;
       pump();
       Assert.True(attribute.Transient);
