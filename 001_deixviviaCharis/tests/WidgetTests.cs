@@ -227,13 +227,20 @@ namespace de.ixvivia.Charis.Tests {
       ((DevExpress.XtraEditors.LookUpEdit)widgets[4].ValueControl).EditValue = "Yes";
       pump();
       Assert.True(sample.YesNo);
-      Assert.Equal(2, errors);
+      var date = (DevExpress.XtraEditors.DateEdit)widgets[3].ValueControl;
+      date.EditValue = new DateTime(2027, 1, 6);
+      pump(1500);
+      Assert.Equal(new DateTime(2027, 1, 6), sample.Date);
+      date.EditValue = new DateTime(1500, 1, 6);
+      pump(1500);
+      Assert.Equal(new DateTime(2027, 1, 6), sample.Date);
+      Assert.Equal(3, errors);
       all(widgets[9]).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == "Touch").PerformClick();
       pump();
       Assert.Equal(1, sample.Touched);
       form.SaveAmendments();
       var reloaded = Sample.ObjectById(sample.Id);
-      Assert.Equal((2.5m, TimeSpan.FromHours(7), true, "Ctrl+Shift+K", new DateTime(2026, 12, 24)), (reloaded.Real, reloaded.Time, reloaded.YesNo, reloaded.Shortcut, reloaded.Date));
+      Assert.Equal((2.5m, TimeSpan.FromHours(7), true, "Ctrl+Shift+K", new DateTime(2027, 1, 6)), (reloaded.Real, reloaded.Time, reloaded.YesNo, reloaded.Shortcut, reloaded.Date));
     }
   
     [Fact]
