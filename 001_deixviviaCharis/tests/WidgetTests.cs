@@ -195,10 +195,13 @@ namespace de.ixvivia.Charis.Tests {
       foreach (var (widgetType, attribute) in new[] { ("TextBox", "Text"), ("Real", "Real"), ("Time", "Time"), ("Date", "Date"), ("YesNo", "YesNo"),
         ("KeyboardShortcut", "Shortcut"), ("TrafficLight", "Light"), ("Label", "Text"), ("Panel", null), ("Behavior", null) })
         named(view, widgetType, attribute);
+      view.Widgets[0].AutomaticallyCommitValue = 200;
+      var note = named(view, null, null);
+      note.Comment = "a note";
       var behavior = ViewBehavior.NewObject();
       behavior.Behavior = Behavior.NewObject();
       behavior.Behavior.TechnicalName = behavior.Behavior.Name = "Touch";
-      view.Widgets.Last().ViewBehaviors.Add(behavior);
+      view.Widgets[9].ViewBehaviors.Add(behavior);
       Database.Execute(DatabaseSettings.UserDatabase.ConnectionString(), "create table [Sample] ([Id] integer primary key autoincrement not null, [Loid] uniqueidentifier not null, [CreatedOn] datetime, [UpdatedOn] datetime, [SortKey] int, "
         + "[Text] nvarchar(4000), [Real] float, [Time] datetime, [Date] datetime, [YesNo] bit, [Shortcut] nvarchar(4000), [Light] int)", "sample table");
       var sample = Sample.NewObject();
@@ -209,11 +212,15 @@ namespace de.ixvivia.Charis.Tests {
       pump();
       var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
       var widgets = all(form).OfType<Widget>().ToList();
-      Assert.Equal(new[] { "TextBoxWidget", "RealWidget", "TimeWidget", "DateWidget", "YesNoWidget", "KeyboardShortcutWidget", "TrafficLightWidget", "LabelWidget", "PanelWidget", "BehaviorWidget" },
+      Assert.Equal(new[] { "TextBoxWidget", "RealWidget", "TimeWidget", "DateWidget", "YesNoWidget", "KeyboardShortcutWidget", "TrafficLightWidget", "LabelWidget", "PanelWidget", "BehaviorWidget", "LabelWidget" },
         widgets.Select(w => w.GetType().Name));
 
       Assert.Equal("first line", widgets[0].ValueControl.Text);
       Assert.Equal("first line", widgets[7].ValueControl.Text);
+      Assert.Equal("a note", widgets[10].ValueControl.Text);
+      widgets[0].ValueControl.Text = "typed";
+      pump(600);
+      Assert.Equal("typed", sample.Text);
       type(widgets[1], (2.5m).ToString());
       Assert.Equal(2.5m, sample.Real);
       type(widgets[1], "many");
@@ -223,6 +230,8 @@ namespace de.ixvivia.Charis.Tests {
       type(widgets[2], "half past");
       Assert.Equal(TimeSpan.FromHours(7), sample.Time);
       type(widgets[5], "shift+ctrl+k");
+      Assert.Equal("Ctrl+Shift+K", sample.Shortcut);
+      type(widgets[5], "ctrl+nothing");
       Assert.Equal("Ctrl+Shift+K", sample.Shortcut);
       ((DevExpress.XtraEditors.LookUpEdit)widgets[4].ValueControl).EditValue = "Yes";
       pump();
@@ -234,7 +243,7 @@ namespace de.ixvivia.Charis.Tests {
       date.EditValue = new DateTime(1500, 1, 6);
       pump(1500);
       Assert.Equal(new DateTime(2027, 1, 6), sample.Date);
-      Assert.Equal(3, errors);
+      Assert.Equal(4, errors);
       all(widgets[9]).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == "Touch").PerformClick();
       pump();
       Assert.Equal(1, sample.Touched);
