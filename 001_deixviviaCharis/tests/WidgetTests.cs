@@ -113,6 +113,24 @@ namespace de.ixvivia.Charis.Tests {
     }
 
     [Fact]
+    public void ATextIsPickedFromTheSuggestedValues() {
+      var name = attributeOf("attribute", "Name");
+      name.SuggestedValuesAttribute = attributeOf("attribute", "Comment");
+      name.WriteToDatabase();
+      var attribute = Attribute.NewObject();
+      attribute.Comment = "red\ngreen";
+      byName<FormView>("attribute").Show(attribute);
+      pump();
+      var suggestions = (DevExpress.XtraEditors.LookUpEdit)find(System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(), "Name").ValueControl;
+      suggestions.ShowPopup();
+      suggestions.EditValue = "green";
+      suggestions.ClosePopup();
+      pump();
+      Assert.Equal("green", attribute.Name);
+      Assert.Equal(new[] { "red", "green" }, suggestions.Properties.DataSource);
+    }
+
+    [Fact]
     public void TheLinkLabelOfALanguageSpecificTextOpensItsTranslationForm() {
       var name = attributeOf("entity", "Name");
       name.LanguageSpecific = true;
