@@ -214,6 +214,7 @@ namespace de.ixvivia.Charis.Tests {
         ("KeyboardShortcut", "Shortcut"), ("TrafficLight", "Light"), ("Label", "Text"), ("Panel", null), ("Behavior", null) })
         named(view, widgetType, attribute);
       view.Widgets[0].AutomaticallyCommitValue = 200;
+      view.Widgets[0].Rows = 3;
       var note = named(view, null, null);
       note.Comment = "a note";
       var behavior = ViewBehavior.NewObject();
@@ -236,9 +237,10 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal("first line", widgets[0].ValueControl.Text);
       Assert.Equal("first line", widgets[7].ValueControl.Text);
       Assert.Equal("a note", widgets[10].ValueControl.Text);
-      widgets[0].ValueControl.Text = "typed";
+      Assert.IsType<DevExpress.XtraEditors.MemoEdit>(widgets[0].ValueControl);
+      widgets[0].ValueControl.Text = "two\r\nlines";
       pump(600);
-      Assert.Equal("typed", sample.Text);
+      Assert.Equal("two\r\nlines", sample.Text);
       type(widgets[1], (2.5m).ToString());
       Assert.Equal(2.5m, sample.Real);
       type(widgets[1], "many");
