@@ -221,6 +221,10 @@ namespace de.ixvivia.Charis.Tests {
       behavior.Behavior = Behavior.NewObject();
       behavior.Behavior.TechnicalName = behavior.Behavior.Name = "Touch";
       view.Widgets[9].ViewBehaviors.Add(behavior);
+      var shortcut = ViewBehavior.NewObject();
+      shortcut.Behavior = behavior.Behavior;
+      shortcut.KeyboardShortcut = "Ctrl+T";
+      view.Widgets[1].ViewBehaviors.Add(shortcut);
       Database.Execute(DatabaseSettings.UserDatabase.ConnectionString(), "create table [Sample] ([Id] integer primary key autoincrement not null, [Loid] uniqueidentifier not null, [CreatedOn] datetime, [UpdatedOn] datetime, [SortKey] int, "
         + "[Text] nvarchar(4000), [Real] float, [Time] datetime, [Date] datetime, [YesNo] bit, [Shortcut] nvarchar(4000), [Light] int)", "sample table");
       var sample = Sample.NewObject();
@@ -267,6 +271,8 @@ namespace de.ixvivia.Charis.Tests {
       all(widgets[9]).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == "Touch").PerformClick();
       pump();
       Assert.Equal(1, sample.Touched);
+      key(widgets[1].ValueControl, Keys.Control | Keys.T);
+      Assert.Equal(2, sample.Touched);
       form.SaveAmendments();
       var reloaded = Sample.ObjectById(sample.Id);
       Assert.Equal((2.5m, TimeSpan.FromHours(7), true, "Ctrl+Shift+K", new DateTime(2027, 1, 6)), (reloaded.Real, reloaded.Time, reloaded.YesNo, reloaded.Shortcut, reloaded.Date));
