@@ -570,7 +570,7 @@ namespace de.ixvivia.Charis.Widgets
             try
             {
                 var externalErrorMessage = getErrorMessage();
-                var mandatorinessViolationMessage = getMandatorinessViolationMessage();
+                var mandatorinessViolationMessage = getMandatorinessViolationMessage() ?? getCardinalityViolationMessage();
 
                 if (externalErrorMessage != null)
                 {
@@ -865,6 +865,9 @@ namespace de.ixvivia.Charis.Widgets
         /// </summary>
         private void enabledChanged(object sender, EventArgs e)
         {
+            // Mono disables a form's controls while a modal dialog is open over it; that is no change of this widget.
+            if (FindForm()?.Enabled == false) return;
+
             if (Enabled)
             {
                 if (disabled == true)
@@ -2603,6 +2606,7 @@ namespace de.ixvivia.Charis.Widgets
 
             Height = height;
             MinHeight = minHeight;
+            Visible = true;
         }
 
         /// <summary>
@@ -2622,6 +2626,8 @@ namespace de.ixvivia.Charis.Widgets
 
             Height = 0;
             MinHeight = 0;
+            // Mono cannot give an X11 window a size of 0 and later restores the old size.
+            Visible = false;
         }
 
         public virtual void SetEnabled()
