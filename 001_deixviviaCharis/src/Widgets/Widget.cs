@@ -865,9 +865,6 @@ namespace de.ixvivia.Charis.Widgets
         /// </summary>
         private void enabledChanged(object sender, EventArgs e)
         {
-            // Mono disables a form's controls while a modal dialog is open over it; that is no change of this widget.
-            if (FindForm()?.Enabled == false) return;
-
             if (Enabled)
             {
                 if (disabled == true)
