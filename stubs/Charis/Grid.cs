@@ -111,6 +111,7 @@ namespace DevExpress.XtraGrid.Columns {
     public int SortIndex { get => sortIndex; set => Set(ref sortIndex, value); }
     public ColumnSortOrder SortOrder { get => sortOrder; set => Set(ref sortOrder, value); }
     public RepositoryItem ColumnEdit { get => columnEdit; set => Set(ref columnEdit, value); }
+    internal string FilterText { get; set; }
 
     internal void SetWidth(int value) => width = value;
     internal void SetVisibleIndex(int value) => visibleIndex = value;
@@ -301,7 +302,7 @@ namespace DevExpress.XtraGrid.Views.Base {
       if (Columns.Count == 0 && list.Count > 0)
         AddColumnsFor(list[0]);
       var count = order.Count;
-      order = Enumerable.Range(0, list.Count).ToList();
+      order = Filtered();
       Sort();
       ShowRows();
       if (count != order.Count)
@@ -314,6 +315,20 @@ namespace DevExpress.XtraGrid.Views.Base {
         Columns.Add(new GridColumn { Caption = "Column", Visible = true, VisibleIndex = 0 });
       foreach (PropertyDescriptor property in properties.Cast<PropertyDescriptor>().Where(p => p.IsBrowsable))
         Columns.Add(new GridColumn { FieldName = property.Name, Caption = property.DisplayName, Visible = true, VisibleIndex = Columns.Count });
+    }
+
+    /// <summary>The rows whose shown text equals each filtered column's filter text.</summary>
+    List<int> Filtered() => Enumerable.Range(0, list.Count)
+      .Where(i => Columns.All(c => c.FilterText == null || c.DisplayFormat.Format(Member.Value(list[i], c.FieldName)) == c.FilterText)).ToList();
+
+    /// <summary>Filters by a column (null: no filter), as the header menu asks, and keeps the focused row when it stays.</summary>
+    internal void SetFilter(GridColumn column, string text) {
+      var focused = GetRow(focusedRowHandle);
+      column.FilterText = text;
+      RefreshData();
+      var handle = order.IndexOf(list.IndexOf(focused));
+      FocusedRowHandle = handle >= 0 || order.Count == 0 ? handle : 0;
+      RaiseColumnFilterChanged();
     }
 
     void Sort() {
@@ -343,7 +358,7 @@ namespace DevExpress.XtraGrid.Views.Base {
       column.SortOrder = next;
       column.SortIndex = 0;
       var focused = GetRow(focusedRowHandle);
-      order = Enumerable.Range(0, list.Count).ToList();
+      order = Filtered();
       Sort();
       ShowRows();
       if (focused != null)
@@ -696,6 +711,12 @@ namespace DevExpress.XtraGrid.Views.Grid {
         var sortDescending = new DXMenuItem("Absteigend sortieren", (s, a) => { column.SortOrder = ColumnSortOrder.Ascending; ToggleSort(column); });
         menu.Items.Add(sortAscending);
         menu.Items.Add(sortDescending);
+        if (OptionsCustomization.AllowFilter && GetRow(FocusedRowHandle) is object row) {
+          var text = column.DisplayFormat.Format(Member.Value(row, column.FieldName));
+          menu.Items.Add(new DXMenuItem($"Nach \"{text}\" filtern", (s, a) => SetFilter(column, text)) { BeginGroup = true });
+        }
+        if (Columns.Any(c => c.FilterText != null))
+          menu.Items.Add(new DXMenuItem("Filter entfernen", (s, a) => { foreach (var c in Columns) c.FilterText = null; SetFilter(column, null); }));
         foreach (DXMenuItem item in menu.Items)
           item.Click += (s, a) => GridMenuItemClick?.Invoke(this, new GridMenuItemClickEventArgs(column, (DXMenuItem)s));
         var args = new PopupMenuShowingEventArgs(GridMenuType.Column, menu, new GridHitInfo(column, int.MinValue));

@@ -135,9 +135,16 @@ namespace de.ixvivia.Charis.Objects.Abstract {
         return values.Values.Any(x => x.IsAmended());
     }
 
+    /// <summary>
+    /// Compares with the stored row: invalid when it is gone, changed when it was written since it was read.
+    /// </summary>
     public void Check(out bool invalid, out bool changed) {
-      invalid = false;
-      changed = IsAmended();
+      invalid = changed = false;
+      if (isNew)
+        return;
+      var row = Database.FetchAllRows(DbSettings.ConnectionString(), $"select [UpdatedOn] from [{TableName}] where [{(Id != null ? nameof(Id) : nameof(Loid))}]=@p0", Id != null ? (object)Id : Loid).FirstOrDefault();
+      invalid = row == null;
+      changed = row != null && !Equals(ConvertTo(row[nameof(UpdatedOn)], typeof(DateTime?)), ValueHolder(nameof(UpdatedOn)).Raw);
     }
 
     public void ResetTransientValues() {
@@ -182,6 +189,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
       if (isNew) {
         Loid = Loid ?? Guid.NewGuid();
         CreatedOn = CreatedOn ?? now();
+        SortKey = SortKey ?? Database.ExecuteScalarInt(DbSettings.ConnectionString(), $"select coalesce(max([SortKey]), 0) + 1 from [{TableName}]", "sort key " + TableName);
       }
       UpdatedOn = now();
       write(DbSettings, isNew, false);
@@ -234,7 +242,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
     }
 
     /// <summary>
-    /// Reads the values again from the database and forgets the collections read so far.
+    /// Reads the values not amended here again from the database and forgets the collections read so far.
     /// </summary>
     public void Refresh() {
       ResetCollections();
@@ -242,7 +250,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
         return;
       var row = query(GetType(), $"select * from [{TableName}] where [{(Id != null ? nameof(Id) : nameof(Loid))}]=@p0", DbSettings, Id != null ? (object)Id : Loid).FirstOrDefault();
       if (row != null)
-        Load(row.values.ToDictionary(x => x.Key, x => x.Value.Raw));
+        Load(row.values.Where(x => ValueHolder(x.Key)?.IsAmended() != true).ToDictionary(x => x.Key, x => x.Value.Raw));
     }
 
     public void ReadFromDatabase() => Refresh();
