@@ -329,7 +329,10 @@ namespace de.ixvivia.Charis.Objects.Objects {
     public Attribute ForegroundColor { get => Get<Attribute>(); set => Set(value); }
     public Attribute BackgroundColor { get => Get<Attribute>(); set => Set(value); }
 
-    public IList<TableViewColumn> Columns => Children<TableViewColumn>(nameof(TableViewColumn.TableView));
+    /// <summary>
+    /// Read anew on each access: a list applies the user's column configuration to these objects.
+    /// </summary>
+    public IList<TableViewColumn> Columns => ObjectsByIntValue<TableViewColumn>(nameof(TableViewColumn.TableView), Id, DbSettings);
   }
 
   /// <summary>

@@ -1,0 +1,168 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using de.ixvivia.Charis.Conf;
+using de.ixvivia.Charis.Forms;
+using de.ixvivia.Charis.Objects;
+using de.ixvivia.Charis.Objects.Objects;
+using de.ixvivia.Charis.Widgets;
+using DevExpress.Utils.Menu;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
+using Xunit;
+using Attribute = de.ixvivia.Charis.Objects.Objects.Attribute;
+using WinForms = System.Windows.Forms;
+
+namespace de.ixvivia.Charis.Tests {
+  /// <summary>Lists (ReferencesWidget) and single references (ReferenceWidget) on the forms of the model's own entities.</summary>
+  public class ReferencesWidgetTests : IDisposable {
+    const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+    readonly string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+
+    public ReferencesWidgetTests() {
+      RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
+      Application.ApplySettings(new[] { "userDatabaseFileName=" + fileName });
+      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new MyEntryPointsForm());
+      Bootstrap.Bootstrapper.RunWithSplash();
+    }
+
+    public void Dispose() {
+      foreach (var form in WinForms.Application.OpenForms.Cast<WinForms.Form>().ToList())
+        form.Dispose();
+      System.IO.File.Delete(fileName);
+    }
+
+    static bool pump(Func<bool> done, int milliseconds = 8000) {
+      var watch = Stopwatch.StartNew();
+      while (!done() && watch.ElapsedMilliseconds < milliseconds) {
+        WinForms.Application.DoEvents();
+        System.Threading.Thread.Sleep(20);
+      }
+      WinForms.Application.DoEvents();
+      return done();
+    }
+
+    static ObjectForm formOf(object obj) {
+      ObjectForm form = null;
+      Assert.True(pump(() => (form = WinForms.Application.OpenForms.OfType<ObjectForm>().LastOrDefault(f => !f.IsDisposed && Equals(f.CurrentObject, obj))) != null));
+      return form;
+    }
+
+    static ObjectForm show(Objects.Abstract.Object obj) {
+      obj.Entity.FormViews.First().Show(obj);
+      return formOf(obj);
+    }
+
+    static T widget<T>(WinForms.Control control, string attribute) where T : Widget =>
+      control.Controls.Cast<WinForms.Control>().Select(c => c is T t && t.AttributeName == attribute ? t : widget<T>(c, attribute)).FirstOrDefault(x => x != null);
+
+    static GridView grid(ReferencesWidget list) => (GridView)((GridControl)list.ValueControl).MainView;
+
+    static void raise(object target, string method, object args) =>
+      target.GetType().GetMethods(hidden).First(m => m.Name == method && m.GetParameters().Length == (args == null ? 0 : 1)).Invoke(target, args == null ? null : new[] { args });
+
+    static void key(WinForms.Control control, WinForms.Keys keys) => raise(control, "OnKeyDown", new WinForms.KeyEventArgs(keys));
+
+    static void clickHeader(GridView view, int column, WinForms.MouseButtons button) =>
+      raise(view.GridControl, "OnColumnHeaderMouseClick", new WinForms.DataGridViewCellMouseEventArgs(column, -1, 5, 5, new WinForms.MouseEventArgs(button, 1, 5, 5, 0)));
+
+    /// <summary>Right-clicks a column header and clicks an item of its menu.</summary>
+    static void headerMenu(GridView view, int column, Func<DXMenuItem, bool> which) {
+      DXPopupMenu menu = null;
+      PopupMenuShowingEventHandler capture = (s, e) => { menu = e.Menu; e.Allow = false; };
+      view.PopupMenuShowing += capture;
+      clickHeader(view, column, WinForms.MouseButtons.Right);
+      view.PopupMenuShowing -= capture;
+      var item = menu.Items.Cast<DXMenuItem>().First(which);
+      ((EventHandler)typeof(DXMenuItem).GetField("Click", hidden).GetValue(item))(item, EventArgs.Empty);
+    }
+
+    static List<string> attributeNames(Entity entity) => Entity.ObjectById(entity.Id).Attributes.Select(x => x.TechnicalName).ToList();
+
+    static int count(string table) => Database.FetchAllRows(DatabaseSettings.UserDatabase.ConnectionString(), $"select * from [{table}]").Count;
+
+    [Fact]
+    public void ListOpensAddsMovesCopiesAndRemovesItems() {
+      var entity = Entity.AllObjects().First(x => x.TechnicalName == "TableView");
+      var form = show(entity);
+      var list = widget<ReferencesWidget>(form, "Attributes");
+      var names = attributeNames(entity);
+      var n = names.Count;
+      Assert.True(pump(() => grid(list).RowCount == n));
+      Assert.Equal(names, Enumerable.Range(0, n).Select(i => ((Attribute)grid(list).GetRow(i)).TechnicalName));
+
+      list.SelectedRowIndex = 1;
+      key(list.ValueControl, WinForms.Keys.Enter);
+      var details = formOf(entity.Attributes[1]);
+
+      key(details, WinForms.Keys.Control | WinForms.Keys.N);
+      Assert.True(pump(() => grid(list).RowCount == n + 1));
+      var added = (Attribute)details.CurrentObject;
+      Assert.Equal(entity, added.Entity);
+      added.Name = added.TechnicalName = "Added";
+      key(details, WinForms.Keys.Escape);
+      Assert.Equal(names.Append("Added"), attributeNames(entity));
+      Assert.Equal(added, list.SelectedObject);
+
+      form.MoveUpSelectedRow("Attributes");
+      Assert.Equal(names.Take(n - 1).Append("Added").Append(names[n - 1]), attributeNames(entity));
+      Assert.Equal(n - 1, list.SelectedRowIndex);
+      form.MoveDownSelectedRow("Attributes");
+      Assert.Equal(names.Append("Added"), attributeNames(entity));
+
+      key(list.ValueControl, WinForms.Keys.Control | WinForms.Keys.E);
+      Assert.Equal(added.ToTechnicalString(), WinForms.Clipboard.GetText());
+
+      form.DeleteSelectedRow("Attributes");
+      Assert.True(pump(() => grid(list).RowCount == n));
+      Assert.Equal(names, attributeNames(entity));
+    }
+  
+    [Fact]
+    public void ListSortsFiltersAndKeepsTheUsersColumnConfiguration() {
+      var entity = Entity.AllObjects().First(x => x.TechnicalName == "Attribute");
+      var form = show(entity);
+      var list = widget<ReferencesWidget>(form, "Attributes");
+      var view = grid(list);
+      var n = entity.Attributes.Count;
+      Assert.True(pump(() => view.RowCount == n));
+      int column(string field) => view.GridControl.Columns.Cast<WinForms.DataGridViewColumn>().First(c => ((DevExpress.XtraGrid.Columns.GridColumn)c.Tag).FieldName == field).Index;
+      IEnumerable<string> shown() => list.FilteredObjects.Cast<Attribute>().Select(x => x.TechnicalName);
+      var names = entity.Attributes.Select(x => x.TechnicalName).ToList();
+
+      clickHeader(view, column("TechnicalName"), WinForms.MouseButtons.Left);
+      Assert.Equal(names.OrderBy(x => x, StringComparer.CurrentCulture), shown());
+      clickHeader(view, column("TechnicalName"), WinForms.MouseButtons.Left);
+      Assert.Equal(names.OrderByDescending(x => x, StringComparer.CurrentCulture), shown());
+
+      var type = ((Attribute)list.SelectedObject).AttributeType;
+      headerMenu(view, column("AttributeType"), x => x.Caption.EndsWith("filtern"));
+      Assert.Equal(entity.Attributes.Where(x => Equals(x.AttributeType, type)).Select(x => x.TechnicalName).OrderByDescending(x => x, StringComparer.CurrentCulture), shown());
+      Assert.True(view.RowCount < n);
+      headerMenu(view, column("AttributeType"), x => x.Caption == "Filter entfernen");
+      Assert.Equal(n, view.RowCount);
+
+      view.GridControl.Columns[column("Name")].Width = 222;
+      var configurations = ColumnConfiguration.AllObjects();
+      Assert.Equal(view.GridControl.Columns.Cast<WinForms.DataGridViewColumn>().OrderBy(c => c.DisplayIndex).Select(c => ((DevExpress.XtraGrid.Columns.GridColumn)c.Tag).FieldName), configurations.Select(x => x.Fieldname));
+      Assert.Equal(222, configurations.Single(x => x.Fieldname == "Name").Width);
+      Assert.All(configurations, x => Assert.Equal(Objects.Abstract.Object.CurrentUser().Loid, x.UserLoid));
+
+      form.Reopen();
+      form = formOf(entity);
+      view = grid(list = widget<ReferencesWidget>(form, "Attributes"));
+      Assert.Equal(222, view.GridControl.Columns[column("Name")].Width);
+
+      headerMenu(view, 0, x => x.Tag != null);
+      Assert.Equal(0, count("ColumnConfiguration"));
+      form = formOf(entity);
+      view = grid(widget<ReferencesWidget>(form, "Attributes"));
+      Assert.NotEqual(222, view.GridControl.Columns[column("Name")].Width);
+    }
+  }
+}
