@@ -63,8 +63,8 @@ namespace de.ixvivia.Charis.Tests {
 
     static GridView grid(ReferencesWidget list) => (GridView)((GridControl)list.ValueControl).MainView;
 
-    static void raise(object target, string method, object args) =>
-      target.GetType().GetMethods(hidden).First(m => m.Name == method && m.GetParameters().Length == (args == null ? 0 : 1)).Invoke(target, args == null ? null : new[] { args });
+    static void raise(object target, string method, params object[] args) =>
+      target.GetType().GetMethods(hidden).First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(target, args);
 
     static void key(WinForms.Control control, WinForms.Keys keys) => raise(control, "OnKeyDown", new WinForms.KeyEventArgs(keys));
 
@@ -79,7 +79,7 @@ namespace de.ixvivia.Charis.Tests {
       clickHeader(view, column, WinForms.MouseButtons.Right);
       view.PopupMenuShowing -= capture;
       var item = menu.Items.Cast<DXMenuItem>().First(which);
-      ((EventHandler)typeof(DXMenuItem).GetField("Click", hidden).GetValue(item))(item, EventArgs.Empty);
+      click(item);
     }
 
     static List<string> attributeNames(Entity entity) => Entity.ObjectById(entity.Id).Attributes.Select(x => x.TechnicalName).ToList();
@@ -163,6 +163,51 @@ namespace de.ixvivia.Charis.Tests {
       form = formOf(entity);
       view = grid(widget<ReferencesWidget>(form, "Attributes"));
       Assert.NotEqual(222, view.GridControl.Columns[column("Name")].Width);
+    }
+  
+    static void click(DXMenuItem item) => ((EventHandler)typeof(DXMenuItem).GetField("Click", hidden).GetValue(item))(item, EventArgs.Empty);
+
+    [Fact]
+    public void ReferenceChoosesAnAllowedObjectOpensItAndClearsIt() {
+      var tableView = TableView.AllObjects().First(x => x.Entity.TechnicalName == "Attribute");
+      var form = show(tableView);
+      var reference = widget<ReferenceWidget>(form, "Entity");
+      var combo = (LookUpEdit)reference.ValueControl;
+      Assert.True(pump(() => (combo.Properties.DataSource as IList)?.Count == Entity.AllObjects().Count));
+      Assert.Equal(tableView.Entity.Id, combo.EditValue);
+
+      var user = Entity.AllObjects().First(x => x.TechnicalName == "User");
+      combo.ShowPopup();
+      combo.EditValue = user.Id;
+      combo.ClosePopup();
+      pump(() => false, 500);
+      Assert.Equal(user, tableView.Entity);
+      Assert.False(reference.IsBroken);
+      form.SaveAmendments();
+      Assert.Equal(user.Id, TableView.ObjectById(tableView.Id).Entity.Id);
+
+      var opened = WinForms.Application.OpenForms.OfType<ObjectForm>().Count();
+      key(combo, WinForms.Keys.F6);
+      Assert.Equal(user, formOf(user).CurrentObject);
+      key(combo, WinForms.Keys.F6);
+      pump(() => WinForms.Application.OpenForms.OfType<ObjectForm>().Count() == opened + 2);
+      Assert.Equal(opened + 2, WinForms.Application.OpenForms.OfType<ObjectForm>().Count());
+
+      combo.EditValue = -1;
+      raise(combo, "OnLeave", EventArgs.Empty);
+      Assert.True(reference.IsBroken);
+      reference.UpdateState();
+      Assert.Equal(Interfaces.WidgetMode.Error, reference.Mode);
+      Assert.Equal("Ungültiger Wert", reference.ErrorMessage);
+      Assert.Equal(user, tableView.Entity);
+
+      var menu = new DXPopupMenu();
+      raise(combo, "ShowMenu", new System.Drawing.Point(1, 1), menu);
+      click(menu.Items.Cast<DXMenuItem>().Single(x => x.Caption == "&Verweis löschen"));
+      pump(() => false, 300);
+      Assert.Null(tableView.Entity);
+      form.SaveAmendments();
+      Assert.Null(TableView.ObjectById(tableView.Id).Entity);
     }
   }
 }
