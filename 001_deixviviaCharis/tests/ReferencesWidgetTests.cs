@@ -99,6 +99,9 @@ namespace de.ixvivia.Charis.Tests {
       list.SelectedRowIndex = 1;
       key(list.ValueControl, WinForms.Keys.Enter);
       var details = formOf(entity.Attributes[1]);
+      key(details, WinForms.Keys.Control | WinForms.Keys.PageDown);
+      Assert.True(pump(() => Equals(details.CurrentObject, entity.Attributes[2])));
+      Assert.Equal(2, list.SelectedRowIndex);
 
       key(details, WinForms.Keys.Control | WinForms.Keys.N);
       Assert.True(pump(() => grid(list).RowCount == n + 1));

@@ -79,6 +79,9 @@ namespace DevExpress.XtraGrid {
     }
 
     public void RefreshDataSource() => mainView?.RefreshData();
+
+    /// <summary>A key that a KeyDown handler took (e.g. Enter opening the row) does not also move the current cell.</summary>
+    protected override bool ProcessDataGridViewKey(KeyEventArgs e) => e.Handled || base.ProcessDataGridViewKey(e);
     public void BeginInit() { }
     public void EndInit() { }
   }
