@@ -128,7 +128,7 @@ namespace de.ixvivia.Charis.Tests {
   
     [Fact]
     public void ListSortsFiltersAndKeepsTheUsersColumnConfiguration() {
-      var entity = Entity.AllObjects().First(x => x.TechnicalName == "Attribute");
+      var entity = Entity.AllObjects().First(x => x.TechnicalName == "User");
       var form = show(entity);
       var list = widget<ReferencesWidget>(form, "Attributes");
       var view = grid(list);
@@ -137,6 +137,7 @@ namespace de.ixvivia.Charis.Tests {
       int column(string field) => view.GridControl.Columns.Cast<WinForms.DataGridViewColumn>().First(c => ((DevExpress.XtraGrid.Columns.GridColumn)c.Tag).FieldName == field).Index;
       IEnumerable<string> shown() => list.FilteredObjects.Cast<Attribute>().Select(x => x.TechnicalName);
       var names = entity.Attributes.Select(x => x.TechnicalName).ToList();
+      Assert.Equal(entity.Attributes.Select(x => x.Inherited?.ToString() ?? ""), Enumerable.Range(0, n).Select(i => view.GridControl[column("v_Inherited.AsString"), i].Value));
 
       clickHeader(view, column("TechnicalName"), WinForms.MouseButtons.Left);
       Assert.Equal(names.OrderBy(x => x, StringComparer.CurrentCulture), shown());

@@ -20,6 +20,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
   /// a Charis object type (a reference) is a column of the same name, kept in a value holder ("v_&lt;Property&gt;"). Objects are
   /// equal when they are rows of the same table with the same Loid.
   /// </summary>
+  [System.ComponentModel.TypeDescriptionProvider(typeof(ValueHolderDescriptionProvider))]
   public abstract class Object {
     static readonly Type[] simpleTypes = { typeof(string), typeof(int?), typeof(long?), typeof(bool?), typeof(double?), typeof(decimal?), typeof(DateTime?), typeof(Guid?), typeof(byte[]) };
 
