@@ -6,7 +6,7 @@ using de.ixvivia.Charis.Objects.Values;
 namespace de.ixvivia.Charis.Objects.Abstract {
   /// <summary>
   /// Shows data binding (a grid column "v_Hidden.AsString") each persisted property's value holder as "v_&lt;Property&gt;",
-  /// as Reflection.GetProperty does.
+  /// as Reflection.GetProperty does. They are not browsable, so generated columns leave them out.
   /// </summary>
   public class ValueHolderDescriptionProvider : TypeDescriptionProvider {
     public ValueHolderDescriptionProvider() : base(TypeDescriptor.GetProvider(typeof(object))) { }
@@ -20,8 +20,6 @@ namespace de.ixvivia.Charis.Objects.Abstract {
 
       public override PropertyDescriptorCollection GetProperties() => withHolders(base.GetProperties());
 
-      public override PropertyDescriptorCollection GetProperties(System.Attribute[] attributes) => withHolders(base.GetProperties(attributes));
-
       PropertyDescriptorCollection withHolders(PropertyDescriptorCollection properties) => new PropertyDescriptorCollection(properties.Cast<PropertyDescriptor>()
         .Concat(Object.PersistedProperties(type).Where(p => properties.Find("v_" + p.Name, false) == null).Select(p => (PropertyDescriptor)new Holder(p.Name))).ToArray(), true);
     }
@@ -29,7 +27,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
     class Holder : PropertyDescriptor {
       readonly string property;
 
-      public Holder(string property) : base("v_" + property, null) { this.property = property; }
+      public Holder(string property) : base("v_" + property, new System.Attribute[] { BrowsableAttribute.No }) { this.property = property; }
 
       public override Type ComponentType => typeof(Object);
       public override Type PropertyType => typeof(Value);
