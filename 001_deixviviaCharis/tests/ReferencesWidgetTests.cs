@@ -213,5 +213,32 @@ namespace de.ixvivia.Charis.Tests {
       form.SaveAmendments();
       Assert.Null(TableView.ObjectById(tableView.Id).Entity);
     }
+  
+    [Fact]
+    public void ReferenceByLoidStoresTheChosenObjectsLoid() {
+      MigrationTask task(string name) {
+        var task = MigrationTask.NewObject();
+        task.Name = name;
+        task.WriteToDatabase();
+        return task;
+      }
+      var t1 = task("t1");
+      var t2 = task("t2");
+      var x = MigrationTaskExecution.NewObject();
+      x.MigrationTaskRef = t1;
+      x.WriteToDatabase();
+      var form = show(x);
+      var reference = widget<ReferenceWidget>(form, "MigrationTaskRef");
+      var combo = (LookUpEdit)reference.ValueControl;
+      Assert.True(pump(() => (combo.Properties.DataSource as IList)?.Count == 2));
+      Assert.Equal(t1.Loid, combo.EditValue);
+      combo.ShowPopup();
+      combo.EditValue = t2.Loid;
+      combo.ClosePopup();
+      pump(() => false, 500);
+      Assert.Equal(t2, x.MigrationTaskRef);
+      form.SaveAmendments();
+      Assert.Equal(t2.Loid.ToString(), Database.FetchAllRows(DatabaseSettings.UserDatabase.ConnectionString(), "select * from [MigrationTaskExecution]").Single()["MigrationTaskRef"].ToString());
+    }
   }
 }
