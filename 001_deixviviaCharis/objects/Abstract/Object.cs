@@ -124,7 +124,8 @@ namespace de.ixvivia.Charis.Objects.Abstract {
       loading = true;
       try {
         foreach (var column in row)
-          ValueHolder(column.Key)?.Load(column.Value);
+          if (ValueHolder(column.Key) is Value holder && !holder.IsAmended())
+            holder.Load(column.Value);
         isNew = false;
       } finally {
         loading = false;
@@ -243,7 +244,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
     }
 
     /// <summary>
-    /// Reads the values not amended here again from the database and forgets the collections read so far.
+    /// Reads the values again from the database and forgets the collections read so far.
     /// </summary>
     public void Refresh() {
       ResetCollections();
@@ -251,7 +252,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
         return;
       var row = query(GetType(), $"select * from [{TableName}] where [{(Id != null ? nameof(Id) : nameof(Loid))}]=@p0", DbSettings, Id != null ? (object)Id : Loid).FirstOrDefault();
       if (row != null)
-        Load(row.values.Where(x => ValueHolder(x.Key)?.IsAmended() != true).ToDictionary(x => x.Key, x => x.Value.Raw));
+        Load(row.values.ToDictionary(x => x.Key, x => x.Value.Raw));
     }
 
     public void ReadFromDatabase() => Refresh();
