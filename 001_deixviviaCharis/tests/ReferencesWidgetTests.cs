@@ -71,6 +71,8 @@ namespace de.ixvivia.Charis.Tests {
     static void clickHeader(GridView view, int column, WinForms.MouseButtons button) =>
       raise(view.GridControl, "OnColumnHeaderMouseClick", new WinForms.DataGridViewCellMouseEventArgs(column, -1, 5, 5, new WinForms.MouseEventArgs(button, 1, 5, 5, 0)));
 
+    static void click(DXMenuItem item) => ((EventHandler)typeof(DXMenuItem).GetField("Click", hidden).GetValue(item))(item, EventArgs.Empty);
+
     /// <summary>Right-clicks a column header and clicks an item of its menu.</summary>
     static void headerMenu(GridView view, int column, Func<DXMenuItem, bool> which) {
       DXPopupMenu menu = null;
@@ -125,7 +127,7 @@ namespace de.ixvivia.Charis.Tests {
       Assert.True(pump(() => grid(list).RowCount == n));
       Assert.Equal(names, attributeNames(entity));
     }
-  
+
     [Fact]
     public void ListSortsFiltersAndKeepsTheUsersColumnConfiguration() {
       var entity = Entity.AllObjects().First(x => x.TechnicalName == "User");
@@ -168,8 +170,6 @@ namespace de.ixvivia.Charis.Tests {
       view = grid(widget<ReferencesWidget>(form, "Attributes"));
       Assert.NotEqual(222, view.GridControl.Columns[column("Name")].Width);
     }
-  
-    static void click(DXMenuItem item) => ((EventHandler)typeof(DXMenuItem).GetField("Click", hidden).GetValue(item))(item, EventArgs.Empty);
 
     [Fact]
     public void ReferenceChoosesAnAllowedObjectOpensItAndClearsIt() {
@@ -184,6 +184,7 @@ namespace de.ixvivia.Charis.Tests {
       combo.ShowPopup();
       combo.EditValue = user.Id;
       combo.ClosePopup();
+      // the form refreshes its widgets (and the list re-reads the object) meanwhile; the choice stays
       pump(() => false, 500);
       Assert.Equal(user, tableView.Entity);
       Assert.False(reference.IsBroken);
@@ -213,14 +214,14 @@ namespace de.ixvivia.Charis.Tests {
       form.SaveAmendments();
       Assert.Null(TableView.ObjectById(tableView.Id).Entity);
     }
-  
+
     [Fact]
     public void ReferenceByLoidStoresTheChosenObjectsLoid() {
       MigrationTask task(string name) {
-        var task = MigrationTask.NewObject();
-        task.Name = name;
-        task.WriteToDatabase();
-        return task;
+        var t = MigrationTask.NewObject();
+        t.Name = name;
+        t.WriteToDatabase();
+        return t;
       }
       var t1 = task("t1");
       var t2 = task("t2");
