@@ -512,7 +512,7 @@ namespace DevExpress.XtraEditors {
   }
 
   public class PopupBaseEdit : ButtonEdit {
-    ToolStripDropDown dropDown;
+    ToolStripDropDown dropDown, closedDropDown;
 
     public PopupBaseEdit() {
       KeyDown += (s, e) => {
@@ -552,13 +552,14 @@ namespace DevExpress.XtraEditors {
       dropDown = new ToolStripDropDown { Padding = Padding.Empty, AutoClose = true };
       dropDown.Items.Add(new ToolStripControlHost(content) { Margin = Padding.Empty, Padding = Padding.Empty, AutoSize = false, Size = content.Size });
       dropDown.Closed += (s, e) => {
-        var closing = dropDown;
+        closedDropDown = dropDown;
         dropDown = null;
         Closed?.Invoke(this, new ClosedEventArgs(PopupCloseMode));
-        BeginInvoke((MethodInvoker)closing.Dispose);
       };
       PopupCloseMode = PopupCloseMode.Normal;
       dropDown.Show(this, new Point(0, Height));
+      // A closed drop-down is disposed once the next one is open: Mono's message loop may still ask for its handle after a click.
+      closedDropDown?.Dispose();
       Popup?.Invoke(this, EventArgs.Empty);
     }
 
