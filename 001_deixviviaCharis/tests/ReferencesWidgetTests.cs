@@ -179,17 +179,20 @@ namespace de.ixvivia.Charis.Tests {
       var combo = (LookUpEdit)reference.ValueControl;
       Assert.True(pump(() => (combo.Properties.DataSource as IList)?.Count == Entity.AllObjects().Count));
       Assert.Equal(tableView.Entity.Id, combo.EditValue);
+      Assert.True(pump(() => grid(widget<ReferencesWidget>(form, "Columns")).RowCount == tableView.Columns.Count));
 
       var user = Entity.AllObjects().First(x => x.TechnicalName == "User");
       combo.ShowPopup();
       combo.EditValue = user.Id;
       combo.ClosePopup();
-      // the form refreshes its widgets (and the list re-reads the object) meanwhile; the choice stays
+      // the form refreshes its widgets meanwhile; the list does not re-read the object, so the choice stays
       pump(() => false, 500);
       Assert.Equal(user, tableView.Entity);
       Assert.False(reference.IsBroken);
       form.SaveAmendments();
       Assert.Equal(user.Id, TableView.ObjectById(tableView.Id).Entity.Id);
+      // after a save the list reloads once (re-reading the object)
+      pump(() => false, 1000);
 
       var opened = WinForms.Application.OpenForms.OfType<ObjectForm>().Count();
       key(combo, WinForms.Keys.F6);

@@ -124,8 +124,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
       loading = true;
       try {
         foreach (var column in row)
-          if (ValueHolder(column.Key) is Value holder && !holder.IsAmended())
-            holder.Load(column.Value);
+          ValueHolder(column.Key)?.Load(column.Value);
         isNew = false;
       } finally {
         loading = false;

@@ -962,6 +962,7 @@ namespace de.ixvivia.Charis.Widgets
                 return;
             }
 
+            base.AssignValueFromObject();
             try
             {
                 // Selection and scroll position are kept in fields so applyNewValue can restore
