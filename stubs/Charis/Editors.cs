@@ -554,6 +554,8 @@ namespace DevExpress.XtraEditors {
       dropDown.Closed += (s, e) => {
         closedDropDown = dropDown;
         dropDown = null;
+        // Mono keeps a drop-down closed by a click on its content as the keyboard capture, and keys no longer reach the form.
+        typeof(ToolStrip).GetProperty("KeyboardActive", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.SetValue(closedDropDown, false);
         Closed?.Invoke(this, new ClosedEventArgs(PopupCloseMode));
       };
       PopupCloseMode = PopupCloseMode.Normal;
