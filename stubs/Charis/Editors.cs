@@ -532,7 +532,7 @@ namespace DevExpress.XtraEditors {
   }
 
   public class PopupBaseEdit : ButtonEdit {
-    ToolStripDropDown dropDown;
+    ToolStripDropDown dropDown, closedDropDown;
 
     public PopupBaseEdit() {
       KeyDown += (s, e) => {
@@ -572,13 +572,16 @@ namespace DevExpress.XtraEditors {
       dropDown = new ToolStripDropDown { Padding = Padding.Empty, AutoClose = true };
       dropDown.Items.Add(new ToolStripControlHost(content) { Margin = Padding.Empty, Padding = Padding.Empty, AutoSize = false, Size = content.Size });
       dropDown.Closed += (s, e) => {
-        var closing = dropDown;
+        closedDropDown = dropDown;
         dropDown = null;
+        // Mono keeps a drop-down closed by a click on its content as the keyboard capture, and keys no longer reach the form.
+        typeof(ToolStrip).GetProperty("KeyboardActive", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.SetValue(closedDropDown, false);
         Closed?.Invoke(this, new ClosedEventArgs(PopupCloseMode));
-        BeginInvoke((MethodInvoker)closing.Dispose);
       };
       PopupCloseMode = PopupCloseMode.Normal;
       dropDown.Show(this, new Point(0, Height));
+      // A closed drop-down is disposed once the next one is open: Mono's message loop may still ask for its handle after a click.
+      closedDropDown?.Dispose();
       Popup?.Invoke(this, EventArgs.Empty);
     }
 
