@@ -200,7 +200,7 @@ namespace de.ixvivia.Charis.Tests {
       var count = ((TableView)tableView.CurrentObject).Columns.Count;
       key(column, Keys.N | Keys.Control);
       pump(300);
-      Assert.Null(column.CurrentObject.Id);
+      Assert.NotEqual(first, column.CurrentObject);
       key(column, Keys.Escape);
       tableView.CurrentObject.Refresh();
       Assert.Equal(count + 1, ((TableView)tableView.CurrentObject).Columns.Count);
