@@ -200,7 +200,10 @@ namespace DevExpress.Utils.Menu {
     public void ShowPopup(Control control, Point location) {
       var strip = new ContextMenuStrip();
       AddItems(strip.Items);
-      strip.Closed += (s, e) => control.BeginInvoke((MethodInvoker)strip.Dispose);
+      strip.Closed += (s, e) => {
+        if (control.IsHandleCreated) control.BeginInvoke((MethodInvoker)strip.Dispose);
+        else strip.Dispose();
+      };
       if (strip.Items.Count > 0)
         strip.Show(control, location);
     }
