@@ -62,7 +62,7 @@ namespace de.ixvivia.Charis.Tests {
       var form = FormView.AllObjects().First(f => f.Entity.TechnicalName == obj.GetType().Name);
       form.Show(obj);
       ObjectForm objectForm = null;
-      pump(() => (objectForm = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().FirstOrDefault()) != null);
+      pump(() => (objectForm = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().LastOrDefault(f => !f.IsDisposed && Equals(f.CurrentObject, obj))) != null);
       return objectForm;
     }
 
