@@ -58,10 +58,7 @@ namespace de.ixvivia.Charis.Tests {
 
     public BehaviourTests() {
       Directory.CreateDirectory(folder);
-      RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
-      Application.ApplySettings(new[] { "userDatabaseFileName=" + Path.Combine(folder, "charisbehaviours.db") });
-      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new MyEntryPointsForm());
-      Bootstrap.Bootstrapper.RunWithSplash();
+      StartTests.start(Path.Combine(folder, "charisbehaviours.db"));
     }
 
     public void Dispose() {

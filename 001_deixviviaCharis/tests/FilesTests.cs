@@ -33,12 +33,7 @@ namespace de.ixvivia.Charis.Tests {
       System.Diagnostics.Process.Start("chmod", "+x " + xdgOpen).WaitForExit();
       Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
       Environment.SetEnvironmentVariable("CHARIS_TAPI_CALLS", dialled);
-      RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
-      Application.ApplySettings(new[] { "userDatabaseFileName=" + Path.Combine(folder, "user.db") });
-      var main = new MyEntryPointsForm();
-      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, main);
-      Bootstrap.Bootstrapper.RunWithSplash();
-      main.Show();
+      StartTests.start(Path.Combine(folder, "user.db")).Show();
     }
 
     public void Dispose() {

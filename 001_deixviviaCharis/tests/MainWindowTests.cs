@@ -17,7 +17,7 @@ namespace de.ixvivia.Charis.Tests {
   public class MainWindowTests : IDisposable {
     readonly string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
 
-    public MainWindowTests() => start(fileName);
+    public MainWindowTests() => StartTests.start(fileName);
 
     public void Dispose() {
       foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())

@@ -34,12 +34,7 @@ namespace de.ixvivia.Charis.Tests {
   }
 
   public class MapTests {
-    internal static void Start() {
-      RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
-      Application.ApplySettings(new[] { "userDatabaseFileName=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db") });
-      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new MyEntryPointsForm());
-      Bootstrap.Bootstrapper.RunWithSplash();
-    }
+    internal static void Start() => StartTests.start(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db"));
 
     internal static void Pump(int milliseconds = 600) {
       var until = DateTime.Now.AddMilliseconds(milliseconds);

@@ -22,14 +22,7 @@ namespace de.ixvivia.Charis.Tests {
   public class ObjectFormTests : IDisposable {
     readonly string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
 
-    public ObjectFormTests() => start(fileName);
-
-    internal static void start(string fileName) {
-      RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
-      Application.ApplySettings(new[] { "userDatabaseFileName=" + fileName });
-      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new MyEntryPointsForm());
-      Bootstrap.Bootstrapper.RunWithSplash();
-    }
+    public ObjectFormTests() => StartTests.start(fileName);
 
     public void Dispose() {
       foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())

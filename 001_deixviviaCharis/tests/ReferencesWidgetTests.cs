@@ -24,12 +24,7 @@ namespace de.ixvivia.Charis.Tests {
     const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
     readonly string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
 
-    public ReferencesWidgetTests() {
-      RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
-      Application.ApplySettings(new[] { "userDatabaseFileName=" + fileName });
-      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new MyEntryPointsForm());
-      Bootstrap.Bootstrapper.RunWithSplash();
-    }
+    public ReferencesWidgetTests() => StartTests.start(fileName);
 
     public void Dispose() {
       foreach (var form in WinForms.Application.OpenForms.Cast<WinForms.Form>().ToList())

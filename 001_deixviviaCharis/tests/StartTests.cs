@@ -10,12 +10,14 @@ using Object = de.ixvivia.Charis.Objects.Abstract.Object;
 
 namespace de.ixvivia.Charis.Tests {
   public class StartTests {
-    static void start(string fileName) {
+    internal static Forms.MyEntryPointsForm start(string fileName) {
       RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
       Application.ApplySettings(new[] { "userDatabaseFileName=" + fileName });
       // Application.Run creates the main window before the splash, which measures its fields through it.
-      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Forms.MyEntryPointsForm());
+      var main = new Forms.MyEntryPointsForm();
+      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, main);
       Bootstrap.Bootstrapper.RunWithSplash();
+      return main;
     }
 
     static int count(string table) =>

@@ -34,10 +34,7 @@ namespace de.ixvivia.Charis.Tests {
     int errors;
 
     public WidgetTests() {
-      RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
-      Application.ApplySettings(new[] { "userDatabaseFileName=" + fileName });
-      typeof(Application).GetField("myEntryPointsForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new MyEntryPointsForm());
-      Bootstrap.Bootstrapper.RunWithSplash();
+      StartTests.start(fileName);
       // an error shown to the user is counted and closed
       closer.Tick += (s, e) => {
         foreach (var f in System.Windows.Forms.Application.OpenForms.OfType<ExceptionForm>().ToList()) {
