@@ -60,6 +60,11 @@ namespace de.ixvivia.Charis.Tests {
       }
     }
 
+    static void pump(Func<bool> done) {
+      for (var end = DateTime.Now.AddSeconds(10); DateTime.Now < end && !done();)
+        pump(50);
+    }
+
     static T byName<T>(string name) where T : Object, new() => Object.ObjectByValue<T>($"[Name]='{name}'", DatabaseSettings.UserDatabase);
 
     static System.Collections.Generic.IEnumerable<Control> all(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(all));
@@ -301,7 +306,7 @@ namespace de.ixvivia.Charis.Tests {
     public void InstantAndGuidOfTheModelsFormsAreParsedAndAWrongTextIsRefused() {
       var execution = MigrationTaskExecution.NewObject();
       byName<FormView>("migration task execution").Show(execution);
-      pump();
+      pump(() => System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Any(f => f.CurrentObject == execution));
       var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
       type(find(form, "ExecutionStartedOn"), "2026-12-24 18:30");
       Assert.Equal(new DateTime(2026, 12, 24, 18, 30, 0), execution.ExecutionStartedOn);
@@ -311,13 +316,14 @@ namespace de.ixvivia.Charis.Tests {
 
       var entryPoint = UserEntryPoint.NewObject();
       byName<FormView>("entry point").Show(entryPoint);
-      pump();
+      pump(() => System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Any(f => f.CurrentObject == entryPoint));
       form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
       var loid = Guid.NewGuid();
       type(find(form, "StartingObjectLoid"), loid.ToString());
       Assert.Equal(loid, entryPoint.StartingObjectLoid);
       type(find(form, "StartingObjectLoid"), "no guid");
       Assert.Equal(loid, entryPoint.StartingObjectLoid);
+      pump(() => errors >= 2);
       Assert.Equal(2, errors);
     }
   }
