@@ -47,6 +47,11 @@ namespace charisbehaviours.Objects.Objects {
   public class ShipmentParameter : Object<ShipmentParameter> {
     public string Carrier { get => Get<string>(); set => Set(value); }
   }
+
+  public class CountingMigration {
+    public static int Runs;
+    public void Run() => Runs++;
+  }
 }
 
 namespace de.ixvivia.Charis.Tests {
@@ -125,14 +130,14 @@ namespace de.ixvivia.Charis.Tests {
     [Fact]
     public void MigrationTaskRunsFromItsFormView() {
       var task = MigrationTask.NewObject();
-      task.Name = "create a table";
-      task.Sql = "create table [Ran] ([X] int)";
+      task.Name = "count";
+      task.ClassName = typeof(CountingMigration).FullName;
       task.WriteToDatabase();
       var formView = Entity.AllObjects().Single(x => x.TechnicalName == nameof(MigrationTask)).FormViews.Single();
 
       click(button(show(formView, task), "Run"));
 
-      Assert.Equal(0, Database.FetchAllRows(DatabaseSettings.UserDatabase.ConnectionString(), "select * from [Ran]").Count);
+      Assert.Equal(1, CountingMigration.Runs);
     }
 
     [Fact]

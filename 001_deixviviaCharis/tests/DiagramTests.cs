@@ -26,7 +26,6 @@ namespace de.ixvivia.Charis.Tests {
         Assert.Equal("first", form.Text);
         Assert.Equal(3, viewer.Graph.Nodes.Count());
         Assert.Equal(2, viewer.Graph.Edges.Count());
-        MapTests.Shot("diagram");
 
         // Row by row from the top: empty space names no node, then the top node of the layout.
         var mouseDown = typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -44,12 +44,6 @@ namespace de.ixvivia.Charis.Tests {
       }
     }
 
-    internal static void Shot(string name) {
-      var folder = Environment.GetEnvironmentVariable("CHARIS_SHOTS");
-      if (!string.IsNullOrEmpty(folder))
-        System.Diagnostics.Process.Start("import", $"-window root {Path.Combine(folder, name)}.png").WaitForExit();
-    }
-
     static Site parcel(int id, double west, double south = 48.39) => new Site {
       Id = id,
       Shape = SqlGeography.Parse(FormattableString.Invariant($"POLYGON(({west} {south}, {west + 0.05} {south}, {west + 0.05} {south + 0.04}, {west} {south + 0.04}, {west} {south}))")),
@@ -91,7 +85,6 @@ namespace de.ixvivia.Charis.Tests {
         Assert.Equal(12.0, map.ZoomLevel);
         Assert.Equal(48.41, map.CenterPoint.GetY(), 6);
         Assert.Equal(9.93, map.CenterPoint.GetX(), 6);
-        Shot("map");
 
         mouse(map, "OnMouseDown", -60);
         mouse(map, "OnMouseUp", -60);

@@ -15,17 +15,9 @@ namespace BidirectionalMap.Tests
 			map.Add("a", 2);
 			Assert.False(map.Reverse.ContainsKey(1));
 			map.Add("b", 2);
+			map.Add("b", 2);
 			Assert.False(map.Forward.ContainsKey("a"));
 			Assert.Equal("b", map.Reverse[2]);
-			Assert.Equal(1, map.Count());
-		}
-
-		[Fact]
-		public void AddingTheSamePairTwiceDoesNotThrow()
-		{
-			var map = new BiMap<string, int>();
-			map.Add("a", 1);
-			map.Add("a", 1);
 			Assert.Equal(1, map.Count());
 		}
 

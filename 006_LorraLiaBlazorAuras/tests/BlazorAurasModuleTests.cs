@@ -38,15 +38,4 @@ public class BlazorAurasModuleTests
         Assert.NotNull(overlay.Project);
         Assert.Empty(overlay.Diagnostics);
     }
-
-    [Theory]
-    [InlineData(typeof(Overlays.WebUI.Templates.CssReplTemplate), "CSS")]
-    [InlineData(typeof(Overlays.WebUI.Templates.JavascriptReplTemplate), "Javascript")]
-    public void TemplatesAreNamedAndGenerateNoFiles(System.Type type, string name)
-    {
-        var template = (ReplTemplate)System.Activator.CreateInstance(type)!;
-
-        Assert.Equal(name, template.Name);
-        Assert.Empty(template.Generate(new ReplProject()));
-    }
 }

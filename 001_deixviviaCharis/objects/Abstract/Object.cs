@@ -366,18 +366,16 @@ namespace de.ixvivia.Charis.Objects.Abstract {
   public delegate void VoidIntMethod(int count);
 
   /// <summary>
-  /// Process-wide object services: the number of objects with unsaved changes, and whether a behavior is running.
+  /// Process-wide object services: the number of objects with unsaved changes.
   /// </summary>
   public static class ObjectService {
     static readonly HashSet<Object> amendedObjects = new HashSet<Object>(new ReferenceComparer());
 
     public static event VoidIntMethod AmendedValuesCountChanged;
 
-    public static bool InBehaviorExecution { get; private set; }
+    public static void StartBehaviorExecution() { }
 
-    public static void StartBehaviorExecution() => InBehaviorExecution = true;
-
-    public static void StopBehaviorExecution() => InBehaviorExecution = false;
+    public static void StopBehaviorExecution() { }
 
     internal static void Register(Object obj) => change(() => amendedObjects.Add(obj));
 

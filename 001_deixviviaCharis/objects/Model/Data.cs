@@ -102,20 +102,15 @@ namespace de.ixvivia.Charis.Objects.Objects {
   }
 
   /// <summary>
-  /// A migration step: runs its SQL on its database, or else the Run() method of its class.
+  /// A migration step: runs the Run() method of its class.
   /// </summary>
   public class MigrationTask : Object<MigrationTask> {
     public string Name { get => Get<string>(); set => Set(value); }
     public string TechnicalName { get => Get<string>(); set => Set(value); }
     public string ClassName { get => Get<string>(); set => Set(value); }
     public string Description { get => Get<string>(); set => Set(value); }
-    public string Sql { get => Get<string>(); set => Set(value); }
 
     public void Run(IObjectAdministration admin = null) {
-      if (!string.IsNullOrWhiteSpace(Sql)) {
-        Database.ExecuteNonQuery(DbSettings.ConnectionString(), Sql, "migration task " + Name);
-        return;
-      }
       var type = string.IsNullOrEmpty(ClassName) ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(ClassName)).FirstOrDefault(t => t != null);
       if (type == null)
         throw new Exception($"migration task {Name}: class \"{ClassName}\" not found");

@@ -560,8 +560,8 @@ namespace de.ixvivia.Charis.Widgets
         }
 
         /// <summary>
-        /// The external error comes first, then the mandatory violation, separated by a newline. It
-        /// returns null when neither applies.
+        /// The external error comes first, then the mandatory (or else the cardinality) violation, separated by a
+        /// newline. It returns null when neither applies.
         /// </summary>
         protected virtual string BuildErrorMessage()
         {
