@@ -52,6 +52,19 @@ public sealed class ExecuteTests : CliTestBase
     }
 
     [Fact]
+    public async Task ExecuteFile_AgainstTheRobotStandIn_SuspendsAPersistingWorkflow_AndResumesItOnce()
+    {
+        var wait = Path.Combine(WriteProject("Hello"), "Wait.xaml");
+        File.WriteAllText(wait, "<Activity><Persist /></Activity>");
+        var (code, output, _) = await Run(null, "execute", "-f", wait);
+        Assert.Equal(3, code);
+        var id = output.Split('"')[3];
+        (code, output, _) = await Run(null, "execute", "-f", wait, "--resume", id, "-i", "{\"a\":\"b\"}");
+        Assert.Equal((0, "{\"a\":\"b\"}"), (code, output));
+        Assert.Equal(2, (await Run(null, "execute", "-f", wait, "--resume", id)).Code);
+    }
+
+    [Fact]
     public async Task ExecuteFile_ASuspendedJobPrintsItsId_AndAFailedJobIsAnException()
     {
         var folder = WriteProject("Hello");

@@ -3,7 +3,8 @@
 // ~/.robot-standin/robot-service.json, so that one run sees what an earlier one did, and writes its log
 // lines into ~/.robot-standin/Logs. It talks to no server and runs no workflow: connecting records the
 // address, signing in signs in the current user, and a job whose workflow file exists finishes at once
-// with its input arguments as its output. Tenants come from the sign-in address (https://host/org/tenant)
+// with its input arguments as its output; a workflow with a <Persist> element suspends its job instead,
+// until a run with its id as the resume id finishes it. Tenants come from the sign-in address (https://host/org/tenant)
 // or, for https://host/org, from the "Tenants" list of the state file.
 using System;
 using System.Collections.Generic;
@@ -44,7 +45,7 @@ namespace UiPath.Service.Api
             public bool ChildSession { get; set; }
         }
 
-        public sealed record JobRecord(Guid Id, string ProjectName, string State, DateTime Finished);
+        public sealed record JobRecord(Guid Id, string ProjectName, string State, DateTime Finished, Guid SuspendedId = default);
 
         public static T Update<T>(Func<State, T> change)
         {
@@ -147,25 +148,32 @@ namespace UiPath.Service.Api
         {
             var job = request.Job;
             RobotLog.Write("INFO", $"Job {job.Id} ({job.ProjectName}) started.");
-            var exception = CheckJob(s, job);
-            s.Jobs.Add(new(job.Id, job.ProjectName, exception == null ? "Successful" : "Faulted", DateTime.Now));
+            var exception = CheckJob(s, job, out var waits);
+            var suspendedId = waits && exception == null ? job.Id : default;
+            if (exception == null)
+                s.Jobs.RemoveAll(j => j.SuspendedId == job.ResumeInstanceId);
+            s.Jobs.Add(new(job.Id, job.ProjectName, exception == null ? (waits ? "Suspended" : "Successful") : "Faulted", DateTime.Now, suspendedId));
             RobotLog.Write(exception == null ? "INFO" : "ERROR",
-                $"Job {job.Id} ({job.ProjectName}) {(exception == null ? "finished" : "faulted: " + exception.Message)}");
+                $"Job {job.Id} ({job.ProjectName}) {(exception == null ? (waits ? "suspended" : "finished") : "faulted: " + exception.Message)}");
             return new RunJobResult
             {
                 Exception = exception,
+                SuspendedId = suspendedId,
                 SerializedOutput = exception == null ? JsonConvert.SerializeObject(job.InputArguments ?? new()) : null,
             };
         }));
 
-        /// <summary>A resumed job must have been suspended; the workflow (or the project's entry point) must exist.</summary>
-        private static Exception CheckJob(State state, JobModel job)
+        /// <summary>A resumed job must have been suspended; the workflow (or the project's entry point) must exist.
+        /// A workflow that is not resumed waits when it holds a persistence element.</summary>
+        private static Exception CheckJob(State state, JobModel job, out bool waits)
         {
+            waits = false;
             if (job.ResumeInstanceId is { } id && !state.Jobs.Any(j => j.Id == id && j.State == "Suspended"))
                 return new InvalidOperationException($"No suspended job has the id {id}.");
             var workflow = Path.Combine(job.RootProjectDirectory ?? "", job.WorkflowFile?.RelativePath ?? "");
             if (Path.GetFileName(workflow) == WorkflowProjectConstants.ProjectJson && File.Exists(workflow))
                 workflow = Path.Combine(job.RootProjectDirectory, job.EntryPointPath ?? (string)JObject.Parse(File.ReadAllText(workflow))["main"] ?? "Main.xaml");
+            waits = job.ResumeInstanceId == null && File.Exists(workflow) && File.ReadAllText(workflow).Contains("<Persist");
             return File.Exists(workflow) ? null : new FileNotFoundException($"The workflow file '{workflow}' was not found.", workflow);
         }
 
