@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using WindowsFormsAero.TaskDialog;
 using Xunit;
 
@@ -126,6 +127,26 @@ namespace WindowsFormsAeroTests
             };
             Assert.Equal(CommonButtonResult.Cancel, dialog.Show().CommonButton);
             Assert.Equal(new long[] { 200, 200, 400 }, ticks);
+        }
+
+        [DllImport("comctl32")]
+        private static extern void StubGetProgressBar([Out] int[] bar);
+
+        [Fact]
+        public void TheBarFollowsWhatTickHandlersSet()
+        {
+            var dialog = new TaskDialog { ShowProgressBar = true, ProgressBarMaxRange = 100, EnableCallbackTimer = true };
+            var bar = new int[4];
+            var seen = new List<string>();
+            dialog.Tick += (s, e) =>
+            {
+                StubGetProgressBar(bar);
+                seen.Add(string.Join(",", bar));
+                dialog.ProgressBarPosition = seen.Count * 20;
+                if (seen.Count == 3) { dialog.ProgressBarMaxRange = 200; dialog.ProgressBarState = ProgressBarState.Paused; }
+            };
+            dialog.Show();
+            Assert.Equal(new[] { "0,100,0,0", "0,100,20,0", "0,100,40,0", "0,200,60,3", "0,200,80,3" }, seen);
         }
 
         [Fact]

@@ -70,6 +70,7 @@ typedef struct {
     int marquee, marqueeRunning, marqueeSpeed, barState, barMin, barMax, barPos;
 } Dialog;
 
+static Dialog last; /* the dialog as its last TDM_* message left it, for StubGetProgressBar */
 static const uint16_t DIALOG_CLASS[] = { '#', '3', '2', '7', '7', '0', 0 };
 static const struct { int flag, id; } COMMON[] = { { 1, 1 }, { 2, 6 }, { 4, 7 }, { 8, 2 }, { 0x10, 4 }, { 0x20, 8 } };
 
@@ -174,7 +175,14 @@ static intptr_t procedure(void *hwnd, uint32_t msg, uintptr_t wParam, intptr_t l
         d->barPos = (int)wParam;
         break;
     }
+    last = *d;
     return previous;
+}
+
+/* Not in comctl32: the bar's range, position and state as last sent to a dialog, for tests and examples. */
+void StubGetProgressBar(int32_t *bar)
+{
+    bar[0] = last.barMin; bar[1] = last.barMax; bar[2] = last.barPos; bar[3] = last.barState;
 }
 
 int32_t TaskDialogIndirect(const TASKDIALOGCONFIG *config, int32_t *button, int32_t *radio, int32_t *checked)

@@ -172,6 +172,12 @@ namespace WindowsFormsAero.TaskDialog
                 _handlerError = ExceptionDispatchInfo.Capture(e);
                 return E_FAIL;
             }
+            finally
+            {
+                // Whatever a handler set reaches the bar of the page still shown.
+                if (this._showProgressBar && this._watcher != null)
+                    TaskDialogInterop.SetProgressBar(hwnd, this._progressBarMin, this._progressBarMax, this._progressBarPos, this._progressBarState);
+            }
         }
     }
 }
