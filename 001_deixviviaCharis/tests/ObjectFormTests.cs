@@ -110,6 +110,24 @@ namespace de.ixvivia.Charis.Tests {
     }
 
     [Fact]
+    public void TypedPasswordSavesANewSaltAndItsHashOnly() {
+      var other = User.NewObject();
+      other.WriteToDatabase();
+      foreach (var user in new[] { Object.CurrentUser(), other }) {
+        entryPoint("users").FormView.Show(user);
+        pump(300);
+        var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Last(x => x.Visible);
+        edit(form, "Password", "secret");
+        key(form, Keys.Escape);
+      }
+      var users = User.AllObjects();
+      Assert.NotEqual(users[0].PasswordSalt, users[1].PasswordSalt);
+      Assert.NotEqual(users[0].PasswordHash, users[1].PasswordHash);
+      foreach (var user in users)
+        Assert.Equal(user.PasswordHash, Convert.ToBase64String(new System.Security.Cryptography.Rfc2898DeriveBytes("secret", Convert.FromBase64String(user.PasswordSalt)).GetBytes(32)));
+    }
+
+    [Fact]
     public void AutoSaveFormViewSavesWhileOpen() {
       var formView = entryPoint("users").FormView;
       formView.AutoSave = true;

@@ -16,7 +16,19 @@ namespace de.ixvivia.Charis.Objects.Objects {
     public string LastName { get => Get<string>(); set => Set(value); }
     public string Fullname { get => Get<string>(); set => Set(value); }
     public string Comment { get => Get<string>(); set => Set(value); }
-    [Transient] public string Password { get => Get<string>(); set => Set(value); }
+    /// <summary>
+    /// Not stored (RunCodeWhenChanged in the model): setting it gives the user a new random salt and the password's hash with it.
+    /// </summary>
+    [Transient] public string Password {
+      get => Get<string>();
+      set {
+        Set(value);
+        using (var hash = new System.Security.Cryptography.Rfc2898DeriveBytes(value, 16)) {
+          PasswordSalt = Convert.ToBase64String(hash.Salt);
+          PasswordHash = Convert.ToBase64String(hash.GetBytes(32));
+        }
+      }
+    }
     public string PasswordHash { get => Get<string>(); set => Set(value); }
     public string PasswordSalt { get => Get<string>(); set => Set(value); }
     public bool? Hidden { get => Get<bool?>(); set => Set(value); }
