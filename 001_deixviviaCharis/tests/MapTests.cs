@@ -33,6 +33,17 @@ namespace de.ixvivia.Charis.Tests {
     public void RaiseUpdated() => Updated?.Invoke(this, EventArgs.Empty);
   }
 
+  namespace Bare {
+    /// <summary>A map object with only what IMapObject asks for: no colours and no selection attribute (table [Site]).</summary>
+    public class Site : Objects.Abstract.Object, IMapObject {
+      public event EventHandler Updated { add { } remove { } }
+      public IList<Site> Parcels { get; } = new List<Site>();
+      public SqlGeography Shape { get; set; }
+      public List<object> DoubleClicked = new List<object>();
+      public void MapItemDoubleClick(object item) => DoubleClicked.Add(item);
+    }
+  }
+
   public class MapTests {
     internal static void Start() => StartTests.start(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db"));
 
@@ -50,7 +61,7 @@ namespace de.ixvivia.Charis.Tests {
     };
 
     /// <summary>Shows site through a form view holding one map widget; the form saves the site (table [Site]) when it closes.</summary>
-    static (ObjectForm form, MapControl map) show(Site site, string widgetType, string attribute, string comment) {
+    static (ObjectForm form, MapControl map) show(Objects.Abstract.Object site, string widgetType, string attribute, string comment) {
       Database.Execute(DatabaseSettings.UserDatabase.ConnectionString(), "create table [Site] ([Id] integer primary key autoincrement not null, [Loid] uniqueidentifier not null, [CreatedOn] datetime, [UpdatedOn] datetime, [SortKey] int)", "test table");
       var formView = FormView.NewObject();
       formView.Name = Guid.NewGuid().ToString(); // the factory keeps one window per form view name
@@ -130,6 +141,24 @@ namespace de.ixvivia.Charis.Tests {
       } finally {
         form.Close();
       }
+    }
+
+    [Fact]
+    public void BothMapsOfAnObjectWithoutColoursDrawAndTakeAClickAndADoubleClick() {
+      var site = new Bare.Site { Shape = parcel(3, 9.9).Shape };
+      site.Parcels.Add(new Bare.Site { Shape = parcel(1, 9.94).Shape });
+      foreach (var (type, attribute, comment) in new[] { ("GeographiesMap", "Parcels", "Shape\n\nParcels\nParcels\nShape"), ("GeographyMap", "Shape", null) }) {
+        Start();
+        var (form, map) = show(site, type, attribute, comment);
+        try {
+          mouse(map, "OnMouseDown", 40);
+          mouse(map, "OnMouseUp", 40);
+          mouse(map, "OnMouseDoubleClick", 40, 2);
+        } finally {
+          form.Close();
+        }
+      }
+      Assert.Equal(new object[] { site.Parcels[0], null }, site.DoubleClicked);
     }
 
     static IEnumerable<Control> allControls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(allControls(x)));

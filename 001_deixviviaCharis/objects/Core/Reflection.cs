@@ -25,6 +25,9 @@ namespace de.ixvivia.Charis.Objects {
 
     public static PropertyInfo FindProperty(Type type, string propertyName) => propertyName != null && Properties(type).TryGetValue(propertyName, out var property) ? property : null;
 
+    /// <summary>The map widgets' colours, which an IMapObject may leave out: a missing one reads as null.</summary>
+    static readonly string[] optional = { "ItemColor", "HighlightedColor", "SelectedColor" };
+
     static PropertyInfo property(object obj, string propertyName) => FindProperty(obj.GetType(), propertyName) ?? throw new MissingMemberException(obj.GetType().FullName, propertyName);
 
     public static object GetProperty(this object obj, string propertyName) {
@@ -32,10 +35,14 @@ namespace de.ixvivia.Charis.Objects {
         return null;
       if (obj is Abstract.Object charisObject && propertyName.StartsWith("v_") && FindProperty(obj.GetType(), propertyName) == null)
         return charisObject.ValueHolder(propertyName.Substring(2)) ?? throw new MissingMemberException(obj.GetType().FullName, propertyName);
+      if (optional.Contains(propertyName) && FindProperty(obj.GetType(), propertyName) == null)
+        return null;
       return property(obj, propertyName).GetValue(obj);
     }
 
     public static void SetProperty(this object obj, string propertyName, object value) {
+      if (string.IsNullOrEmpty(propertyName)) // no attribute named (a map without a layer attribute), as GetProperty reads it
+        return;
       var p = property(obj, propertyName);
       if (!p.CanWrite || p.GetSetMethod() == null)
         throw new NoSetterException($"{obj.GetType().Name}.{propertyName} has no setter");
