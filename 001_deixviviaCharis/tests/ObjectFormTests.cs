@@ -100,10 +100,14 @@ namespace de.ixvivia.Charis.Tests {
         pump(100);
         Assert.False(form.Visible);
         Assert.Null(Object.CurrentUser().FirstName);
-        // showing the object again activates the form, which reloads it
-        user.Refresh();
-        Assert.Null(((User)user).FirstName);
         Assert.Equal(withEdit - 1, unsaved);
+        // the same window shows the same object again without the edit, and saves the next one
+        entryPoint("users").FormView.Show(user);
+        pump(300);
+        Assert.Equal("", widget<StringWidget>(form, "FirstName").ValueControl.Text);
+        edit(form, "FirstName", "Berta");
+        key(form, Keys.Escape);
+        Assert.Equal("Berta", Object.CurrentUser().FirstName);
       } finally {
         ObjectService.AmendedValuesCountChanged -= counted;
       }

@@ -292,6 +292,7 @@ namespace de.ixvivia.Charis.Tests {
       pump();
       var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
       var group = (DevExpress.XtraEditors.CheckedListBoxControl)find(form, "Privileges").ValueControl;
+      type(find(form, "FirstName"), "Anna");
       group.SetItemChecked(1, true);
       pump();
       Assert.Equal(new[] { "write" }, Object.ObjectById<User>(user.Id).Privileges.Select(p => p.Privilege.Name));
@@ -299,6 +300,9 @@ namespace de.ixvivia.Charis.Tests {
       group.SetItemChecked(1, false);
       pump();
       Assert.Equal(new[] { "read" }, Object.ObjectById<User>(user.Id).Privileges.Select(p => p.Privilege.Name));
+      // an edit made with the privileges shown and ticked is kept and saved on Escape
+      key(form, Keys.Escape);
+      Assert.Equal("Anna", Object.ObjectById<User>(user.Id).FirstName);
       Assert.Equal(0, errors);
     }
   

@@ -245,16 +245,17 @@ namespace de.ixvivia.Charis.Objects.Abstract {
     }
 
     /// <summary>
-    /// Reads the values again from the database and forgets the collections read so far.
+    /// Reads the values again from the database and forgets the collections read so far; unsaved edits stay unless discarded.
     /// </summary>
-    public void Refresh() {
+    public void Refresh(bool discardAmendments = false) {
       ResetCollections();
       if (isNew)
         return;
       var row = query(GetType(), $"select * from [{TableName}] where [{(Id != null ? nameof(Id) : nameof(Loid))}]=@p0", DbSettings, Id != null ? (object)Id : Loid).FirstOrDefault();
       if (row != null)
-        Load(row.values.ToDictionary(x => x.Key, x => x.Value.Raw));
-      ObjectService.Unregister(this);
+        Load(row.values.Where(x => discardAmendments || !ValueHolder(x.Key).IsAmended()).ToDictionary(x => x.Key, x => x.Value.Raw));
+      if (!IsAmended())
+        ObjectService.Unregister(this);
     }
 
     public void ReadFromDatabase() => Refresh();

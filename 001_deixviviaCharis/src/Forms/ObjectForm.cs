@@ -1505,6 +1505,8 @@ namespace de.ixvivia.Charis.Forms
 
 				if (CurrentObject != null)
 				{
+					if (discardAmendments) CurrentObject.Refresh(true);
+
 					CurrentObject.Amended -= currentObjectAmended;
 					CurrentObject.Deleted -= currentObjectDeleted;
 
@@ -1516,6 +1518,7 @@ namespace de.ixvivia.Charis.Forms
 			finally
 			{
 				isClosing = false;
+				discardAmendments = false;
 
 				Logging.LogDuration(MethodBase.GetCurrentMethod(), methodBegin, CurrentObject?.ToTechnicalString());
 			}
