@@ -253,7 +253,7 @@ namespace de.ixvivia.Charis.Objects.Abstract {
         return;
       var row = query(GetType(), $"select * from [{TableName}] where [{(Id != null ? nameof(Id) : nameof(Loid))}]=@p0", DbSettings, Id != null ? (object)Id : Loid).FirstOrDefault();
       if (row != null)
-        Load(row.values.Where(x => discardAmendments || !ValueHolder(x.Key).IsAmended()).ToDictionary(x => x.Key, x => x.Value.Raw));
+        Load(row.values.Where(x => discardAmendments || ValueHolder(x.Key)?.IsAmended() != true).ToDictionary(x => x.Key, x => x.Value.Raw));
       if (!IsAmended())
         ObjectService.Unregister(this);
     }
