@@ -129,6 +129,7 @@ namespace de.ixvivia.Charis.Tests {
 
     [Fact]
     public void MigrationTaskRunsFromItsFormView() {
+      CountingMigration.Runs = 0;
       var task = MigrationTask.NewObject();
       task.Name = "count";
       task.ClassName = typeof(CountingMigration).FullName;

@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
+using charisbehaviours.Objects.Objects;
 using de.ixvivia.Charis.Conf;
+using de.ixvivia.Charis.Forms;
 using de.ixvivia.Charis.Objects;
 using Xunit;
 using Object = de.ixvivia.Charis.Objects.Abstract.Object;
@@ -38,6 +43,32 @@ namespace de.ixvivia.Charis.Tests {
         Assert.Equal(1, count("User"));
         Assert.Equal(entities, count("Entity"));
         Assert.Equal(user.Loid, Object.CurrentUser().Loid);
+      } finally {
+        File.Delete(fileName);
+      }
+    }
+
+    [Fact]
+    public void MigrationTaskMadeAfterTheFileIsOfferedAndRunAtTheNextStart() {
+      var fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+      try {
+        start(fileName);
+        foreach (var seconds in new[] { -3600, 1 }) {
+          var task = Objects.Objects.MigrationTask.NewObject();
+          task.Name = seconds.ToString();
+          task.ClassName = typeof(CountingMigration).FullName;
+          task.CreatedOn = DateTime.Now.AddSeconds(seconds);
+          task.WriteToDatabase();
+        }
+        var offered = new List<string>();
+        CountingMigration.Runs = 0;
+        using (var timer = new Timer { Interval = 100, Enabled = true }) {
+          timer.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.OfType<MigrationForm>().Where(f => f.Visible && f.DialogResult == DialogResult.None).ToList()
+            .ForEach(f => { offered.Add(f.MigrationTask.Name); f.DialogResult = DialogResult.OK; });
+          start(fileName);
+        }
+        Assert.Equal(new[] { "1" }, offered);
+        Assert.Equal(1, CountingMigration.Runs);
       } finally {
         File.Delete(fileName);
       }

@@ -66,7 +66,11 @@ namespace de.ixvivia.Charis.Conf {
 
     public string NameWithoutSuffix => Name?.RemoveSuffix();
 
-    public DateTime? FileTimestamp => IsSqlite && System.IO.File.Exists(File) ? System.IO.File.GetCreationTime(File) : (DateTime?)null;
+    /// <summary>
+    /// When the SQLite file was made: the CreatedOn of its first user, whom the bootstrapper writes
+    /// on the file's first start. The file's own creation time is its last status change on Linux.
+    /// </summary>
+    public DateTime? FileTimestamp => IsSqlite && System.IO.File.Exists(File) ? Objects.Database.Fetch1Row(ConnectionString(), "select [CreatedOn] from [User] order by [CreatedOn]")?["CreatedOn"] as DateTime? : null;
 
     public string ConnectionString() {
       if (IsSqlite)
