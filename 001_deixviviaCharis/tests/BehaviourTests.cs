@@ -44,6 +44,10 @@ namespace charisbehaviours.Objects.Objects {
     public void Fail(IObjectAdministration admin) => throw new InvalidOperationException("cannot fail " + Destination);
   }
 
+  public class Parcel : Object<Parcel> {
+    public Shipment Shipment { get => Get<Shipment>(); set => Set(value); }
+  }
+
   public class ShipmentParameter : Object<ShipmentParameter> {
     public string Carrier { get => Get<string>(); set => Set(value); }
   }
@@ -105,6 +109,13 @@ namespace de.ixvivia.Charis.Tests {
       formView.Show(obj);
       System.Windows.Forms.Application.DoEvents();
       return System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.Visible && f.CurrentObject == obj);
+    }
+
+    static void pump(Func<bool> done) {
+      for (var i = 0; i < 200 && !done(); i++) {
+        System.Windows.Forms.Application.DoEvents();
+        System.Threading.Thread.Sleep(20);
+      }
     }
 
     static void click(Control button) => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
@@ -240,6 +251,48 @@ namespace de.ixvivia.Charis.Tests {
       all<Button>(widget).Single(b => b.Tag is DevExpress.XtraEditors.Controls.EditorButton).PerformClick();
 
       Assert.Equal("away!", Shipment.ObjectById(shipment.Id).Destination);
+    }
+
+    [Fact]
+    public void EmbeddedFormViewSavesItsReferencedObjectAndFollowsTheReference() {
+      var shipments = entity(nameof(Shipment), nameof(Shipment.Destination));
+      var parcels = entity(nameof(Parcel));
+      var embedded = FormViewWidget.NewObject();
+      embedded.Attribute = parcels.CreateReferenceByIdAttribute(nameof(Parcel.Shipment), nameof(Parcel.Shipment), shipments);
+      parcels.AssureUsable();
+      var lookUp = parcels.FormViews.Single().Widgets.Single();
+      lookUp.AttributeType = embedded.Attribute.AttributeType;
+      lookUp.WriteToDatabase();
+      embedded.FormView = lookUp.FormView;
+      embedded.WidgetType = WidgetType.AllObjects().Single(x => x.TechnicalName == "EmbeddedFormView");
+      embedded.EmbeddedFormView = shipments.FormViews.First();
+      embedded.WriteToDatabase();
+      var beta = Shipment.NewObject();
+      beta.Destination = "beta";
+      beta.WriteToDatabase();
+      var gamma = Shipment.NewObject();
+      gamma.Destination = "gamma";
+      gamma.WriteToDatabase();
+      var parcel = Parcel.NewObject();
+      parcel.Shipment = beta;
+      parcel.WriteToDatabase();
+
+      var form = show(embedded.FormView, parcel);
+      var text = all<DevExpress.XtraEditors.TextEdit>(all<Widgets.EmbeddedFormViewWidget>(form).Single()).Single();
+      form.ActiveControl = text;
+      text.EditValue = "beta two";
+      form.SaveAmendments();
+      Assert.Equal("beta two", Shipment.ObjectById(beta.Id).Destination);
+
+      // choosing another shipment showed an "Invalid cast" error window (closed here, so the test cannot hang)
+      whenShown<ExceptionForm>(f => f.Close());
+      var combo = all<DevExpress.XtraEditors.LookUpEdit>(form).Single();
+      pump(() => (combo.Properties.DataSource as System.Collections.IList)?.Count == 2);
+      combo.ShowPopup();
+      combo.EditValue = gamma.Id;
+      combo.ClosePopup();
+      pump(() => text.Text == "gamma");
+      Assert.Equal("gamma", text.Text);
     }
 
     [Fact]

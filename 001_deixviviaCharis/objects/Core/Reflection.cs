@@ -108,7 +108,7 @@ namespace de.ixvivia.Charis.Objects {
 
     public static object GetValue(this object valueHolder) => (valueHolder as Value)?._Value;
 
-    public static void SetValue(this object valueHolder, object value) => ((Value)valueHolder)._Value = value;
+    public static void SetValue(this object valueHolder, object value) => (valueHolder as Value)?._Value = value;
 
     public static void SetId(this object valueHolder, int? id) => (valueHolder as ReferenceValue)?.SetKey(id);
 

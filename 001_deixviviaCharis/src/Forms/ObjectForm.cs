@@ -2141,6 +2141,7 @@ namespace de.ixvivia.Charis.Forms
 			try
 			{
 				commitChanges();
+				widgetContainer?.SaveEmbeddedObjects();
 
 				if (!CurrentObject.IsAmended())
 				{

@@ -402,6 +402,17 @@ namespace de.ixvivia.Charis.WidgetLayout
             }
         }
 
+        public void SaveEmbeddedObjects()
+        {
+            foreach (var list in widgets.Values)
+            {
+                foreach (var widget in list.OfType<EmbeddedFormViewWidget>())
+                {
+                    widget.ValueAsObject?.WriteToDatabase();
+                }
+            }
+        }
+
         public void WriteFrontendValueToObject()
         {
             foreach (var list in widgets.Values)
