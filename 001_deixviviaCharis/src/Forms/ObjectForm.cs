@@ -2144,6 +2144,7 @@ namespace de.ixvivia.Charis.Forms
 			try
 			{
 				commitChanges();
+				widgetContainer?.SaveEmbeddedObjects();
 
 				if (!CurrentObject.IsAmended())
 				{
