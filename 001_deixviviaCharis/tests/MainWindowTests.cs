@@ -41,12 +41,17 @@ namespace de.ixvivia.Charis.Tests {
       // the model is the framework's own, so its model-data window opens with the main window
       Assert.Equal(new[] { "widget types", "attribute types" }, names(modelDataWindows(main).Single()));
 
-      var item = list(main).Items.Cast<ListViewItem>().Single(x => x.Text == "users");
-      list(main).SelectedItems.Clear();
-      item.Selected = true;
-      typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list(main), new object[] { EventArgs.Empty });
-      pump(300);
-      Assert.Contains(System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>(), x => x.Visible && x.Text == "user");
+      ObjectForm activate(string name) {
+        var item = list(main).Items.Cast<ListViewItem>().Single(x => x.Text == name);
+        list(main).SelectedItems.Clear();
+        item.Selected = true;
+        typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list(main), new object[] { EventArgs.Empty });
+        pump(300);
+        return System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Last(x => x.Visible);
+      }
+      Assert.Equal("user", activate("users").Text);
+      // its list of view behaviours has a File column, whose cells are button editors
+      Assert.Equal(new[] { "Widgets", "ViewBehaviors" }, controls(activate("form views")).OfType<Widgets.ReferencesWidget>().Select(x => x.AttributeName));
 
       key(main, Keys.F8);
       Assert.Equal(2, modelDataWindows(main).Length);

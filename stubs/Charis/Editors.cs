@@ -603,7 +603,6 @@ namespace DevExpress.XtraEditors {
   public class LookUpEdit : LookUpEditBase {
 
     public LookUpEdit() {
-      Properties.Buttons.Add(new EditorButton(ButtonPredefines.Combo) { IsDefault = true });
       TextBox.KeyDown += (s, e) => {
         if (e.KeyCode == Keys.Down && !IsPopupOpen) {
           ShowPopup();
@@ -711,7 +710,6 @@ namespace DevExpress.XtraEditors {
 
   public class DateEdit : PopupBaseEdit {
     public DateEdit() {
-      Properties.Buttons.Add(new EditorButton(ButtonPredefines.Combo) { IsDefault = true });
       TextBox.Leave += (s, e) => Show(EditValue);
     }
 

@@ -180,6 +180,7 @@ namespace DevExpress.XtraEditors.Repository {
     public TextEditStyles TextEditStyle { get => textEditStyle; set => Set(ref textEditStyle, value); }
     internal override TextEditStyles TextEditStyleValue => textEditStyle;
     internal void RaiseButtonClick(object editor, ButtonPressedEventArgs e) => ButtonClick?.Invoke(editor, e);
+    public RepositoryItemButtonEdit() => Buttons.Add(new EditorButton { IsDefault = true });
 
     /// <summary>Designer code lists every button itself, so the editor's default button goes.</summary>
     public override void BeginInit() {
@@ -188,7 +189,9 @@ namespace DevExpress.XtraEditors.Repository {
     }
   }
 
-  public class RepositoryItemPopupBase : RepositoryItemButtonEdit { }
+  public class RepositoryItemPopupBase : RepositoryItemButtonEdit {
+    public RepositoryItemPopupBase() => Buttons[0].Kind = ButtonPredefines.Combo;
+  }
 
   public class RepositoryItemTimeEdit : RepositoryItemButtonEdit { }
 
