@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using de.ixvivia.Charis.Conf;
 using de.ixvivia.Charis.Objects;
 using Xunit;
@@ -41,6 +43,35 @@ namespace de.ixvivia.Charis.Tests {
       } finally {
         File.Delete(fileName);
       }
+    }
+
+    [Fact]
+    public void SettingsDialogStaysOpenAfterAMistakeAndThenStarts() {
+      // what Application.AskForSettings shows when started with no arguments
+      using var dialog = new Forms.SettingsForm();
+      var fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+      string error = null;
+      var clicks = 0;
+      // a timer does not tick while its handler runs, so a second one closes the error window the click opens
+      using Timer start = new Timer { Interval = 100 }, errors = new Timer { Interval = 100 };
+      start.Tick += (s, e) => {
+        if (!dialog.Visible || clicks == 2)
+          return;
+        ((DevExpress.XtraTab.XtraTabControl)dialog.Controls.Find("databaseTabControl", true)[0]).SelectedTabPageIndex = 1;
+        dialog.Controls.Find("userDatabaseFileNameTextBox", true)[0].Text = clicks++ == 0 ? "" : fileName;
+        dialog.Controls.Find("codingFolderTextBox", true)[0].Text = Path.GetTempPath();
+        ((IButtonControl)dialog.AcceptButton).PerformClick();
+      };
+      errors.Tick += (s, e) => {
+        var form = System.Windows.Forms.Application.OpenForms.OfType<Forms.ExceptionForm>().FirstOrDefault();
+        error = form?.Controls.OfType<TextBox>().Single().Text ?? error;
+        form?.Close();
+      };
+      start.Start();
+      errors.Start();
+      Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+      Assert.Equal("user database filename is missing", error);
+      Assert.Equal(fileName, DatabaseSettings.UserDatabase.File);
     }
 
     [Fact]

@@ -319,11 +319,17 @@ namespace DevExpress.XtraEditors {
     public void NotifyDefault(bool value) => button.NotifyDefault(value);
     public void PerformClick() { if (CanSelect || Enabled) OnClick(EventArgs.Empty); }
 
+    /// <summary>
+    /// Windows ends a modal form after the click, unless a Click handler has set its DialogResult back to None; Mono's
+    /// Form.DialogResult ends it at once. So the result goes into Mono's field first and is set after the handlers.
+    /// </summary>
     protected override void OnClick(EventArgs e) {
       var form = FindForm();
       if (form != null && DialogResult != DialogResult.None)
-        form.DialogResult = DialogResult;
+        typeof(Form).GetField("dialog_result", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(form, DialogResult);
       base.OnClick(e);
+      if (form != null && DialogResult != DialogResult.None && form.DialogResult != DialogResult.None)
+        form.DialogResult = form.DialogResult;
     }
 
     protected override void OnAppearanceChanged() {
