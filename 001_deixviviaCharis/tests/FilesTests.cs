@@ -191,9 +191,10 @@ namespace de.ixvivia.Charis.Tests {
       clickLabel(url);
       url.StringValue = user.Comment;
       clickLabel(url);
-      pump(() => File.Exists(opened) && File.ReadAllText(opened).Contains("http"));
+      pump(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 2);
 
-      Assert.Equal(new[] { "mailto:info@company.example", "http://127.0.0.1/start?x=1" }, File.ReadAllLines(opened));
+      // two xdg-open processes: either may write first
+      Assert.Equal(new[] { "http://127.0.0.1/start?x=1", "mailto:info@company.example" }, File.ReadAllLines(opened).OrderBy(x => x));
       Assert.Equal("+49 30 1234567\t" + Product.Identification, File.ReadAllText(dialled).TrimEnd('\n'));
     }
   }
