@@ -146,6 +146,18 @@ namespace de.ixvivia.Charis.Tests {
       var translations = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.Text.Contains("Übersetzungen für Name"));
       type(all(translations).OfType<StringWidget>().Single(), "member");
       Assert.Equal("member", entity.Name);
+
+      // an embedded view on an empty reference has no object, so F6 in its text opens nothing
+      var referenced = named(byName<FormView>("attribute"), "EmbeddedFormView", null);
+      referenced.Attribute = attributeOf("attribute", "ReferencedEntity");
+      referenced.EmbeddedFormView = byName<FormView>("entity");
+      referenced.WriteToDatabase();
+      byName<FormView>("attribute").Show(Attribute.NewObject());
+      pump();
+      var forms = System.Windows.Forms.Application.OpenForms.Count;
+      key(find(all(System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.Text == "attribute")).OfType<EmbeddedFormViewWidget>().Single(), "Name").ValueControl, Keys.F6);
+      Assert.Equal(forms, System.Windows.Forms.Application.OpenForms.Count);
+      Assert.Equal(0, errors);
     }
   
     static Attribute attributeOf(string entity, string name) => byName<Entity>(entity).Attributes.Single(a => a.TechnicalName == name);

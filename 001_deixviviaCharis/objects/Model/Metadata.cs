@@ -209,9 +209,13 @@ namespace de.ixvivia.Charis.Objects.Objects {
     public IList<ViewBehavior> AutoStartViewBehaviors => Children<ViewBehavior>(nameof(ViewBehavior.AutoStartFormView));
 
     /// <summary>
-    /// Shows obj with this form view, in the window already showing this view or a new one.
+    /// Shows obj with this form view, in the window already showing this view or a new one; without an object (a widget
+    /// of an embedded view on an empty reference) no window opens.
     /// </summary>
-    public void Show(object obj, IObjectList list = null, string customName = null, IFocusable originatedFrom = null) => Factories.ObjectAdministration.FindOrCreateObjectAdministration(this).ShowObject(obj, list, customName, originatedFrom);
+    public void Show(object obj, IObjectList list = null, string customName = null, IFocusable originatedFrom = null) {
+      if (obj != null)
+        Factories.ObjectAdministration.FindOrCreateObjectAdministration(this).ShowObject(obj, list, customName, originatedFrom);
+    }
 
     public void ShowInNewForm(object obj, IObjectList list, string customName, IFocusable originatedFrom) => Factories.ObjectAdministration.CreateObjectAdministration(this).ShowObject(obj, list, customName, originatedFrom);
 
