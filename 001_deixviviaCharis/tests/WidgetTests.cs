@@ -323,7 +323,7 @@ namespace de.ixvivia.Charis.Tests {
       var execution = MigrationTaskExecution.NewObject();
       byName<FormView>("migration task execution").Show(execution);
       pump(() => System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Any(f => f.CurrentObject == execution));
-      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
+      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.CurrentObject == execution);
       type(find(form, "ExecutionStartedOn"), "2026-12-24 18:30");
       Assert.Equal(new DateTime(2026, 12, 24, 18, 30, 0), execution.ExecutionStartedOn);
       type(find(form, "ExecutionStartedOn"), "soon");
@@ -333,7 +333,7 @@ namespace de.ixvivia.Charis.Tests {
       var entryPoint = UserEntryPoint.NewObject();
       byName<FormView>("entry point").Show(entryPoint);
       pump(() => System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Any(f => f.CurrentObject == entryPoint));
-      form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
+      form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.CurrentObject == entryPoint);
       var loid = Guid.NewGuid();
       type(find(form, "StartingObjectLoid"), loid.ToString());
       Assert.Equal(loid, entryPoint.StartingObjectLoid);
