@@ -60,6 +60,7 @@ namespace charisbehaviours.Objects.Objects {
 
 namespace de.ixvivia.Charis.Tests {
   using charisbehaviours.Objects.Objects;
+  using static ObjectFormTests;
 
   public class BehaviourTests : IDisposable {
     readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -319,7 +320,5 @@ namespace de.ixvivia.Charis.Tests {
       click(button(show(shipments.FormViews.Single(), shipment), nameof(Shipment.Shout)));
       Assert.Equal("home!", Shipment.ObjectById(shipment.Id).Destination);
     }
-
-    static System.Collections.Generic.IEnumerable<T> all<T>(Control control) => control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(all<T>(c)));
   }
 }

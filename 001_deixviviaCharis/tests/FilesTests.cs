@@ -13,6 +13,7 @@ using de.ixvivia.Charis.Objects.Objects;
 using de.ixvivia.Charis.Widgets;
 using Xunit;
 using File = System.IO.File;
+using static de.ixvivia.Charis.Tests.ObjectFormTests;
 
 namespace de.ixvivia.Charis.Tests {
   /// <summary>
@@ -49,9 +50,6 @@ namespace de.ixvivia.Charis.Tests {
         System.Windows.Forms.Application.DoEvents();
       Assert.True(done());
     }
-
-    static IEnumerable<T> all<T>(Control control) =>
-      control.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(all<T>(c)));
 
     static ObjectForm show(object obj) {
       var form = FormView.AllObjects().First(f => f.Entity.TechnicalName == obj.GetType().Name);

@@ -74,7 +74,7 @@ namespace de.ixvivia.Charis.Tests {
       formView.Show(site);
       Pump();
       var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Last();
-      return (form, allControls(form).OfType<MapControl>().Single());
+      return (form, ObjectFormTests.controls(form).OfType<MapControl>().Single());
     }
 
     static void mouse(Control control, string method, int x, int clicks = 1) =>
@@ -160,7 +160,5 @@ namespace de.ixvivia.Charis.Tests {
       }
       Assert.Equal(new object[] { site.Parcels[0], null }, site.DoubleClicked);
     }
-
-    static IEnumerable<Control> allControls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(allControls(x)));
   }
 }

@@ -41,6 +41,8 @@ namespace de.ixvivia.Charis.Tests {
 
     internal static IEnumerable<Control> controls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(controls(c)));
 
+    internal static IEnumerable<T> all<T>(Control parent) => controls(parent).OfType<T>();
+
     internal static T widget<T>(Form form, string attributeName) where T : Widget => controls(form).OfType<T>().First(w => w.AttributeName == attributeName);
 
     internal static void key(Form form, Keys keys) =>

@@ -67,7 +67,7 @@ namespace de.ixvivia.Charis.Tests {
 
     static T byName<T>(string name) where T : Object, new() => Object.ObjectByValue<T>($"[Name]='{name}'", DatabaseSettings.UserDatabase);
 
-    static System.Collections.Generic.IEnumerable<Control> all(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(all));
+    static System.Collections.Generic.IEnumerable<Control> all(Control c) => new[] { c }.Concat(ObjectFormTests.controls(c));
 
     static Widget find(Control form, string attribute) => all(form).OfType<Widget>().First(w => w.AttributeName == attribute);
 
