@@ -76,7 +76,9 @@ namespace de.ixvivia.Charis.Tests {
 
     [Fact]
     public void SettingsDialogStaysOpenAfterAMistakeAndThenStarts() {
-      // what Application.AskForSettings shows when started with no arguments
+      // what Application.AskForSettings shows when started with no arguments; its workers report back on this thread,
+      // as under the program's message loop (xunit's own context would run them on another thread)
+      System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
       using var dialog = new Forms.SettingsForm();
       var fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
       string error = null;
