@@ -63,8 +63,9 @@ namespace de.ixvivia.Charis.Tests {
         var offered = new List<string>();
         CountingMigration.Runs = 0;
         using (var timer = new Timer { Interval = 100, Enabled = true }) {
-          timer.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.OfType<MigrationForm>().Where(f => f.Visible && f.DialogResult == DialogResult.None).ToList()
-            .ForEach(f => { offered.Add(f.MigrationTask.Name); f.DialogResult = DialogResult.OK; });
+          // answered as a user presses Return in it; Cancel would end the process
+          timer.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.OfType<MigrationForm>().Where(f => f.Visible && !offered.Contains(f.MigrationTask.Name)).ToList()
+            .ForEach(f => { offered.Add(f.MigrationTask.Name); System.Diagnostics.Process.Start("xdotool", $"windowfocus {f.Handle} key Return").WaitForExit(); });
           start(fileName);
         }
         Assert.Equal(new[] { "1" }, offered);

@@ -19,7 +19,10 @@ namespace de.ixvivia.Charis.Forms {
     public MigrationForm() : base("Migration", null) {
       AddButton("Cancel", DialogResult.Cancel);
       AddButton("Run all", DialogResult.OK).Click += (s, e) => RunAll = true;
-      AcceptButton = AddButton("Run", DialogResult.OK);
+      var run = AddButton("Run", DialogResult.OK);
+      // Return clicks the focused button, so the focus starts on Run rather than on Cancel, the first one added.
+      AcceptButton = run;
+      ActiveControl = run;
       Height = 240;
     }
 
