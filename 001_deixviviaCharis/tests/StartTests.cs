@@ -62,10 +62,15 @@ namespace de.ixvivia.Charis.Tests {
         }
         var offered = new List<string>();
         CountingMigration.Runs = 0;
-        using (var timer = new Timer { Interval = 100, Enabled = true }) {
-          // answered as a user presses Return in it; Cancel would end the process
-          timer.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.OfType<MigrationForm>().Where(f => f.Visible && !offered.Contains(f.MigrationTask.Name)).ToList()
-            .ForEach(f => { offered.Add(f.MigrationTask.Name); System.Diagnostics.Process.Start("xdotool", $"windowfocus {f.Handle} key Return").WaitForExit(); });
+        using (var timer = new Timer { Interval = 500, Enabled = true }) {
+          // answered as a user presses Return in it (Cancel would end the process): at the focus the dialog gave itself, which other
+          // tests' windows can take from it under Xvfb, and again while a key comes before the window can take the focus
+          timer.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.OfType<MigrationForm>().Where(f => f.Visible).ToList().ForEach(f => {
+            if (!offered.Contains(f.MigrationTask.Name))
+              offered.Add(f.MigrationTask.Name);
+            f.Invoke((Action)(() => f.ActiveControl?.Focus()));
+            System.Diagnostics.Process.Start("xdotool", $"windowfocus {f.Handle} key Return").WaitForExit();
+          });
           start(fileName);
         }
         Assert.Equal(new[] { "1" }, offered);
