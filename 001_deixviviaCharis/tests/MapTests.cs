@@ -74,7 +74,7 @@ namespace de.ixvivia.Charis.Tests {
       formView.Show(site);
       Pump();
       var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Last();
-      return (form, ObjectFormTests.controls(form).OfType<MapControl>().Single());
+      return (form, ObjectFormTests.all<MapControl>(form).Single());
     }
 
     static void mouse(Control control, string method, int x, int clicks = 1) =>

@@ -9,6 +9,7 @@ using de.ixvivia.Charis.Objects;
 using de.ixvivia.Charis.Objects.Objects;
 using de.ixvivia.Charis.Widgets;
 using Xunit;
+using static de.ixvivia.Charis.Tests.ObjectFormTests;
 using Attribute = de.ixvivia.Charis.Objects.Objects.Attribute;
 using Object = de.ixvivia.Charis.Objects.Abstract.Object;
 
@@ -67,9 +68,7 @@ namespace de.ixvivia.Charis.Tests {
 
     static T byName<T>(string name) where T : Object, new() => Object.ObjectByValue<T>($"[Name]='{name}'", DatabaseSettings.UserDatabase);
 
-    static System.Collections.Generic.IEnumerable<Control> all(Control c) => new[] { c }.Concat(ObjectFormTests.controls(c));
-
-    static Widget find(Control form, string attribute) => all(form).OfType<Widget>().First(w => w.AttributeName == attribute);
+    static Widget find(Control form, string attribute) => all<Widget>(form).First(w => w.AttributeName == attribute);
 
     static void key(Control control, Keys key) {
       typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
@@ -140,11 +139,11 @@ namespace de.ixvivia.Charis.Tests {
       var entity = byName<Entity>("user");
       byName<FormView>("entity").Show(entity);
       pump();
-      var link = all(find(System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(), "Name")).OfType<DevExpress.XtraEditors.HyperlinkLabelControl>().Single();
+      var link = all<DevExpress.XtraEditors.HyperlinkLabelControl>(find(System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(), "Name")).Single();
       typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { EventArgs.Empty });
       pump();
       var translations = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.Text.Contains("Übersetzungen für Name"));
-      type(all(translations).OfType<StringWidget>().Single(), "member");
+      type(all<StringWidget>(translations).Single(), "member");
       Assert.Equal("member", entity.Name);
 
       // an embedded view on an empty reference has no object, so F6 in its text opens nothing
@@ -155,7 +154,7 @@ namespace de.ixvivia.Charis.Tests {
       byName<FormView>("attribute").Show(Attribute.NewObject());
       pump();
       var forms = System.Windows.Forms.Application.OpenForms.Count;
-      key(find(all(System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.Text == "attribute")).OfType<EmbeddedFormViewWidget>().Single(), "Name").ValueControl, Keys.F6);
+      key(find(all<EmbeddedFormViewWidget>(System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.Text == "attribute")).Single(), "Name").ValueControl, Keys.F6);
       Assert.Equal(forms, System.Windows.Forms.Application.OpenForms.Count);
       Assert.Equal(0, errors);
     }
@@ -248,7 +247,7 @@ namespace de.ixvivia.Charis.Tests {
       view.Show(sample);
       pump();
       var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single();
-      var widgets = all(form).OfType<Widget>().ToList();
+      var widgets = all<Widget>(form).ToList();
       Assert.Equal(new[] { "TextBoxWidget", "RealWidget", "TimeWidget", "DateWidget", "YesNoWidget", "KeyboardShortcutWidget", "TrafficLightWidget", "LabelWidget", "PanelWidget", "BehaviorWidget", "LabelWidget" },
         widgets.Select(w => w.GetType().Name));
 
@@ -282,7 +281,7 @@ namespace de.ixvivia.Charis.Tests {
       pump(1500);
       Assert.Equal(new DateTime(2027, 1, 6), sample.Date);
       Assert.Equal(4, errors);
-      all(widgets[9]).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == "Touch").PerformClick();
+      all<ToolStrip>(widgets[9]).SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == "Touch").PerformClick();
       pump();
       Assert.Equal(1, sample.Touched);
       key(widgets[1].ValueControl, Keys.Control | Keys.T);
