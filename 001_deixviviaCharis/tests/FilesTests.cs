@@ -124,7 +124,7 @@ namespace de.ixvivia.Charis.Tests {
       activate(form);
       pump(() => button("Show").Enabled);
       button("Show").PerformClick();
-      pump(() => File.Exists(opened));
+      pump(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 1);
       Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(File.ReadAllText(opened).Trim()));
 
       var savedOut = Path.Combine(folder, "saved", "copy.png");

@@ -9,13 +9,37 @@ using de.ixvivia.Charis.Conf;
 using de.ixvivia.Charis.Forms;
 using de.ixvivia.Charis.Objects;
 using Xunit;
+using Xunit.Abstractions;
 using Object = de.ixvivia.Charis.Objects.Abstract.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("de.ixvivia.Charis.Tests.ClassOrder", "de.ixvivia.Charis.Tests")]
 
 namespace de.ixvivia.Charis.Tests {
+  /// <summary>
+  /// The test classes run in the order of their names, ReferencesWidgetTests last: widgets that its lists leave behind go on querying
+  /// from pool threads whatever database is set, and a later test's new file has no tables yet while it is bootstrapped.
+  /// </summary>
+  public class ClassOrder : ITestCollectionOrderer {
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+      collections.OrderBy(c => c.DisplayName.EndsWith(nameof(ReferencesWidgetTests))).ThenBy(c => c.DisplayName);
+  }
+
   public class StartTests {
+    /// <summary>
+    /// What the program's thread has: WinForms' synchronization context, reporting to this thread. Under Mono it hands every report
+    /// (of the splash's worker, and of each progress window's) to the thread of one control it keeps, made where the first control of
+    /// the process was, and xunit may run a test on another thread, which would then wait for ever.
+    /// </summary>
+    internal static void reportToThisThread() {
+      System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+      var control = new Control();
+      control.CreateControl();
+      typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, control);
+    }
+
     internal static Forms.MyEntryPointsForm start(string fileName) {
+      reportToThisThread();
       RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);
       Application.ApplySettings(new[] { "userDatabaseFileName=" + fileName });
       // Application.Run creates the main window before the splash, which measures its fields through it.
@@ -62,15 +86,26 @@ namespace de.ixvivia.Charis.Tests {
         }
         var offered = new List<string>();
         CountingMigration.Runs = 0;
+        // the pointer is moved off the windows (to the screen's corner): Mono keeps one hover timer, and the pointer's entering and
+        // leaving the splash and the dialog would have their two threads change it at the same time
+        System.Diagnostics.Process.Start("xdotool", "mousemove 100000 100000").WaitForExit();
         using (var timer = new Timer { Interval = 500, Enabled = true }) {
-          // answered as a user presses Return in it (Cancel would end the process): at the focus the dialog gave itself, which other
-          // tests' windows can take from it under Xvfb, and again while a key comes before the window can take the focus
-          timer.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.OfType<MigrationForm>().Where(f => f.Visible).ToList().ForEach(f => {
-            if (!offered.Contains(f.MigrationTask.Name))
-              offered.Add(f.MigrationTask.Name);
-            f.Invoke((Action)(() => f.ActiveControl?.Focus()));
-            System.Diagnostics.Process.Start("xdotool", $"windowfocus {f.Handle} key Return").WaitForExit();
-          });
+          // answered as a user presses Return in it (Cancel would end the process), on the splash's worker thread that shows it: at
+          // the focus the dialog gave itself, which other tests' windows can take from it under Xvfb, and again while it stays open.
+          // This thread does not wait for that one, and a form that comes or goes while the list is read waits for the next tick.
+          timer.Tick += (s, e) => {
+            try {
+              System.Windows.Forms.Application.OpenForms.OfType<MigrationForm>().ToList().ForEach(f => f.BeginInvoke((Action)(() => {
+                if (!f.Visible)
+                  return;
+                if (!offered.Contains(f.MigrationTask.Name))
+                  offered.Add(f.MigrationTask.Name);
+                f.ActiveControl?.Focus();
+                System.Diagnostics.Process.Start("xdotool", $"windowfocus {f.Handle} key Return").WaitForExit();
+              })));
+            } catch (InvalidOperationException) {
+            }
+          };
           start(fileName);
         }
         Assert.Equal(new[] { "1" }, offered);
@@ -82,18 +117,24 @@ namespace de.ixvivia.Charis.Tests {
 
     [Fact]
     public void SettingsDialogStaysOpenAfterAMistakeAndThenStarts() {
-      // what Application.AskForSettings shows when started with no arguments; its workers report back on this thread,
-      // as under the program's message loop (xunit's own context would run them on another thread)
-      System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-      using var dialog = new Forms.SettingsForm();
+      // what Application.AskForSettings shows when started with no arguments. The file it is given has the model's tables, as widgets
+      // of the tests before may still query the database that is set from pool threads.
+      StartTests.start(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db"));
       var fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+      File.Copy(DatabaseSettings.UserDatabase.File, fileName);
+      using var dialog = new Forms.SettingsForm();
       string error = null;
       var clicks = 0;
       // a timer does not tick while its handler runs, so a second one closes the error window the click opens
       using Timer start = new Timer { Interval = 100 }, errors = new Timer { Interval = 100 };
       start.Tick += (s, e) => {
-        if (!dialog.Visible || clicks == 2)
+        if (!dialog.Visible)
           return;
+        // still open after the valid file: the start failed, and the test fails instead of waiting
+        if (clicks == 2) {
+          dialog.Close();
+          return;
+        }
         ((DevExpress.XtraTab.XtraTabControl)dialog.Controls.Find("databaseTabControl", true)[0]).SelectedTabPageIndex = 1;
         dialog.Controls.Find("userDatabaseFileNameTextBox", true)[0].Text = clicks++ == 0 ? "" : fileName;
         dialog.Controls.Find("codingFolderTextBox", true)[0].Text = Path.GetTempPath();

@@ -1617,6 +1617,8 @@ namespace de.ixvivia.Charis.Forms
 		{
 			if (InvokeRequired)
 			{
+				// A form closed within these 200 ms has no handle left to post to.
+				if (!IsHandleCreated) return;
 				BeginInvoke(new MethodInvoker(bringToFront));
 				return;
 			}
@@ -1806,6 +1808,7 @@ namespace de.ixvivia.Charis.Forms
 			if (InvokeRequired)
 			{
 				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", invoke required");
+				if (!IsHandleCreated) return;
 				BeginInvoke(new MethodInvoker(() => onSizeChanged(state)));
 				return;
 			}

@@ -35,7 +35,13 @@ namespace de.ixvivia.Charis.Forms.Tools.Forms {
       Shown += (s, e) => worker.RunWorkerAsync();
     }
 
+    // Under Mono, a worker reports to the thread that made the first control, not to the one that shows this window (the
+    // splash's worker shows one for each migration task), so the report goes on to this window's thread.
     void workerProgressChanged(object sender, ProgressChangedEventArgs e) {
+      if (InvokeRequired) {
+        BeginInvoke(new ProgressChangedEventHandler(workerProgressChanged), sender, e);
+        return;
+      }
       progressBar.Style = ProgressBarStyle.Continuous;
       progressBar.Value = Math.Max(0, Math.Min(100, e.ProgressPercentage));
       if (e.UserState is string text)
@@ -43,6 +49,10 @@ namespace de.ixvivia.Charis.Forms.Tools.Forms {
     }
 
     void workerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+      if (InvokeRequired) {
+        BeginInvoke(new RunWorkerCompletedEventHandler(workerCompleted), sender, e);
+        return;
+      }
       Exception = e.Error;
       DialogResult = e.Error == null ? DialogResult.OK : DialogResult.Abort;
       if (!Modal)
