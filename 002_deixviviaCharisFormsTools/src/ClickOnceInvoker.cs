@@ -90,13 +90,13 @@ namespace de.ixvivia.Charis.Forms.Tools
         private void invokeOffline()
         {
             // Searches every folder under the per-user ClickOnce store for FileName; several
-            // versions may be installed side by side.
-            var fis =
+            // versions may be installed side by side. A missing store finds nothing.
+            var store =
                 new DirectoryInfo(
                         Path.Combine(
                             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                            @"Apps\2.0"))
-                    .GetFiles(FileName, SearchOption.AllDirectories);
+                            @"Apps\2.0"));
+            var fis = store.Exists ? store.GetFiles(FileName, SearchOption.AllDirectories) : new FileInfo[0];
 
             // The newest write time is taken as the newest installed version; an empty result
             // gives null.
@@ -134,12 +134,13 @@ namespace de.ixvivia.Charis.Forms.Tools
                 if (!(myHttpWebRequest.GetResponse() is HttpWebResponse response))
                     throw new Exception("Can not get web response.");
 
-                // Closing before reading StatusCode is fine because the status is already stored
-                // on the response object; closing frees the connection.
+                // StatusCode is read before Close, which disposes the response; closing frees the
+                // connection.
+                var statusCode = response.StatusCode;
                 response.Close();
 
                 worker.ReportProgress(75, "checking for updates...");
-                if (response.StatusCode != HttpStatusCode.OK)
+                if (statusCode != HttpStatusCode.OK)
                     throw new Exception("Web response is not OK.");
 
                 worker.ReportProgress(100, "checking for updates...");

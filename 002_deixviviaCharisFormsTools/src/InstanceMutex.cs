@@ -57,8 +57,9 @@ namespace de.ixvivia.Charis.Forms.Tools
             }
 
             Log.Verbose($"{MethodBase.GetCurrentMethod().Fullname()}: failed");
-            // The mutex is owned by the other instance; clearing it keeps Release from trying to
-            // release what this process does not own.
+            // The mutex is owned by the other instance; its handle is closed, and clearing it keeps
+            // Release from trying to release what this process does not own.
+            mutex.Dispose();
             mutex = null;
 
             // Must happen before throwing so the running instance is brought forward.

@@ -39,18 +39,19 @@ public class WebUIOverlayPropertiesTests
     }
 
     [Fact]
-    public void CloneCopiesWebUIFieldsDeeplyAndLeavesBaseFieldsDefault()
+    public void CloneCopiesAllFieldsDeeply()
     {
         var original = Create();
+        original.ParentAuraId = 5;
+        original.OverlayType = (OverlayType)2;
+        original.NativeWindowPositionProperties = new NativeWindowPositionProperties();
 
         var clone = original.Clone();
+        Assert.Equal(original, clone);
         clone.ScriptReferences.AuraIds.Add("c");
 
         Assert.Equal(new[] { "a", "b" }, original.LinkedAuraIds);
         Assert.Equal(new[] { "a", "b", "c" }, clone.LinkedAuraIds);
-        Assert.True(clone.EnableBrowserHotkeys);
-        Assert.Equal(0, clone.Version);
-        Assert.Equal(0, clone.ZIndex);
         Assert.Null(new WebUIOverlayProperties().Clone().ScriptReferences);
     }
 

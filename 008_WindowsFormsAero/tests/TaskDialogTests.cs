@@ -173,6 +173,7 @@ namespace WindowsFormsAeroTests
             var dialog = NewDialog();
             dialog.EnableButton(1001, false);
             dialog.SimulateButtonClick(1001);
+            dialog.Navigate(NewDialog());
             dialog.Created += (s, e) => dialog.SimulateButtonClick(1001);
             Assert.Equal(1001, dialog.Show().ButtonID);
         }

@@ -21,12 +21,16 @@ namespace PoeShared.Logging
     {
         void Debug(string message);
 
+        void Warn(string message, Exception exception);
+
         IFluentLog WithPrefix(string prefix);
     }
 
     public sealed class FluentLog(ILog log, string prefix = "") : IFluentLog
     {
         public void Debug(string message) => log.Debug(prefix + message);
+
+        public void Warn(string message, Exception exception) => log.Warn(prefix + message, exception);
 
         public void Verbose(string message) => log.Logger.Log(typeof(FluentLog), Level.Verbose, prefix + message, null);
 

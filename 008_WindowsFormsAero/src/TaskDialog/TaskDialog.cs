@@ -476,9 +476,8 @@ namespace WindowsFormsAero.TaskDialog
             // made to it afterwards are not applied by this call.
             this.WhenDecomRun(() => TaskDialogInterop.ApplyStructToTaskDialog(this._watcher.Handle, nextDialog.CreateStruct()));
 
-            // Runs even when the dialog is not showing; with _watcher null this throws
-            // NullReferenceException.
-            this._watcher.Abort();
+            // Skipped, like the native call, while the dialog is not showing.
+            this._watcher?.Abort();
         }
 
 

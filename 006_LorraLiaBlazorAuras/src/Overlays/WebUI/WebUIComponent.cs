@@ -48,19 +48,20 @@ public abstract class WebUIComponent : BlazorReactiveComponent<IWebUIAuraOverlay
         {
             $"Executing {nameof(HandleAfterFirstRender)}".LogVerbose();
             // Runs off the render thread so measuring and the subclass hook do not block
-            // rendering. Exceptions in this task are not observed by the caller.
+            // rendering. Their failures are logged, as the caller does not observe this task.
             Task.Run(async () =>
             {
                 // Short pause so the element is laid out before it is measured.
                 await Task.Delay(TimeSpan.FromMilliseconds(10));
                 ComponentContext.JsRuntime.GetElementSize(ComponentContext.ElementReference)
                     .LogVerbose(r => $"Size (JSRuntime.InvokeAsync): {r.Width}x{r.Height}")
-                    .Subscribe(r => TargetOverlay.EstimatedContentSize = new Size(r.Width, r.Height)).AddTo(Anchors);
+                    .Subscribe(r => TargetOverlay.EstimatedContentSize = new Size(r.Width, r.Height),
+                        e => Log.Warn("Failed to measure the element", e)).AddTo(Anchors);
                 
                 await HandleAfterFirstRender();
                 
                 Log.Debug($"Finished {nameof(HandleAfterFirstRender)}");
-            });
+            }).ContinueWith(t => Log.Warn($"Failed {nameof(HandleAfterFirstRender)}", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 

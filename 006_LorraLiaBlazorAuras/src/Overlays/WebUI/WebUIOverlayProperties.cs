@@ -100,13 +100,21 @@ public sealed class WebUIOverlayProperties : AuraOverlayPropertiesBase, IHasLink
     }
 
     /// <summary>
-    /// Copies only the WebUI-specific fields. Base fields such as Version and ZIndex keep their
-    /// defaults in the copy.
+    /// Copies the base fields and the WebUI-specific fields; reference fields are deep copies.
     /// </summary>
     public override WebUIOverlayProperties Clone()
     {
         return new()
         {
+            Version = Version,
+            RootAuraId = RootAuraId,
+            ParentAuraId = ParentAuraId,
+            OverlayType = OverlayType,
+            NativeWindowPositionProperties = NativeWindowPositionProperties?.FullClone(),
+            ScreenAreaProperties = ScreenAreaProperties?.FullClone(),
+            LockingBehavior = LockingBehavior,
+            ControlHandlingBehavior = ControlHandlingBehavior,
+            ZIndex = ZIndex,
             ProjectProperties = ProjectProperties?.FullClone(),
             ScriptReferences = ScriptReferences?.FullClone(),
             EnableBrowserHotkeys = EnableBrowserHotkeys,
