@@ -135,10 +135,8 @@ namespace de.ixvivia.Charis {
 
     [STAThread]
     public static void Main(string[] args) {
-      // The image is decoded while the stream is still open, before the using block disposes it.
-      using (MemoryStream imageStream = new MemoryStream(Properties.Resources.charis_application_image)) {
-        Image = Image.FromStream(imageStream);
-      }
+      // The stream is left open, as GDI+ reads from it for the image's whole life.
+      Image = Image.FromStream(new MemoryStream(Properties.Resources.charis_application_image));
       // Model database settings are applied before arguments are read, so the user database steps
       // below can rely on them.
       RuntimeSettings.ApplyModelDatabaseSettings(Properties.Resources.modelDatabaseFile);

@@ -94,9 +94,7 @@ namespace de.ixvivia.Charis.Controls {
 
     private void BehaviorButton_EnabledChanged(object sender, EventArgs e) {
       if (this.Enabled) {
-        // Enabling sets LabelForeColor rather than BehaviorButtonForeColor, so the colour changes
-        // again on the next mouse leave.
-        this.label.ForeColor = ColorPalette.LabelForeColor;
+        this.label.ForeColor = ColorPalette.BehaviorButtonForeColor;
       } else {
         this.label.ForeColor = ColorPalette.LabelForeColorDisabled;
       }

@@ -320,10 +320,10 @@ namespace de.ixvivia.Charis.Factories
             lookUpEdit.Properties.BeforeShowMenu += lookupEditBeforeShowMenu;
             // we need at least one column in the properties.columns collection. In Designer (e.g. ManageItemGroupCtl) and in Nullable LookUp Edit not all columns are filled with data. This leads to an exception: "Index was outside the bounds of the array", because the "Columns Designer" creates the columns as the default columns of the object bound to a LookUp Edit. Therefore at least one Column has to be added here to the LookUpEdit.Properties.Columns-Collection.
             columnNames ??= new List<string>();
-            // A caller's empty list is changed here, because AsString is added to that same list.
+            // An empty list is replaced, not added to, so the caller's list stays unchanged.
             if (!columnNames.Any())
             {
-                columnNames.Add(nameof(BaseItem.AsString));
+                columnNames = new List<string> { nameof(BaseItem.AsString) };
             }
 
             foreach (string fieldName in columnNames)
@@ -725,10 +725,11 @@ namespace de.ixvivia.Charis.Factories
             }
 
             // Switching to Default makes EditValueChanged fire at once for the null value. The
-            // mode is then set to Buffered, whatever it was before.
+            // mode is then set back to what it was before.
+            var firingMode = dateEdit.Properties.EditValueChangedFiringMode;
             dateEdit.Properties.EditValueChangedFiringMode = EditValueChangedFiringMode.Default;
             dateEdit.EditValue = null;
-            dateEdit.Properties.EditValueChangedFiringMode = EditValueChangedFiringMode.Buffered;
+            dateEdit.Properties.EditValueChangedFiringMode = firingMode;
         }
 
 

@@ -46,9 +46,10 @@ namespace de.ixvivia.Charis.Factories {
           }
         }
         
-        // Thrown on purpose so the catch below can try the coding-folder fallback.
+        // Thrown on purpose so the catch below can try the coding-folder fallback. Only a class
+        // not found gets there; an error from a found class's constructor is passed on.
         throw new System.Exception("class " + widgetTypeName + " not found");
-      } catch (System.Exception) {
+      } catch (System.Exception) when (type == null) {
         string folder = RuntimeSettings.CodingFolder;
         // Without a coding folder the original exception is rethrown unchanged.
         if (string.IsNullOrEmpty(folder)) {

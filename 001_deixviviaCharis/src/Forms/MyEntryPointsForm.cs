@@ -628,8 +628,8 @@ namespace de.ixvivia.Charis.Forms
 
 			var size = TextRenderer.MeasureText(text, font);
 
-			var backgroundBrush = new SolidBrush(Color.Crimson);
-			var foregroundBrush = new SolidBrush(Color.White);
+			using var backgroundBrush = new SolidBrush(Color.Crimson);
+			using var foregroundBrush = new SolidBrush(Color.White);
 
 			var rectangle = e.Bounds;
 
@@ -659,6 +659,15 @@ namespace de.ixvivia.Charis.Forms
 			if (disposing && components != null)
 			{
 				components.Dispose();
+			}
+			// The static event and the badge events would otherwise keep the form alive.
+			if (disposing)
+			{
+				ObjectService.AmendedValuesCountChanged -= amendedValuesCountChanged;
+				foreach (var userEntryPoint in userEntryPointsWithQuantityAttribute)
+				{
+					userEntryPoint.QuantityAmended -= quantityAmended;
+				}
 			}
 			base.Dispose(disposing);
 		}

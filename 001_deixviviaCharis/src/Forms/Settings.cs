@@ -53,10 +53,13 @@ namespace de.ixvivia.Charis.Forms {
 
         private void userDatabaseCheckerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (!rerunUserDatabaseChecker) return;
+            lock (userDatabaseChecker)
+            {
+                if (!rerunUserDatabaseChecker) return;
 
-            rerunUserDatabaseChecker = false;
-            CheckUserDatabaseAsync();
+                rerunUserDatabaseChecker = false;
+                CheckUserDatabaseAsync();
+            }
         }
 
         private void userDatabaseCheckerDoWork(object sender, DoWorkEventArgs e)
@@ -191,17 +194,21 @@ namespace de.ixvivia.Charis.Forms {
         }
 
         /// <summary>
-        /// At most one check runs at a time, with at most one more queued.
+        /// At most one check runs at a time, with at most one more queued. The lock is taken
+        /// because the updater's worker thread also calls this, through saveSettings.
         /// </summary>
         public void CheckUserDatabaseAsync()
         {
-            if (userDatabaseChecker.IsBusy)
+            lock (userDatabaseChecker)
             {
-                rerunUserDatabaseChecker = true;
-                return;
-            }
+                if (userDatabaseChecker.IsBusy)
+                {
+                    rerunUserDatabaseChecker = true;
+                    return;
+                }
 
-            userDatabaseChecker.RunWorkerAsync();
+                userDatabaseChecker.RunWorkerAsync();
+            }
         }
 
         public void UpdateAvailableUserDatabasesAsync()

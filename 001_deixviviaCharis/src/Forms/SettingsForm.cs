@@ -320,7 +320,8 @@ namespace de.ixvivia.Charis.Forms
                 // progressForm.Exception.
                 if (progressForm.ShowDialog() == DialogResult.OK) return;
 
-                new ExceptionForm(progressForm.Exception).ShowDialog(this);
+                using (var exceptionForm = new ExceptionForm(progressForm.Exception))
+                    exceptionForm.ShowDialog(this);
                 DialogResult = DialogResult.None;
             }
         }
@@ -375,15 +376,18 @@ namespace de.ixvivia.Charis.Forms
 
             var targetPath = Product.EntryAssembly?.Location;
 
-            // The shortcut is named after UserDatabaseName even on the SQLite tab.
+            // The shortcut is named after UserDatabaseName, or on the SQLite tab after the file.
+            var name = databaseTabControl.SelectedTabPageIndex == 0
+                ? settings.UserDatabaseName
+                : System.IO.Path.GetFileNameWithoutExtension(settings.UserDatabaseFileName);
             if (!createShortcutOnDesktop(
-                name: settings.UserDatabaseName,
+                name: name,
                 arguments: s.ToString(),
                 targetPath: targetPath))
                 return;
 
             XtraMessageBox.Show(
-                "Shortcut \"" + settings.UserDatabaseName + "\" has been created.",
+                "Shortcut \"" + name + "\" has been created.",
                 Product.Name,
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Information);

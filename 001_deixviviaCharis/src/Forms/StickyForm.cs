@@ -137,10 +137,6 @@ namespace de.ixvivia.Charis.Forms
             if( y == null ) 
                 return;
             
-            // This is set before DesktopBounds is assigned, so the move caused by restoring is not
-            // written back as a user move.
-            IgnoreRelocation = true;
-
             // This uses the current Width and Height, not the stored ones, because OnLoaded
             // restores the location before the size.
             var bounds = new Rectangle( x.Value, y.Value, Width, Height );
@@ -165,6 +161,11 @@ namespace de.ixvivia.Charis.Forms
                 return;
             }
             
+            // This is set before DesktopBounds is assigned, so the move caused by restoring is not
+            // written back as a user move. It is set only when the window really moves, as only
+            // then does an event come to clear it.
+            if( bounds.Location != DesktopLocation )
+                IgnoreRelocation = true;
             DesktopBounds = bounds;
             
             if( maximized == 1 )
@@ -178,6 +179,8 @@ namespace de.ixvivia.Charis.Forms
 
         protected virtual void RestoreSize()
         {
+            if( IsPreview ) return;
+
             if( string.IsNullOrEmpty( SizeKey ) ) 
                 return;
             
@@ -186,13 +189,15 @@ namespace de.ixvivia.Charis.Forms
             if( width  == null ) return;
             if( height == null ) return;
             
-            IgnoreResizing = true;
-            
+            // IgnoreResizing is set only where the size really changes, as only then does an
+            // event come to clear it.
             // A stored -1 in either dimension means maximized. The window is maximized without
             // applying the stored size.
             if( width  == -1 
             ||  height == -1 )
             {
+                if( WindowState != FormWindowState.Maximized )
+                    IgnoreResizing = true;
                 WindowState = FormWindowState.Maximized;
                 
                 return;
@@ -203,6 +208,8 @@ namespace de.ixvivia.Charis.Forms
             if( width  < MinimumSize.Width ) return;
             if( height < MinimumSize.Height ) return;
 
+            if( Size != new Size( width.Value, height.Value ) )
+                IgnoreResizing = true;
             Size = new Size( width.Value, height.Value );
         }
         

@@ -288,7 +288,9 @@ namespace de.ixvivia.Charis.Forms {
                 }
 
 
-                new ExceptionForm(progressForm.Exception).ShowDialog(this);
+                using(ExceptionForm exceptionForm = new ExceptionForm(progressForm.Exception)) {
+                    exceptionForm.ShowDialog(this);
+                }
 
                 // Reaktiviere das Settings-Form 
 

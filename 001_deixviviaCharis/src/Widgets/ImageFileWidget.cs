@@ -75,12 +75,12 @@ public class ImageFileWidget : FileWidgetBase
         var width = ((Objects.Objects.FormViewWidgetBase?) Model)?.Width ?? GuiDefaults.ImageFileWidth;
         var height = ((Objects.Objects.FormViewWidgetBase?) Model)?.Height ?? GuiDefaults.ImageFileHeight;
 
-        MinWidth = Width;
-        MinHeight = Height;
-
         pictureBox = createPictureBox(width, height);
         pictureBox.DoubleClick += pictureBoxDoubleClick;
         ValueControl = pictureBox;
+
+        MinWidth = Width;
+        MinHeight = Height;
     }
 
     // Operating mode
@@ -222,6 +222,7 @@ public class ImageFileWidget : FileWidgetBase
 
         // stringValue is rebuilt from the stored file here, which is what the id suffix check in
         // WriteFrontendValueToObject compares against.
+        pictureBox.Image?.Dispose();
         pictureBox.Image = file?.GetImage(true);
         stringValue = file?.ToString();
 
@@ -432,7 +433,7 @@ public class ImageFileWidget : FileWidgetBase
                 File.Delete(fileName);
             }
 
-            var bitMap = Clipboard.GetImage();
+            using var bitMap = Clipboard.GetImage();
 
             if (bitMap == null)
             {
