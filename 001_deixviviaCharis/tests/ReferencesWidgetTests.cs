@@ -58,7 +58,7 @@ namespace de.ixvivia.Charis.Tests {
 
     static GridView grid(ReferencesWidget list) => (GridView)((GridControl)list.ValueControl).MainView;
 
-    static void raise(object target, string method, params object[] args) =>
+    static object raise(object target, string method, params object[] args) =>
       target.GetType().GetMethods(hidden).First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(target, args);
 
     static void key(WinForms.Control control, WinForms.Keys keys) => raise(control, "OnKeyDown", new WinForms.KeyEventArgs(keys));
@@ -140,6 +140,10 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal(names.OrderBy(x => x, StringComparer.CurrentCulture), shown());
       clickHeader(view, column("TechnicalName"), WinForms.MouseButtons.Left);
       Assert.Equal(names.OrderByDescending(x => x, StringComparer.CurrentCulture), shown());
+      // a move under a sort by another column swaps the two objects, not the list entries at their row numbers
+      list.SelectedRowIndex = 2;
+      form.MoveUpSelectedRow("Attributes");
+      Assert.Equal(names.OrderBy(x => x), list.Objects.Cast<Attribute>().Select(x => x.TechnicalName).OrderBy(x => x));
 
       var type = ((Attribute)list.SelectedObject).AttributeType;
       headerMenu(view, column("AttributeType"), x => x.Caption.EndsWith("filtern"));
@@ -238,6 +242,36 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal(t2, x.MigrationTaskRef);
       form.SaveAmendments();
       Assert.Equal(t2.Loid.ToString(), Database.FetchAllRows(DatabaseSettings.UserDatabase.ConnectionString(), "select * from [MigrationTaskExecution]").Single()["MigrationTaskRef"].ToString());
+
+      // right after becoming editable no allowed list is loaded yet, and a valid choice is taken all the same
+      reference.SetReadOnly();
+      reference.SetEditable();
+      combo.EditValue = t1.Loid;
+      raise(combo, "OnLeave", EventArgs.Empty);
+      Assert.False(reference.IsBroken);
+      Assert.Equal(t1, x.MigrationTaskRef);
+    }
+
+    [Fact]
+    public void EveryFileColumnOfAListOpensItsEditor() {
+      var tableView = TableView.AllObjects().First(x => x.Entity.TechnicalName == "ViewBehavior");
+      var column = TableViewColumn.NewObject();
+      column.TableView = tableView;
+      column.Name = "Image 2";
+      column.Attribute = tableView.Columns.Single(x => x.Attribute?.TechnicalName == "Image").Attribute;
+      column.WriteToDatabase();
+      // shown in the user database's form view of form views (the model database's does not take the edit)
+      var formViews = FormView.AllObjects();
+      var formView = formViews.First(x => x.Entity.TechnicalName == "MigrationTask");
+      formViews.First(x => x.Entity.TechnicalName == "FormView").Show(formView);
+      var view = grid(widget<ReferencesWidget>(formOf(formView), "ViewBehaviors"));
+      Assert.True(pump(() => view.RowCount == 1));
+      var files = view.GridControl.Columns.Cast<WinForms.DataGridViewColumn>().Where(c => ((DevExpress.XtraGrid.Columns.GridColumn)c.Tag).Tag != null).ToList();
+      Assert.Equal(2, files.Count);
+      foreach (var file in files) {
+        view.GridControl.CurrentCell = view.GridControl[file.Index, 0];
+        Assert.True((bool)raise(view, "OnShowingEditor"));
+      }
     }
   }
 }

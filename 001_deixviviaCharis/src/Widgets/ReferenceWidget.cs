@@ -122,11 +122,11 @@ namespace de.ixvivia.Charis.Widgets
                 return ComboBox.EditValue;
             }
 
-            // Moves the ids-updated subscription: detaches from the old editor value if it is a
-            // holder, then attaches to the stored value wrapper, not to the new editor value.
+            // Renews the ids-updated subscription on the stored value wrapper: detaches, then
+            // attaches again, so it is held once however often the value is set.
             set
             {
-                if (ComboBox.EditValue is IReferenceableIdsHolder reference)
+                if (this.value is IReferenceableIdsHolder reference)
                 {
                     reference.ReferenceableIdsUpdated -= referenceableIdsUpdated;
                 }
@@ -1069,11 +1069,16 @@ namespace de.ixvivia.Charis.Widgets
                 {
                     Log.Verbose(
                         $"{MethodBase.GetCurrentMethod().Fullname()}, {attributeIdentifier}: same value");
-                    updateIsBroken();
+                    MainForm.BeginInvoke(new MethodInvoker(() => updateIsBroken()));
                     return;
                 }
 
                 applyNewReferencableIdsValue(result);
+            }
+            catch (Exception e)
+            {
+                // An error here would end the program, as nothing on the pool thread catches it.
+                Log.Error(e, $"{MethodBase.GetCurrentMethod().Fullname()}, {attributeIdentifier}: failed");
             }
             finally
             {
@@ -1198,7 +1203,7 @@ namespace de.ixvivia.Charis.Widgets
                        .ToList();
 
             // For example allowed loids {A, B} and value C give broken; value A gives not broken.
-            IsBroken = loidList?.Contains(newValue.Value) != true;
+            IsBroken = loidList != null && !loidList.Contains(newValue.Value);
         }
                 
         /// <summary>
@@ -1270,7 +1275,7 @@ namespace de.ixvivia.Charis.Widgets
             if (referencedEntityType == null)
             {
                 // Without a referenced entity type none of the queries below can be built, so this
-                // is treated as a configuration error; it is thrown on the pool thread.
+                // is treated as a configuration error; it is thrown on the pool thread and logged there.
                 throw new Exception("referenced entity is not defined");
             }
 

@@ -670,8 +670,8 @@ namespace de.ixvivia.Charis.Widgets
                 return;
             }
 
-            // The last row is excluded as well, so Select never focuses index RowCount - 1.
-            if (index >= GridView.RowCount - 1)
+            // An index past the last row is ignored.
+            if (index >= GridView.RowCount)
             {
                 return;
             }
@@ -1559,13 +1559,16 @@ namespace de.ixvivia.Charis.Widgets
                     return;
                 }
 
-                // Without a focused-row attribute the list is reordered in place and focus follows
-                // the moved object to index2; with one, the parent's attribute is updated and the
-                // list is left to be rebuilt.
+                // Without a focused-row attribute the list is reordered in place (at the list
+                // indices of the two rows, which differ from the row handles under a sort or
+                // filter) and focus follows the moved object to index2; with one, the parent's
+                // attribute is updated and the list is left to be rebuilt.
                 if (string.IsNullOrEmpty(AttributeForFocusedRow))
                 {
-                    Objects[index1] = obj2;
-                    Objects[index2] = obj1;
+                    var listIndex1 = GridView.GetDataSourceRowIndex(index1);
+                    var listIndex2 = GridView.GetDataSourceRowIndex(index2);
+                    Objects[listIndex1] = obj2;
+                    Objects[listIndex2] = obj1;
                     SelectedRowIndex = index2;
                     return;
                 }
@@ -1701,7 +1704,7 @@ namespace de.ixvivia.Charis.Widgets
                 return;
             }
 
-            var property = charisObj?.GetProperty(AttributeForFocusedRow);
+            var property = charisObj?.GetProperty("v_" + AttributeForFocusedRow);
             if (property is Value reference)
             {
                 reference.ValueAmended -= attributeForFocusedRowAmended;
@@ -1803,6 +1806,8 @@ namespace de.ixvivia.Charis.Widgets
             var obj = !string.IsNullOrEmpty(AttributeForFocusedRow)
                 ? charisObj?.GetProperty(AttributeForFocusedRow) as Object
                 : SelectedObject;
+            // Read before the rebind, whose TopRowChanged would overwrite it.
+            var recordedTopRowIndex = mostRecentTopRowIndex;
             try
             {
                 Value = newValue;
@@ -1813,7 +1818,7 @@ namespace de.ixvivia.Charis.Widgets
                 {
                     // The top row index recorded by the TopRowChanged handler is restored after
                     // selection, so selecting the object does not scroll the list away.
-                    var topRowIndex = mostRecentTopRowIndex;
+                    var topRowIndex = recordedTopRowIndex;
                     try
                     {
                         selectObject(obj);
@@ -1876,7 +1881,7 @@ namespace de.ixvivia.Charis.Widgets
                 // Focus is cleared first so that setting the same index again still raises the
                 // focus change.
                 SelectedRowIndex = -1;
-                SelectedRowIndex = list.IndexOf(selectedObject);
+                SelectedRowIndex = GridView.GetRowHandle(list.IndexOf(selectedObject));
                 return;
             }
 
@@ -2030,12 +2035,13 @@ namespace de.ixvivia.Charis.Widgets
                 {
                     columnHeader.Tag = attributeName;
                     // File columns make the whole view editable, but ShowingEditor cancels editing
-                    // in every column except this one.
+                    // in every column except the file columns (those with a Tag); each file column
+                    // adds the same handler, so none overrides another's.
                     GridView.OptionsBehavior.Editable = true;
                     GridView.OptionsBehavior.EditingMode = GridEditingMode.Inplace;
                     GridView.ShowingEditor += (s, e) =>
                     {
-                        e.Cancel = GridView.FocusedColumn != columnHeader;
+                        e.Cancel = GridView.FocusedColumn?.Tag == null;
                     };
                     var edit = new RepositoryItemButtonEdit
                     {
