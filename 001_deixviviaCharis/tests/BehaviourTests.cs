@@ -295,6 +295,15 @@ namespace de.ixvivia.Charis.Tests {
       combo.ClosePopup();
       pump(() => text.Text == "gamma");
       Assert.Equal("gamma", text.Text);
+
+      // a refresh of the dynamic references follows the reference to none and back to a shipment
+      var widget = all<Widgets.EmbeddedFormViewWidget>(form).Single();
+      parcel.Shipment = null;
+      widget.RefreshDynamicReferences();
+      Assert.Null(widget.Value);
+      parcel.Shipment = beta;
+      widget.RefreshDynamicReferences();
+      Assert.Equal("beta two", text.Text);
     }
 
     [Fact]

@@ -212,6 +212,16 @@ namespace de.ixvivia.Charis.Tests {
       key(column, Keys.PageUp | Keys.Control);
       pump(300);
       Assert.Equal(first, column.CurrentObject);
+      // also with no control focused (Mono's ActiveControl ignores null)
+      var activeControl = typeof(ContainerControl).GetField("active_control", BindingFlags.NonPublic | BindingFlags.Instance);
+      activeControl.SetValue(column, null);
+      key(column, Keys.PageDown | Keys.Control);
+      pump(300);
+      Assert.NotEqual(first, column.CurrentObject);
+      activeControl.SetValue(column, null);
+      key(column, Keys.PageUp | Keys.Control);
+      pump(300);
+      Assert.Equal(first, column.CurrentObject);
 
       // Ctrl+N adds an item to that list and shows it here; closing saves it
       var count = ((TableView)tableView.CurrentObject).Columns.Count;

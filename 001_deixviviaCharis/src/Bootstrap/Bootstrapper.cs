@@ -973,7 +973,7 @@ namespace de.ixvivia.Charis.Bootstrap {
       var columnNames = (GetStaticStringProperty(entityName.CodeType(sourceSettings.Name), "ColumnNames") as string[]).ToCommaSeparatedString();
       // A table name that already contains a schema gets no dbo.
       var modelTableName = tableName.Contains(".")
-        ? "[" + sourceSettings.Name + "].[" + tableName + "]"
+        ? "[" + sourceSettings.Name + "].[" + tableName.Replace(".", "].[") + "]"
         : "[" + sourceSettings.Name + "].dbo.[" + tableName + "]";
       // Deletes by Id, so this path assumes Id-keyed tables.
       var deleteQuery = "delete from [" + tableName + "] where Id in (select Id from " + modelTableName + ")";
@@ -994,7 +994,7 @@ namespace de.ixvivia.Charis.Bootstrap {
 
       var columnNames = (GetStaticStringProperty(entityName.CodeType(sourceSettings.Name), "ColumnNames") as string[]).ToCommaSeparatedString();
       var modelTableName = tableName.Contains(".")
-        ? "[" + sourceSettings.Name + "].[" + tableName + "]"
+        ? "[" + sourceSettings.Name + "].[" + tableName.Replace(".", "].[") + "]"
         : "[" + sourceSettings.Name + "].dbo.[" + tableName + "]";
       var insertQuery = "set identity_insert [" + tableName + "] on;" + Environment.NewLine
                       + "insert into [" + tableName + "] (" + columnNames + ") select " + columnNames + " from " + modelTableName + ";" + Environment.NewLine

@@ -129,6 +129,7 @@ namespace de.ixvivia.Charis.Forms
 		/// Merges bursts of Amended events into a single refresh 200 ms after the first one.
 		/// </summary>
 		private bool refreshTimerRunning;
+		private System.Threading.Timer refreshTimer;
 
 		/// <summary>
 		/// Set while code resizes the form, so onSizeChanged does not lay the widgets out again
@@ -139,6 +140,7 @@ namespace de.ixvivia.Charis.Forms
 		/// Merges bursts of SizeChanged events into a single relayout 200 ms later.
 		/// </summary>
 		private bool handlingSizeChange;
+		private System.Threading.Timer sizeChangeTimer;
 
 		private const int WmSysCommand = 0x0112;
 		private const int ScRestore = 0xF120;
@@ -1190,15 +1192,15 @@ namespace de.ixvivia.Charis.Forms
 						try
 						{
 							// The prepare method's bool decides whether the dialog is shown. An
-							// exception there cancels the behavior, and the inner message becomes
-							// the result shown to the user.
+							// exception there cancels the behavior, and the inner message (or its
+							// own, if it has no inner one) becomes the result shown to the user.
 							showDialog = Reflection.InvokeBooleanMethod(currentBehaviorObject, method + "_" + "PrepareParameter", currentObjectAdministration, parameterObject);
 
 							parameterObject.WriteToDatabase(true);
 						}
 						catch (Exception e)
 						{
-							lastBehaviorResult = string.IsNullOrWhiteSpace(e.InnerException?.Message) ? null : e.InnerException?.Message;
+							lastBehaviorResult = string.IsNullOrWhiteSpace((e.InnerException ?? e).Message) ? null : (e.InnerException ?? e).Message;
 							return;
 						}
 					}
@@ -1216,8 +1218,11 @@ namespace de.ixvivia.Charis.Forms
 						if (behaviorForm.ShowDialog(this) == DialogResult.Cancel)
 						{
 							// The start time is reset, so the duration log leaves out the time
-							// spent in the dialog.
+							// spent in the dialog. Execution is marked as running again, as the
+							// caller and an enclosing behavior expect.
 							methodBegin = DateTime.Now;
+							Application.InBehaviorExecution = true;
+							ObjectService.StartBehaviorExecution();
 							return;
 						}
 
@@ -1705,8 +1710,10 @@ namespace de.ixvivia.Charis.Forms
 
 			refreshTimerRunning = true;
 
-			var timer = new System.Threading.Timer(refreshObjectAsync);
-			timer.Change(200, -1);
+			// Kept until it has fired; an unreferenced timer may be collected before that.
+			refreshTimer?.Dispose();
+			refreshTimer = new System.Threading.Timer(refreshObjectAsync);
+			refreshTimer.Change(200, -1);
 		}
 
 		private void refreshObjectAsync(object state)
@@ -1799,8 +1806,9 @@ namespace de.ixvivia.Charis.Forms
 
 			handlingSizeChange = true;
 
-			var timer = new System.Threading.Timer(onSizeChanged);
-			timer.Change(200, -1);
+			sizeChangeTimer?.Dispose();
+			sizeChangeTimer = new System.Threading.Timer(onSizeChanged);
+			sizeChangeTimer.Change(200, -1);
 		}
 
 		private void onSizeChanged(object state)
@@ -1814,6 +1822,9 @@ namespace de.ixvivia.Charis.Forms
 			}
 
 			Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + " started...");
+
+			// Cleared before the early returns, so the next SizeChanged starts a relayout again.
+			handlingSizeChange = false;
 
 			if (widgetContainer == null) return;
 
@@ -1831,7 +1842,6 @@ namespace de.ixvivia.Charis.Forms
 			finally
 			{
 				automaticSizeChangeOngoing = false;
-				handlingSizeChange = false;
 				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + " done.");
 			}
 		}
@@ -2246,7 +2256,7 @@ namespace de.ixvivia.Charis.Forms
 			}
 			finally
 			{
-				activeControl.Focus();
+				activeControl?.Focus();
 
 				Logging.LogDuration(MethodBase.GetCurrentMethod(), methodBegin, CurrentObject?.ToTechnicalString());
 			}
@@ -2276,7 +2286,7 @@ namespace de.ixvivia.Charis.Forms
 			}
 			finally
 			{
-				activateControl.Focus();
+				activateControl?.Focus();
 
 				Logging.LogDuration(MethodBase.GetCurrentMethod(), methodBegin, CurrentObject?.ToTechnicalString());
 			}
@@ -2325,11 +2335,13 @@ namespace de.ixvivia.Charis.Forms
 			if (string.IsNullOrEmpty(text)) return;
 
 			// The clipboard needs an STA thread, so the text is set on a dedicated thread and the
-			// caller waits for it.
-			var thread = new Thread(() => Clipboard.SetText(text));
+			// caller waits for it. A failure there is thrown here, on the caller's thread.
+			Exception error = null;
+			var thread = new Thread(() => { try { Clipboard.SetText(text); } catch (Exception e) { error = e; } });
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
 			thread.Join();
+			if (error != null) throw new Exception("failed to copy to the clipboard", error);
 		}
 
 		public int? CurrentUserId => Object.FirstObjectByValueLike<User>("UserName", UserEnvironment.CurrentUserName())?.Id;
@@ -2548,8 +2560,8 @@ namespace de.ixvivia.Charis.Forms
 		{
 			var screenBounds = Screen.FromControl(this).Bounds;
 
-			var x = screenBounds.Width / 2 - control.Width / 2;
-			var y = screenBounds.Height / 2  - control.Height * max / 2 + control.Height * index;
+			var x = screenBounds.X + screenBounds.Width / 2 - control.Width / 2;
+			var y = screenBounds.Y + screenBounds.Height / 2  - control.Height * max / 2 + control.Height * index;
 
 			return new System.Drawing.Point(x, y);
 		}

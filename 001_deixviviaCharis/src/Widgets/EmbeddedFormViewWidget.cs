@@ -179,7 +179,7 @@ public class EmbeddedFormViewWidget : Widget, IObjectAdministration
 			var newValue = objectValue();
 			// A different referenced object needs the full reassignment path. Only when the object
 			// is the same do the nested widgets refresh their own references.
-			if (Value != null && !Value.Equals(newValue))
+			if (!Equals(Value, newValue))
 			{
 				AssignValueFromObject();
 				return;
@@ -314,7 +314,7 @@ public class EmbeddedFormViewWidget : Widget, IObjectAdministration
 		=> GetFirstWidget<ReferencesWidget>(attributeName)?.MoveDownSelectedRow();
 
 	public object SelectedRow(string attributeName)
-		=> GetFirstWidget<ReferencesWidget>(attributeName).SelectedObject;
+		=> GetFirstWidget<ReferencesWidget>(attributeName)?.SelectedObject;
 
 	public void MoveUpSelection(string attributeName)
 		=> GetFirstWidget<ReferencesWidget>(attributeName)?.MoveUpSelection();
@@ -371,8 +371,10 @@ public class EmbeddedFormViewWidget : Widget, IObjectAdministration
 		if (string.IsNullOrEmpty(text)) return;
 
 		// The clipboard needs a single-threaded apartment, so an STA thread is created and joined,
-		// and the caller blocks until the text is set.
-		var thread = new System.Threading.Thread(() => { Clipboard.SetText(text); });
+		// and the caller blocks until the text is set. A failure there is thrown here, on the
+		// caller's thread.
+		Exception error = null;
+		var thread = new System.Threading.Thread(() => { try { Clipboard.SetText(text); } catch (Exception e) { error = e; } });
 
 		// Set the apartment state to STA
 		thread.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -382,6 +384,7 @@ public class EmbeddedFormViewWidget : Widget, IObjectAdministration
 
 		// Wait for the thread to finish its work
 		thread.Join();
+		if (error != null) throw new Exception("failed to copy to the clipboard", error);
 	}
 
 	public int? CurrentUserId => ObjectForm?.CurrentUserId;
@@ -483,10 +486,19 @@ public class EmbeddedFormViewWidget : Widget, IObjectAdministration
 
 	private void objDeleted(object sender, EventArgs e)
 	{
+		if (Disposing || IsDisposed)
+			return;
+
 		// In batch mode the object is only registered for later handling and the value is kept.
 		if (RuntimeSettings.BatchMode)
 		{
 			RuntimeSettings.RegisterAmendedObject(Value as Objects.Abstract.Object);
+			return;
+		}
+
+		if (MainFormInvokeRequired)
+		{
+			MainForm.BeginInvoke(new MethodInvoker(() => { objDeleted(sender, e); }));
 			return;
 		}
 

@@ -65,7 +65,7 @@ public abstract class FileWidgetBase : TextBoxWidget
 		if (Disposing)
 			return;
 
-		var openFileDialog = new OpenFileDialog();
+		using var openFileDialog = new OpenFileDialog();
 		if (openFileDialog.ShowDialog() != DialogResult.OK)
 			return;
 
