@@ -108,6 +108,21 @@ namespace de.ixvivia.Charis.Tests {
     }
 
     [Fact]
+    public void ACommentWithWindowsLineEndsNamesTheSameAttributes() {
+      Start();
+      var site = MapTests.site();
+      var (form, map) = show(site, "GeographiesMap", nameof(Site.Parcels), "Shape\r\n\r\n\r\n\r\n\r\nCenter\r\nSelection");
+      try {
+        Assert.Equal(9.93, map.CenterPoint.GetX(), 6);
+        mouse(map, "OnMouseDown", -60);
+        mouse(map, "OnMouseUp", -60);
+        Assert.Equal("1", site.Selection);
+      } finally {
+        form.Close();
+      }
+    }
+
+    [Fact]
     public void MovedViewIsWrittenBackAsRegionAndCentreWhenTheObjectIsUpdated() {
       Start();
       var site = MapTests.site();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -206,6 +207,35 @@ namespace de.ixvivia.Charis.Tests {
       Assert.True(form.IsValid);
     }
 
+    [Fact]
+    public void APreviewShowsNoMandatoryErrorAndListsAreFoundInAnyEmbeddedView() {
+      var view = byName<FormView>("attribute");
+      var name = view.Widgets.Single(w => w.Name == "Name");
+      name.Mandatory = true;
+      name.WriteToDatabase();
+      var preview = new ObjectForm(view, true, false);
+      preview.Show();
+      pump();
+      Assert.Null(find(preview, "Name").ErrorMessage);
+      preview.Dispose();
+
+      // the first embedded view has no list of attributes, the second has
+      foreach (var (attribute, embedded) in new[] { ("Entity", "user"), ("ReferencedEntity", "entity") }) {
+        var widget = named(view, "EmbeddedFormView", null);
+        widget.Attribute = attributeOf("attribute", attribute);
+        widget.EmbeddedFormView = byName<FormView>(embedded);
+        widget.WriteToDatabase();
+      }
+      var shown = Attribute.NewObject();
+      view.Show(shown);
+      pump();
+      var form = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().Single(f => f.CurrentObject == shown);
+      Assert.NotNull(form.GetObjectList("Attributes"));
+      Assert.Same(find(form, "Name"), form.GetFirstWidget<Widget>("Name"));
+      find(form, "Name").ReadOnly = true;
+      Assert.True(find(form, "Name").ReadOnly);
+    }
+
     static FormViewWidget named(FormView view, string widgetType, string attribute) {
       var widget = FormViewWidget.NewObject();
       widget.FormView = view;
@@ -228,6 +258,7 @@ namespace de.ixvivia.Charis.Tests {
         named(view, widgetType, attribute);
       view.Widgets[0].AutomaticallyCommitValue = 200;
       view.Widgets[0].Rows = 3;
+      view.Widgets[0].NoTrim = true;
       var note = named(view, null, null);
       note.Comment = "a note";
       var behavior = ViewBehavior.NewObject();
@@ -258,10 +289,27 @@ namespace de.ixvivia.Charis.Tests {
       widgets[0].ValueControl.Text = "two\r\nlines";
       pump(600);
       Assert.Equal("two\r\nlines", sample.Text);
+      widgets[0].ValueControl.Text = " two\r\nlines ";
+      pump(600);
+      Assert.Equal((" two\r\nlines ", " two\r\nlines "), (sample.Text, widgets[0].ValueControl.Text));
       type(widgets[1], (2.5m).ToString());
       Assert.Equal(2.5m, sample.Real);
       type(widgets[1], "many");
       Assert.Equal(2.5m, sample.Real);
+      // the editor shows the value as the regional settings write it, also under another language
+      var thread = System.Threading.Thread.CurrentThread;
+      var (regional, language) = (thread.CurrentCulture, thread.CurrentUICulture);
+      (thread.CurrentCulture, thread.CurrentUICulture) = (CultureInfo.InvariantCulture, new CultureInfo("de-DE"));
+      try {
+        widgets[0].ValueControl.Focus();
+        widgets[1].ValueControl.Focus();
+        pump();
+        type(widgets[1], widgets[1].ValueControl.Text + "1");
+        Assert.Equal(2.501m, sample.Real);
+        type(widgets[1], "2.5");
+      } finally {
+        (thread.CurrentCulture, thread.CurrentUICulture) = (regional, language);
+      }
       type(widgets[2], "7");
       Assert.Equal(TimeSpan.FromHours(7), sample.Time);
       type(widgets[2], "half past");
@@ -311,6 +359,13 @@ namespace de.ixvivia.Charis.Tests {
       group.SetItemChecked(1, false);
       pump();
       Assert.Equal(new[] { "read" }, Object.ObjectById<User>(user.Id).Privileges.Select(p => p.Privilege.Name));
+      // a second link to the ticked privilege goes with the tick too
+      var twice = UserPrivilege.NewObject();
+      (twice.User, twice.Privilege) = (user, byName<Privilege>("read"));
+      twice.WriteToDatabase();
+      group.SetItemChecked(0, false);
+      pump();
+      Assert.Empty(Object.ObjectById<User>(user.Id).Privileges);
       // an edit made with the privileges shown and ticked is kept and saved on Escape
       key(form, Keys.Escape);
       Assert.Equal("Anna", Object.ObjectById<User>(user.Id).FirstName);
@@ -327,7 +382,9 @@ namespace de.ixvivia.Charis.Tests {
       Assert.Equal(new DateTime(2026, 12, 24, 18, 30, 0), execution.ExecutionStartedOn);
       type(find(form, "ExecutionStartedOn"), "soon");
       Assert.Equal(new DateTime(2026, 12, 24, 18, 30, 0), execution.ExecutionStartedOn);
+      var started = find(form, "ExecutionStartedOn");
       form.Dispose();
+      Assert.True(started.IsDisposed && started.ValueControl.IsDisposed);
 
       var entryPoint = UserEntryPoint.NewObject();
       byName<FormView>("entry point").Show(entryPoint);

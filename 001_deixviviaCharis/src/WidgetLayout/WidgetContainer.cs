@@ -322,13 +322,13 @@ namespace de.ixvivia.Charis.WidgetLayout
         {
             if (widgets.ContainsKey(attributeName))
             {
-                return widgets[attributeName].OfType<ReferencesWidget>().FirstOrDefault() as T;
+                return widgets[attributeName].OfType<T>().FirstOrDefault();
             }
 
             return widgets.Values
                 .SelectMany(widgetList => widgetList.Where(x => x is EmbeddedFormViewWidget).Cast<EmbeddedFormViewWidget>(),
                     (widgetList, admin) => admin.GetFirstWidget<T>(attributeName))
-                .FirstOrDefault();
+                .FirstOrDefault(x => x != null);
         }
         #endregion Public-Methods
 

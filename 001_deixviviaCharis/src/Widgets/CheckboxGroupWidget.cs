@@ -288,12 +288,11 @@ namespace de.ixvivia.Charis.Widgets
         var csvTarget = target.Select<Object, string>(x => x?.Id.ToString()).ToCommaSeparatedString();
         Log.Verbose($"{MethodBase.GetCurrentMethod()?.Name}, target: {csvTarget}");
 
-        // Surplus child entries are removed first, always from the head of currentList; the list
-        // itself is not shrunk, so only the loop count matters here. Example: 5 linked, 3 ticked,
-        // so two deletions.
+        // Surplus child entries are removed first, those past the ticked count; the list itself is
+        // not shrunk. Example: 5 linked, 3 ticked, so the last two are deleted.
         for (int i = target.Count; i < currentList.Count; i++)
         {
-          currentList[0].DeleteInDatabase();
+          currentList[i].DeleteInDatabase();
         }
 
         // Missing child entries are created empty through NewComposition with the inverse

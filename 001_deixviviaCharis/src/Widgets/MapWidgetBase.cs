@@ -49,10 +49,9 @@ public abstract class MapWidgetBase : Widget
     {
         base.Configure(model, preview);
         // Line order is fixed: geography, current region, layer, layer objects, layer objects
-        // geography, center, current layer. Missing trailing lines leave those names null, and
-        // lines are not trimmed individually, so a "\r\n" comment keeps a trailing "\r" on each
-        // name but the last.
-        var attributeNames = ((Objects.Objects.FormViewWidgetBase?) Model)?.Comment?.Trim().Split(new[] { "\n" }, StringSplitOptions.None);
+        // geography, center, current layer. Missing trailing lines leave those names null; lines
+        // may end in "\n" or "\r\n".
+        var attributeNames = ((Objects.Objects.FormViewWidgetBase?) Model)?.Comment?.Trim().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
         if (attributeNames != null)
         {
             if (attributeNames.Length > 0)

@@ -155,7 +155,7 @@ namespace de.ixvivia.Charis.Widgets
             if (hasFocus)
             {
                 // While editing, the precise format is used so no digits are hidden from the user.
-                StringValue = widgetValue?.ToString(FormatStrings.RealPrezise, CultureInfo.CurrentUICulture);
+                StringValue = widgetValue?.ToString(FormatStrings.RealPrezise, CultureInfo.CurrentCulture);
             }
             else
             {

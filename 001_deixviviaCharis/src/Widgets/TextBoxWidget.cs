@@ -127,8 +127,8 @@ public class TextBoxWidget : Widget
         base.WriteFrontendValueToObject();
 
         // The trimmed text is written back to the editor after saving, so the field shows what was
-        // stored; with trimming turned off the object still gets the untrimmed text.
-        var str = StringValue?.Trim();
+        // stored; with trimming turned off the object and the editor keep the untrimmed text.
+        var str = TrimValue ? StringValue?.Trim() : StringValue;
         var val = Uncommittable
             ? null
             : TrimValue

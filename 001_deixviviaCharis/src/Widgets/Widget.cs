@@ -101,7 +101,8 @@ namespace de.ixvivia.Charis.Widgets
             }
 
             updateAsynRunning = true;
-            var updateTimer = new Timer(UpdateAsync);
+            updateTimer?.Dispose();
+            updateTimer = new Timer(UpdateAsync);
             updateTimer.Change(200, Timeout.Infinite);
         }
 
@@ -588,8 +589,8 @@ namespace de.ixvivia.Charis.Widgets
         }
 
         /// <summary>
-        /// This returns true when either timestamp is unknown. Otherwise it compares the
-        /// millisecond component of the difference against 20.
+        /// This returns true when either timestamp is unknown. Otherwise it compares the whole
+        /// difference, in either direction, against 20 ms.
         /// </summary>
         protected bool IsUpdated()
         {
@@ -604,7 +605,7 @@ namespace de.ixvivia.Charis.Widgets
             }
 
             var span = UpdatedOn.Value - lastUpdated.Value;
-            return span.Milliseconds >= 20;
+            return Math.Abs(span.TotalMilliseconds) >= 20;
         }
 
         protected void UpdateLastUpdated()
@@ -869,6 +870,7 @@ namespace de.ixvivia.Charis.Widgets
             {
                 if (disabled == true)
                 {
+                    disabled = false;
                     SetEnabled();
                 }
             }
@@ -876,6 +878,7 @@ namespace de.ixvivia.Charis.Widgets
             {
                 if (disabled != true)
                 {
+                    disabled = true;
                     SetDisabled();
                 }
             }
@@ -1747,6 +1750,7 @@ namespace de.ixvivia.Charis.Widgets
         #region private properties
 
         private Timer timer;
+        private Timer updateTimer;
 
         private int width;
         private int minWidth;
@@ -1995,6 +1999,7 @@ namespace de.ixvivia.Charis.Widgets
                     {
                         return;
                     }
+                    readOnly = true;
                     SetReadOnly();
                 }
                 else
@@ -2003,6 +2008,7 @@ namespace de.ixvivia.Charis.Widgets
                     {
                         return;
                     }
+                    readOnly = false;
                     SetEditable();
                 }
             }
@@ -2024,6 +2030,7 @@ namespace de.ixvivia.Charis.Widgets
                     {
                         return;
                     }
+                    disabled = true;
                     SetDisabled();
                 }
                 else
@@ -2032,6 +2039,7 @@ namespace de.ixvivia.Charis.Widgets
                     {
                         return;
                     }
+                    disabled = false;
                     SetEnabled();
                 }
             }
@@ -2740,7 +2748,7 @@ namespace de.ixvivia.Charis.Widgets
                 var totalWidthOfClaimingWidgets = getTotalWidthOfClaimingWidgets() + (IsOnTabpage() ? Width : 0);
                 // This is the share of the extra width. For example, 300 extra × width 100 ÷ total
                 // claiming width 400 = 75, rounded away from zero.
-                var consumedWidth = (int)Math.Round(1.0 * additionalWidth * Width / totalWidthOfClaimingWidgets, MidpointRounding.AwayFromZero);
+                var consumedWidth = totalWidthOfClaimingWidgets == 0 ? 0 : (int)Math.Round(1.0 * additionalWidth * Width / totalWidthOfClaimingWidgets, MidpointRounding.AwayFromZero);
 
                 Width += consumedWidth;
 
@@ -3263,15 +3271,21 @@ namespace de.ixvivia.Charis.Widgets
         #region disposal
 
         /// <summary>
-        /// Disposal first detaches the value-amended handler, then releases the designer
+        /// Disposal first stops the timers; a widget without a handle then only runs the base
+        /// disposal. Otherwise it detaches the value-amended handler, then releases the designer
         /// components, the bar dock controls, the provider icons and the shortcut button images.
-        /// The base disposal of the control and its children is posted to the main form's message
-        /// loop and runs only when the caller is not on the GUI thread.
+        /// The base disposal of the control and its children runs at once on the GUI thread and is
+        /// posted to the main form's message loop from any other thread.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            timer?.Dispose();
+            AutoCommitTimer?.Dispose();
+            updateTimer?.Dispose();
+
             if (!IsHandleCreated)
             {
+                base.Dispose(disposing);
                 return;
             }
 
@@ -3337,6 +3351,9 @@ namespace de.ixvivia.Charis.Widgets
 
                 return;
             }
+
+            base.Dispose(disposing);
+            ValueControl?.Dispose();
         }
 
         #endregion
