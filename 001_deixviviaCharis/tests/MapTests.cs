@@ -87,11 +87,14 @@ namespace de.ixvivia.Charis.Tests {
       return site;
     }
 
-    [Fact]
-    public void TwoParcelsAreDrawnCentredAndReachTheObjectOnSelectionAndDoubleClick() {
+    // the comment's lines may end in "\n" or, as written on Windows, in "\r\n"
+    [Theory]
+    [InlineData("\n")]
+    [InlineData("\r\n")]
+    public void TwoParcelsAreDrawnCentredAndReachTheObjectOnSelectionAndDoubleClick(string lineEnd) {
       Start();
       var site = MapTests.site();
-      var (form, map) = show(site, "GeographiesMap", nameof(Site.Parcels), "Shape\n\n\n\n\nCenter\nSelection");
+      var (form, map) = show(site, "GeographiesMap", nameof(Site.Parcels), string.Join(lineEnd, "Shape", "", "", "", "", "Center", "Selection"));
       try {
         Assert.Equal(12.0, map.ZoomLevel);
         Assert.Equal(48.41, map.CenterPoint.GetY(), 6);
@@ -102,21 +105,6 @@ namespace de.ixvivia.Charis.Tests {
         Assert.Equal("1", site.Selection);
         mouse(map, "OnMouseDoubleClick", 60, 2);
         Assert.Same(site.Parcels[1], site.DoubleClicked);
-      } finally {
-        form.Close();
-      }
-    }
-
-    [Fact]
-    public void ACommentWithWindowsLineEndsNamesTheSameAttributes() {
-      Start();
-      var site = MapTests.site();
-      var (form, map) = show(site, "GeographiesMap", nameof(Site.Parcels), "Shape\r\n\r\n\r\n\r\n\r\nCenter\r\nSelection");
-      try {
-        Assert.Equal(9.93, map.CenterPoint.GetX(), 6);
-        mouse(map, "OnMouseDown", -60);
-        mouse(map, "OnMouseUp", -60);
-        Assert.Equal("1", site.Selection);
       } finally {
         form.Close();
       }

@@ -52,6 +52,7 @@ public class WebUIOverlayPropertiesTests
 
         Assert.Equal(new[] { "a", "b" }, original.LinkedAuraIds);
         Assert.Equal(new[] { "a", "b", "c" }, clone.LinkedAuraIds);
+        Assert.True(clone.EnableBrowserHotkeys);
         Assert.Null(new WebUIOverlayProperties().Clone().ScriptReferences);
     }
 
