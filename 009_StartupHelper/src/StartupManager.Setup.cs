@@ -19,8 +19,6 @@ namespace StartupHelper
         /// </summary>
         internal string UserArguments { get; private set; }
 
-        private StartupManager ready => this;
-
         /// <param name="applicationImage">The program to start; by default the entry assembly of this process.</param>
         public StartupManager(string name, RegistrationScope registrationScope = RegistrationScope.Local, StartupProviders provider = StartupProviders.Registry, string applicationImage = null)
         {

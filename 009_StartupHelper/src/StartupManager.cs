@@ -55,10 +55,10 @@ namespace StartupHelper
             });
 
             // As with registration, a failure is reported to telemetry and returned as false.
-            var success_ = PlatformXplat.Unregister(ready);
+            var success_ = PlatformXplat.Unregister(this);
             if (!success_)
                 telem_.Exception(new InvalidOperationException($"Unregistering startup item for {ApplicationImage} failed for unknown reasons"));
-            IsRegistered = PlatformXplat.IsRegistered(ready);
+            IsRegistered = PlatformXplat.IsRegistered(this);
             return success_;
         }
 
@@ -79,10 +79,10 @@ namespace StartupHelper
             });
 
             // A failure is reported to telemetry and returned as false rather than thrown.
-            var success_ = PlatformXplat.Register(ready);
+            var success_ = PlatformXplat.Register(this);
             if (!success_)
                 telem_.Exception(new InvalidOperationException($"Registering startup item for {ApplicationImage} with arguments '{UserArguments}' failed for unknown reasons"));
-            IsRegistered = PlatformXplat.IsRegistered(ready);
+            IsRegistered = PlatformXplat.IsRegistered(this);
             return success_;
         }
 
