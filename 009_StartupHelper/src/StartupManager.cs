@@ -44,7 +44,7 @@ namespace StartupHelper
 
         public bool Unregister()
         {
-            var success = Telemetry.Trace(this, p =>
+            Telemetry.Trace(this, p =>
             {
                 p["ApplicationImage"] = ApplicationImage;
                 p["DirectoryToRemove"] = startupDirectory_;
@@ -55,11 +55,11 @@ namespace StartupHelper
             });
 
             // As with registration, a failure is reported to telemetry and returned as false.
-            var success_ = PlatformXplat.Unregister(this);
-            if (!success_)
+            var success = PlatformXplat.Unregister(this);
+            if (!success)
                 telem_.Exception(new InvalidOperationException($"Unregistering startup item for {ApplicationImage} failed for unknown reasons"));
             IsRegistered = PlatformXplat.IsRegistered(this);
-            return success_;
+            return success;
         }
 
         public bool Register(string arguments = null)
@@ -67,7 +67,7 @@ namespace StartupHelper
             // A null value is stored as an empty string, so the logged count and failure message
             // always have a value.
             UserArguments = arguments ?? "";
-            var success = Telemetry.Trace(this, p =>
+            Telemetry.Trace(this, p =>
             {
                 p["UserArgument_Count"] = UserArguments.Length.ToString();
                 p["ApplicationImage"] = ApplicationImage;
@@ -79,11 +79,11 @@ namespace StartupHelper
             });
 
             // A failure is reported to telemetry and returned as false rather than thrown.
-            var success_ = PlatformXplat.Register(this);
-            if (!success_)
+            var success = PlatformXplat.Register(this);
+            if (!success)
                 telem_.Exception(new InvalidOperationException($"Registering startup item for {ApplicationImage} with arguments '{UserArguments}' failed for unknown reasons"));
             IsRegistered = PlatformXplat.IsRegistered(this);
-            return success_;
+            return success;
         }
 
         public void FixWorkingDirectory()

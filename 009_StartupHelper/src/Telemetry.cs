@@ -14,14 +14,13 @@ namespace StartupHelper
         public Telemetry(object source) => source_ = source;
 
         /// <summary>
-        /// Writes an event with the properties that <paramref name="fill"/> sets; true when a trace listener takes it.
+        /// Writes an event with the properties that <paramref name="fill"/> sets.
         /// </summary>
-        public static bool Trace(object source, Action<IDictionary<string, string>> fill)
+        public static void Trace(object source, Action<IDictionary<string, string>> fill)
         {
             var properties = new SortedDictionary<string, string>();
             fill(properties);
             System.Diagnostics.Trace.TraceInformation("{0}: {1}", source.GetType().Name, string.Join(", ", properties.Select(p => $"{p.Key}={p.Value}")));
-            return System.Diagnostics.Trace.Listeners.Count > 0;
         }
 
         public void Exception(Exception exception) => System.Diagnostics.Trace.TraceError("{0}: {1}", source_.GetType().Name, exception);
