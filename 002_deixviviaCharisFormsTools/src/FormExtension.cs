@@ -15,7 +15,7 @@ namespace de.ixvivia.Charis.Forms.Tools
         private const uint swRestore = 0x09;
 
         [DllImport("user32.dll")]
-        private static extern int ShowWindow(IntPtr hWnd, uint msg);
+        private static extern int ShowWindow(IntPtr hWnd, uint cmdShow);
 
         public static void Restore(this Form form)
         {
