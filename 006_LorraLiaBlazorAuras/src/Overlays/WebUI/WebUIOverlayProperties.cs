@@ -53,8 +53,8 @@ public sealed class WebUIOverlayProperties : AuraOverlayPropertiesBase, IHasLink
     {
         unchecked
         {
-            var hashCode = (int)RootAuraId.GetValueOrDefault();
-            hashCode = (hashCode * 397) ^ (int)ParentAuraId.GetValueOrDefault();
+            var hashCode = RootAuraId.GetValueOrDefault();
+            hashCode = (hashCode * 397) ^ ParentAuraId.GetValueOrDefault();
             hashCode = (hashCode * 397) ^ (int)OverlayType;
             hashCode = (hashCode * 397) ^ (NativeWindowPositionProperties != null ? NativeWindowPositionProperties.GetHashCode() : 0);
             hashCode = (hashCode * 397) ^ (ScreenAreaProperties != null ? ScreenAreaProperties.GetHashCode() : 0);
@@ -62,8 +62,8 @@ public sealed class WebUIOverlayProperties : AuraOverlayPropertiesBase, IHasLink
             hashCode = (hashCode * 397) ^ (ScriptReferences != null ? ScriptReferences.GetHashCode() : 0);
             hashCode = (hashCode * 397) ^ (int)LockingBehavior;
             hashCode = (hashCode * 397) ^ (int)ControlHandlingBehavior;
-            hashCode = (hashCode * 397) ^ (int)ZIndex;
-            hashCode = (hashCode * 397) ^ (int)Version;
+            hashCode = (hashCode * 397) ^ ZIndex;
+            hashCode = (hashCode * 397) ^ Version;
             return hashCode;
         }
     }
