@@ -684,14 +684,14 @@ namespace WindowsFormsAero.TaskDialog
             // The return value is ignored; ChecksStructureMagic is the only check on the result.
             WindowWrapper.User32.GetWindowInfo(hWnd, ref info);
             
-            // cn and txt are dereferenced below, so these helpers must never return null.
-            var cn = WindowWrapper.User32.GetWindowCNString(hWnd);
-            var txt = WindowWrapper.User32.GetWindowString(hWnd);
+            // windowClass and windowText are dereferenced below, so these helpers must never return null.
+            var windowClass = WindowWrapper.User32.GetWindowClassName(hWnd);
+            var windowText = WindowWrapper.User32.GetWindowText(hWnd);
 
             // All three tests must pass; both string comparisons are ordinal and ignore case.
             return info.ChecksStructureMagic()
-                && cn.Equals(className, StringComparison.OrdinalIgnoreCase)
-                && txt.Equals(caption, StringComparison.OrdinalIgnoreCase);
+                && windowClass.Equals(className, StringComparison.OrdinalIgnoreCase)
+                && windowText.Equals(caption, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

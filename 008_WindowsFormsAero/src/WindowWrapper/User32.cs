@@ -52,14 +52,14 @@ namespace WindowsFormsAero.WindowWrapper
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         private static extern int GetWindowTextW(IntPtr hwnd, StringBuilder buffer, int size);
 
-        public static string GetWindowCNString(IntPtr hwnd)
+        public static string GetWindowClassName(IntPtr hwnd)
         {
             var buffer = new StringBuilder(256);
             GetClassNameW(hwnd, buffer, buffer.Capacity);
             return buffer.ToString();
         }
 
-        public static string GetWindowString(IntPtr hwnd)
+        public static string GetWindowText(IntPtr hwnd)
         {
             var buffer = new StringBuilder(1024);
             GetWindowTextW(hwnd, buffer, buffer.Capacity);
