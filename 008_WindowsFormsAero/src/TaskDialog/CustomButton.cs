@@ -48,7 +48,7 @@ namespace WindowsFormsAero.TaskDialog
         {
             // Casting through ushort keeps only the low 16 bits of the enum value before widening,
             // so the stored id is always between 0 and 65535.
-            this.Id = (int)(ushort)commonResult;
+            this.Id = (ushort)commonResult;
             this.Text = text;
         }
 

@@ -55,7 +55,7 @@ namespace WindowsFormsAero.TaskDialog {
             // Ids below CUSTOM_BUTTON_START are read as common button results; any id at or above
             // it returns None, so ButtonID must be checked instead. Custom ids should therefore
             // start at or above that value.
-            get { return (this._id < (int)TaskDialogButtons.CUSTOM_BUTTON_START) ? (CommonButtonResult)this._id : CommonButtonResult.None; }
+            get { return (this._id < TaskDialogButtons.CUSTOM_BUTTON_START) ? (CommonButtonResult)this._id : CommonButtonResult.None; }
         }
 
         #endregion
