@@ -285,17 +285,17 @@ namespace de.ixvivia.Charis.Objects.Abstract {
     static IList<Object> query(Type type, string sql, DatabaseSettings settings, params object[] parameters) {
       settings = settings ?? DatabaseSettings.UserDatabase;
       return Database.FetchAllRows(settings.ConnectionString(), sql, parameters).Select(row => {
-        var obj = (Object)Activator.CreateInstance(type, true);
-        obj.DbSettings = settings;
-        obj.Load(row);
-        return obj;
+        var loaded = (Object)Activator.CreateInstance(type, true);
+        loaded.DbSettings = settings;
+        loaded.Load(row);
+        return loaded;
       }).ToList();
     }
 
     public static T NewObject<T>(DatabaseSettings settings = null) where T : Object, new() {
-      var obj = new T { DbSettings = settings ?? DatabaseSettings.UserDatabase };
-      obj.Loid = Guid.NewGuid();
-      return obj;
+      var created = new T { DbSettings = settings ?? DatabaseSettings.UserDatabase };
+      created.Loid = Guid.NewGuid();
+      return created;
     }
 
     public static IList<T> ObjectsUsingSql<T>(string sql, DatabaseSettings settings = null, params object[] values) where T : Object => query(typeof(T), sql, settings, values).Cast<T>().ToList();
@@ -327,10 +327,10 @@ namespace de.ixvivia.Charis.Objects.Abstract {
     /// A new part of this object, written at once: its callers read it back from the database.
     /// </summary>
     public T NewComposition<T>(string inverseAttribute) where T : Object, new() {
-      var obj = NewObject<T>(DbSettings);
-      obj.ValueHolder(inverseAttribute)._Value = this;
-      obj.WriteToDatabase();
-      return obj;
+      var part = NewObject<T>(DbSettings);
+      part.ValueHolder(inverseAttribute)._Value = this;
+      part.WriteToDatabase();
+      return part;
     }
 
     #endregion

@@ -99,10 +99,10 @@ namespace de.ixvivia.Charis.Objects {
     /// </summary>
     public static object InvokeStaticMethod(Type type, string methodName, params object[] args) {
       if (typeof(Abstract.Object).IsAssignableFrom(type) && !type.IsAbstract) {
-        var result = typeof(Abstract.Object).GetMethods(BindingFlags.Public | BindingFlags.Static)
+        var finder = typeof(Abstract.Object).GetMethods(BindingFlags.Public | BindingFlags.Static)
           .Where(m => m.Name == methodName && m.IsGenericMethodDefinition).Select(m => m.MakeGenericMethod(type)).FirstOrDefault(m => fits(m, args));
-        if (result != null)
-          return result.Invoke(null, fit(result, args));
+        if (finder != null)
+          return finder.Invoke(null, fit(finder, args));
       }
       return invoke(type, null, methodName, null, args);
     }

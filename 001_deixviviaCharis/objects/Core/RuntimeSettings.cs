@@ -75,14 +75,14 @@ namespace de.ixvivia.Charis.Objects {
         objects = amendedObjects.ToArray();
         amendedObjects.Clear();
       }
-      foreach (var obj in objects)
-        obj.OnAmended();
+      foreach (var amended in objects)
+        amended.OnAmended();
     }
 
-    public static void RegisterAmendedObject(Abstract.Object obj) {
+    public static void RegisterAmendedObject(Abstract.Object amended) {
       lock (amendedObjects)
-        if (!amendedObjects.Any(x => ReferenceEquals(x, obj)))
-          amendedObjects.Add(obj);
+        if (!amendedObjects.Any(x => ReferenceEquals(x, amended)))
+          amendedObjects.Add(amended);
     }
 
     #endregion

@@ -19,8 +19,8 @@ namespace de.ixvivia.Charis.Tools {
     public static string PlaceholderTextLong() => text(12);
 
     static string text(int count) {
-      var s = string.Join(" ", Enumerable.Range(0, count).Select(_ => words[random.Next(words.Length)]));
-      return char.ToUpper(s[0]) + s.Substring(1);
+      var sentence = string.Join(" ", Enumerable.Range(0, count).Select(_ => words[random.Next(words.Length)]));
+      return char.ToUpper(sentence[0]) + sentence.Substring(1);
     }
   }
 }

@@ -52,8 +52,8 @@ namespace de.ixvivia.Charis.Objects.Values {
 
     public virtual string AsString {
       get {
-        var v = Get();
-        return v is DateTime d ? d.ToString(d.TimeOfDay == TimeSpan.Zero ? "d" : "g") : v?.ToString();
+        var current = Get();
+        return current is DateTime d ? d.ToString(d.TimeOfDay == TimeSpan.Zero ? "d" : "g") : current?.ToString();
       }
     }
 
