@@ -144,8 +144,7 @@ namespace de.ixvivia.Charis.Widgets
         {
             get
             {
-                Object model = CurrentObject as Object;
-                return model?.UpdatedOn;
+                return (CurrentObject as Object)?.UpdatedOn;
             }
         }
 
@@ -680,12 +679,12 @@ namespace de.ixvivia.Charis.Widgets
                     var object1 = list1[index] as Object;
                     var object2 = list2[index] as Object;
 
-                    if ((object)object1 == null && (object)object2 == null)
+                    if (object1 == null && object2 == null)
                     {
                         continue;
                     }
 
-                    if ((object)object1 == null)
+                    if (object1 == null)
                     {
                         return false;
                     }
@@ -738,13 +737,13 @@ namespace de.ixvivia.Charis.Widgets
 
         private void behaviorButtonClick(object sender, EventArgs e)
         {
-            var buttonEdit = sender as EditorButton;
-            if (buttonEdit == null)
+            var editorButton = sender as EditorButton;
+            if (editorButton == null)
             {
                 return;
             }
 
-            var viewBehavior = buttonEdit.Tag as ViewBehavior;
+            var viewBehavior = editorButton.Tag as ViewBehavior;
             if (viewBehavior == null)
             {
                 return;
@@ -1749,14 +1748,14 @@ namespace de.ixvivia.Charis.Widgets
 
         #region private properties
 
-        private Timer timer;
+        private Timer refreshTimer;
         private Timer updateTimer;
 
-        private int width;
-        private int minWidth;
+        private int savedWidth;
+        private int savedMinWidth;
 
-        private int height;
-        private int minHeight;
+        private int savedHeight;
+        private int savedMinHeight;
 
         private Color? originalBackColor;
         /// <summary>
@@ -2276,14 +2275,14 @@ namespace de.ixvivia.Charis.Widgets
                     return widthExcludingNeigborsTemp;
                 }
 
-                var rn = (Widget)RightNeighbor;
+                var rightNeighbor = (Widget)RightNeighbor;
 
-                if (!TabControl.Equals(rn.TabControl))
+                if (!TabControl.Equals(rightNeighbor.TabControl))
                 {
                     return RightNeighbor.WidthIncludingNeighbors;
                 }
 
-                return rn.RightNeighbor != null
+                return rightNeighbor.RightNeighbor != null
                     ? RightNeighbor.WidthIncludingNeighbors
                     : widthExcludingNeigborsTemp;
             }
@@ -2310,9 +2309,9 @@ namespace de.ixvivia.Charis.Widgets
                     return minWidthIncludingNeighbors.Value;
                 }
 
-                var rn = (Widget)RightNeighbor;
+                var rightNeighbor = (Widget)RightNeighbor;
 
-                if (!TabControl.Equals(rn.TabControl))
+                if (!TabControl.Equals(rightNeighbor.TabControl))
                 {
                     minWidthIncludingNeighbors = MinWidth + (((RightNeighbor as Widget)?.MinWidthIncludingNeighbors) ?? 0);
                     return minWidthIncludingNeighbors.Value;
@@ -2528,12 +2527,12 @@ namespace de.ixvivia.Charis.Widgets
             if (Model?.PeriodicallyUpdateValue != null)
             {
                 var updateInterval = Model.PeriodicallyUpdateValue.Value;
-                timer = new Timer(refesh);
-                timer.Change(updateInterval, updateInterval);
+                refreshTimer = new Timer(refresh);
+                refreshTimer.Change(updateInterval, updateInterval);
             }
         }
 
-        private void refesh(object state)
+        private void refresh(object state)
         {
             AssureUpToDate();
         }
@@ -2606,11 +2605,11 @@ namespace de.ixvivia.Charis.Widgets
 
         public virtual void SetVisible()
         {
-            Width = width;
-            MinWidth = minWidth;
+            Width = savedWidth;
+            MinWidth = savedMinWidth;
 
-            Height = height;
-            MinHeight = minHeight;
+            Height = savedHeight;
+            MinHeight = savedMinHeight;
             Visible = true;
         }
 
@@ -2620,11 +2619,11 @@ namespace de.ixvivia.Charis.Widgets
         /// </summary>
         public virtual void SetInvisible()
         {
-            width = Width;
-            minWidth = MinWidth;
+            savedWidth = Width;
+            savedMinWidth = MinWidth;
 
-            height = Height;
-            minHeight = MinHeight;
+            savedHeight = Height;
+            savedMinHeight = MinHeight;
 
             Width = 0;
             MinWidth = 0;
@@ -3279,7 +3278,7 @@ namespace de.ixvivia.Charis.Widgets
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            timer?.Dispose();
+            refreshTimer?.Dispose();
             AutoCommitTimer?.Dispose();
             updateTimer?.Dispose();
 
