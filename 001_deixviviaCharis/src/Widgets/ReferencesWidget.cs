@@ -114,12 +114,12 @@ namespace de.ixvivia.Charis.Widgets
             }
 
             GridView.Columns.Clear();
-            var wt = addColumns(Model?.TableView, addHiddenColumn: true);
-            MinWidth = Math.Max(MinWidth, wt);
+            var columnsWidth = addColumns(Model?.TableView, addHiddenColumn: true);
+            MinWidth = Math.Max(MinWidth, columnsWidth);
             MinHeight = base.Height;
             // Height allows for the header plus the configured row count at 22 pixels each; e.g.
             // 10 rows give 11 * 22 + 2 = 244.
-            GridControl.Size = new Size(Model?.Width ?? wt, (rows + 1) * 22 + 2);
+            GridControl.Size = new Size(Model?.Width ?? columnsWidth, (rows + 1) * 22 + 2);
 
             GridControl.KeyDown += gridControlKeyDown;
             GridControl.DoubleClick += gridControlDoubleClick;
@@ -522,18 +522,18 @@ namespace de.ixvivia.Charis.Widgets
                 return;
             }
 
-            var index1 = selectedRows.First();
+            var selectedIndex = selectedRows.First();
             // The first selected row is at the top, so it wraps around and is placed after the
             // last row instead of swapping.
-            if (index1 <= 0)
+            if (selectedIndex <= 0)
             {
-                var index3 = GridView.RowCount - 1;
-                PlaceAfter(index1, index3);
+                var lastIndex = GridView.RowCount - 1;
+                PlaceAfter(selectedIndex, lastIndex);
             }
             else
             {
-                var index3 = index1 - 1;
-                ExchangeRows(index1, index3);
+                var previousIndex = selectedIndex - 1;
+                ExchangeRows(selectedIndex, previousIndex);
             }
         }
 
@@ -579,16 +579,16 @@ namespace de.ixvivia.Charis.Widgets
                 return;
             }
 
-            var index1 = selectedRows.First();
+            var selectedIndex = selectedRows.First();
             // The last row wraps to the top by taking a sort key one below the first row's.
-            if (index1 >= GridView.RowCount - 1)
+            if (selectedIndex >= GridView.RowCount - 1)
             {
-                PlaceBefore(index1, 0);
+                PlaceBefore(selectedIndex, 0);
             }
             else
             {
-                var index3 = index1 + 1;
-                ExchangeRows(index1, index3);
+                var nextIndex = selectedIndex + 1;
+                ExchangeRows(selectedIndex, nextIndex);
             }
         }
 
@@ -718,8 +718,8 @@ namespace de.ixvivia.Charis.Widgets
             // is found by equality and scrolled into view.
             for (var i = 0; i < count; i++)
             {
-                var views = GridView.GetRow(i);
-                if (!obj.Equals(views))
+                var row = GridView.GetRow(i);
+                if (!obj.Equals(row))
                 {
                     continue;
                 }
@@ -777,8 +777,8 @@ namespace de.ixvivia.Charis.Widgets
             var count = GridView.RowCount;
             for (var i = 0; i < count; i++)
             {
-                var views = GridView.GetRow(i);
-                if (!obj.Equals(views))
+                var row = GridView.GetRow(i);
+                if (!obj.Equals(row))
                 {
                     continue;
                 }
@@ -834,7 +834,7 @@ namespace de.ixvivia.Charis.Widgets
                 return;
             }
 
-            var index1 = SelectedRowIndex;
+            var deletedIndex = SelectedRowIndex;
             try
             {
                 ObjectForm?.SaveAmendments();
@@ -845,7 +845,7 @@ namespace de.ixvivia.Charis.Widgets
                 // Focus stays on the same index after the delete, or on the new last row if the
                 // deleted row was at the end; with an empty grid it becomes -1.
                 var count = GridView.RowCount;
-                SelectedRowIndex = index1 >= count - 1 ? count - 1 : index1;
+                SelectedRowIndex = deletedIndex >= count - 1 ? count - 1 : deletedIndex;
                 Logging.LogDuration(MethodBase.GetCurrentMethod(), performanceMonitoringStartTime, CurrentObject?.ToString());
             }
         }
@@ -1032,10 +1032,10 @@ namespace de.ixvivia.Charis.Widgets
                     return hint;
                 }
 
-                var formatException = "Mindestens eine Zeile ist ungültig.";
+                var invalidRowMessage = "Mindestens eine Zeile ist ungültig.";
                 return string.IsNullOrEmpty(hint)
-                    ? formatException
-                    : hint + Environment.NewLine + formatException;
+                    ? invalidRowMessage
+                    : hint + Environment.NewLine + invalidRowMessage;
             }
             finally
             {
@@ -1422,31 +1422,31 @@ namespace de.ixvivia.Charis.Widgets
 
         #region Edit Operation
 
-        private void PlaceAfter(int index1, int index2)
+        private void PlaceAfter(int index, int targetIndex)
         {
-            var obj1 = GridView.GetRow(index1) as Object;
-            var obj2 = GridView.GetRow(index2) as Object;
-            if (obj1 == null)
+            var movedObject = GridView.GetRow(index) as Object;
+            var targetObject = GridView.GetRow(targetIndex) as Object;
+            if (movedObject == null)
             {
                 return;
             }
 
-            if (obj2 == null)
+            if (targetObject == null)
             {
                 return;
             }
 
             // Moves the object just past the target by giving it the target's sort key plus one;
             // other rows are not renumbered, so a neighbour with that key already can tie with it.
-            obj1.SortKey = (obj2.SortKey + 1);
-            obj1.WriteToDatabase();
+            movedObject.SortKey = (targetObject.SortKey + 1);
+            movedObject.WriteToDatabase();
 
             if (Objects == null)
             {
                 return;
             }
 
-            focusedObjectChanged(obj1);
+            focusedObjectChanged(movedObject);
 
             if (Model?.Attribute?.RunCodeForValue != true)
             {
@@ -1457,29 +1457,29 @@ namespace de.ixvivia.Charis.Widgets
             UpdateAsync();
         }
 
-        private void PlaceBefore(int index1, int index2)
+        private void PlaceBefore(int index, int targetIndex)
         {
-            var obj1 = GridView.GetRow(index1) as Object;
-            var obj2 = GridView.GetRow(index2) as Object;
-            if (obj1 == null)
+            var movedObject = GridView.GetRow(index) as Object;
+            var targetObject = GridView.GetRow(targetIndex) as Object;
+            if (movedObject == null)
             {
                 return;
             }
 
-            if (obj2 == null)
+            if (targetObject == null)
             {
                 return;
             }
 
-            obj1.SortKey = (obj2.SortKey - 1);
-            obj1.WriteToDatabase();
+            movedObject.SortKey = (targetObject.SortKey - 1);
+            movedObject.WriteToDatabase();
 
             if (Objects == null)
             {
                 return;
             }
 
-            focusedObjectChanged(obj1);
+            focusedObjectChanged(movedObject);
 
             if (Model?.Attribute?.RunCodeForValue != true)
             {
@@ -1667,13 +1667,13 @@ namespace de.ixvivia.Charis.Widgets
             // The "v_" prefixed property is the value holder of the focused-row attribute; the
             // amended handler is moved from the old holder to the new one so only one subscription
             // exists.
-            var x = charisObj.GetProperty("v_" + AttributeForFocusedRow);
+            var valueHolder = charisObj.GetProperty("v_" + AttributeForFocusedRow);
             try
             {
                 // Skips the write when the parent already points at this object, which keeps the
                 // set from firing further amendments; a failing comparison falls through to the
                 // write.
-                if (x != null && x.GetValue()?.Equals(focusedObj) == true)
+                if (valueHolder != null && valueHolder.GetValue()?.Equals(focusedObj) == true)
                 {
                     return;
                 }
@@ -1683,15 +1683,15 @@ namespace de.ixvivia.Charis.Widgets
                 // ignored
             }
 
-            if (x is Value value)
+            if (valueHolder is Value value)
             {
                 value.ValueAmended -= attributeForFocusedRowAmended;
             }
 
             // The holder is read again after the set because SetPropertyValue may replace it.
             charisObj.SetPropertyValue(AttributeForFocusedRow, focusedObj);
-            x = charisObj.GetProperty("v_" + AttributeForFocusedRow);
-            if (x is Value reference)
+            valueHolder = charisObj.GetProperty("v_" + AttributeForFocusedRow);
+            if (valueHolder is Value reference)
             {
                 reference.ValueAmended += attributeForFocusedRowAmended;
             }
@@ -1949,22 +1949,22 @@ namespace de.ixvivia.Charis.Widgets
 
             var columnWidth = 0;
             var index = 0;
-            foreach (var x in tableViewColumns)
+            foreach (var tableViewColumn in tableViewColumns)
             {
-                var attributeName = x.Attribute?.TechnicalName;
-                if (x.EmbeddedTableView != null)
+                var attributeName = tableViewColumn.Attribute?.TechnicalName;
+                if (tableViewColumn.EmbeddedTableView != null)
                 {
                     // Embedded table views add their columns with a dotted field path, e.g.
                     // "Address.City", and their width counts toward the total.
                     var embeddedContext = !string.IsNullOrWhiteSpace(context) ? context + "." + attributeName : attributeName ?? "";
-                    columnWidth += addColumns(x.EmbeddedTableView, embeddedContext);
+                    columnWidth += addColumns(tableViewColumn.EmbeddedTableView, embeddedContext);
                     continue;
                 }
 
-                var title = x.GetLanguageString(AttributeNames.TableViewColumn.Name);
-                var width = x.Width ?? GuiDefaults.ListViewColumnWidth;
-                var format = x.FormatString;
-                var atype = x.Attribute?.AttributeType?.TechnicalName;
+                var title = tableViewColumn.GetLanguageString(AttributeNames.TableViewColumn.Name);
+                var width = tableViewColumn.Width ?? GuiDefaults.ListViewColumnWidth;
+                var format = tableViewColumn.FormatString;
+                var atype = tableViewColumn.Attribute?.AttributeType?.TechnicalName;
                 var isBoolean = "Boolean".Equals(atype);
                 var isNumeric = "Integer".Equals(atype) || "Real".Equals(atype);
                 var isDateOrTime = "Date".Equals(atype) || "Time".Equals(atype) || "Instant".Equals(atype);
@@ -1974,15 +1974,14 @@ namespace de.ixvivia.Charis.Widgets
                 var fieldName = isBoolean ? "v_" + attributeName + ".AsString" :
                     "Time".Equals(atype) ? "v_" + attributeName + ".ValueAsDateTime" : attributeName;
                 string fieldString = !string.IsNullOrWhiteSpace(context) ? context + "." + fieldName : fieldName ?? "";
-                var fixedWithString = x.FixedWidth;
-                var fixedWidth = fixedWithString.ValueAsBoolean();
+                var fixedWidth = tableViewColumn.FixedWidth.ValueAsBoolean();
 
-                var columnHeader = x.Invisible == true ? 
+                var columnHeader = tableViewColumn.Invisible == true ? 
                     createHiddenColumnHeader(title, fieldString, width, fixedWidth) :
                     createColumnHeader(title, fieldString, width, fixedWidth);
                 GridView.Columns.Add(columnHeader);
 
-                var sortingDirection = x.SortingDirection;
+                var sortingDirection = tableViewColumn.SortingDirection;
                 if (sortingDirection != null)
                 {
                     columnHeader.SortOrder = Equals(sortingDirection.Name, "ascending") ? ColumnSortOrder.Ascending :
@@ -1997,7 +1996,7 @@ namespace de.ixvivia.Charis.Widgets
                     }
                 }
 
-                var horizontalAlignment = x.HorizontalAlignment;
+                var horizontalAlignment = tableViewColumn.HorizontalAlignment;
                 if (horizontalAlignment != null)
                 {
                     columnHeader.AppearanceCell.Options.UseTextOptions = true;
@@ -2058,17 +2057,17 @@ namespace de.ixvivia.Charis.Widgets
 
                     // The second button editor has an empty, disabled button and is used for rows
                     // without a file.
-                    var edit2 = new RepositoryItemButtonEdit
+                    var emptyEdit = new RepositoryItemButtonEdit
                     {
                         AutoHeight = false,
                         TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.DisableTextEditor
                     };
-                    edit2.Buttons[0].Tag = fieldString;
-                    edit2.Buttons[0].Caption = "";
-                    edit2.Buttons[0].Kind = DevExpress.XtraEditors.Controls.ButtonPredefines.Glyph;
-                    edit2.Buttons[0].Enabled = false;
-                    edit2.ButtonClick += fileButtonClicked;
-                    GridControl.RepositoryItems.Add(edit2);
+                    emptyEdit.Buttons[0].Tag = fieldString;
+                    emptyEdit.Buttons[0].Caption = "";
+                    emptyEdit.Buttons[0].Kind = DevExpress.XtraEditors.Controls.ButtonPredefines.Glyph;
+                    emptyEdit.Buttons[0].Enabled = false;
+                    emptyEdit.ButtonClick += fileButtonClicked;
+                    GridControl.RepositoryItems.Add(emptyEdit);
                 }
 
                 if (columnHeader == null)
@@ -2082,7 +2081,7 @@ namespace de.ixvivia.Charis.Widgets
                 }
 
                 // Hidden columns add nothing to the minimum width.
-                columnWidth += x.Invisible == true ? 0 : width;
+                columnWidth += tableViewColumn.Invisible == true ? 0 : width;
             }
             
             return columnWidth;
@@ -2130,7 +2129,7 @@ namespace de.ixvivia.Charis.Widgets
             {
                 // New configurations are not added to the confirmed list; that list only protects
                 // existing ones from deletion.
-                config = createColumnConfigurtion(tableView, user, fieldName);
+                config = createColumnConfiguration(tableView, user, fieldName);
             }
 
             config.SortKey = index;
@@ -2156,7 +2155,7 @@ namespace de.ixvivia.Charis.Widgets
             }
         }
 
-        private static ColumnConfiguration createColumnConfigurtion(TableViewBase tableView, UserBase user, string fieldName)
+        private static ColumnConfiguration createColumnConfiguration(TableViewBase tableView, UserBase user, string fieldName)
         {
             var config = Object.NewObject<ColumnConfiguration>();
             config.UserLoid = user.Loid;
@@ -2269,8 +2268,8 @@ order by
                 return;
             }
 
-            var views = GridView.GetRow(e.RowHandle);
-            var value = views?.GetProperty(e.Column.FieldName);
+            var row = GridView.GetRow(e.RowHandle);
+            var value = row?.GetProperty(e.Column.FieldName);
             foreach (RepositoryItem item in GridControl.RepositoryItems)
             {
                 if (!(item is RepositoryItemButtonEdit buttonEdit))
