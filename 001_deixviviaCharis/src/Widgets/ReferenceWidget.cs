@@ -63,13 +63,12 @@ namespace de.ixvivia.Charis.Widgets
         {
             get
             {
-                var x = Model;
-                if (x == null)
+                if (Model == null)
                 {
                     return false;
                 }
 
-                return x.AttributeType?.IsReferenceById == true;
+                return Model.AttributeType?.IsReferenceById == true;
             }
         }
 
@@ -77,13 +76,12 @@ namespace de.ixvivia.Charis.Widgets
         {
             get
             {
-                var x = Model;
-                if (x == null)
+                if (Model == null)
                 {
                     return false;
                 }
 
-                return x.AttributeType?.IsReferenceByLoid == true;
+                return Model.AttributeType?.IsReferenceByLoid == true;
             }
         }
         #endregion       
@@ -469,7 +467,7 @@ namespace de.ixvivia.Charis.Widgets
                 // Just logging ...
                 var currentObject = CurrentObject as Abstract.Object;
                 string msg = $"{AttributeName} of {currentObject?.ToIdString()} " +
-                             $"using {((Abstract.Object)Model)?.ToIdString()}";
+                             $"using {Model?.ToIdString()}";
                 Logging.LogDuration(MethodBase.GetCurrentMethod(), start, msg);
             }
         }
@@ -720,8 +718,8 @@ namespace de.ixvivia.Charis.Widgets
 
                 if (tableViewColumn.EmbeddedTableView == null)
                 {
-                    string dummy = string.IsNullOrWhiteSpace(context) ? technicalName : context + "." + technicalName;
-                    res.Add(dummy);
+                    string columnName = string.IsNullOrWhiteSpace(context) ? technicalName : context + "." + technicalName;
+                    res.Add(columnName);
                 }
             }
 
@@ -1309,10 +1307,10 @@ namespace de.ixvivia.Charis.Widgets
         /// </summary>
         private void setFakeDataSource()
         {
-            var dummy = CurrentObject.GetProperty(AttributeName) as Abstract.Object;
+            var referencedObject = CurrentObject.GetProperty(AttributeName) as Abstract.Object;
             applyNewReferencableIdsValue(new BindingList<Abstract.Object>
             {
-                dummy
+                referencedObject
             });
         }
         #endregion
