@@ -117,7 +117,7 @@ namespace de.ixvivia.Charis.Widgets
             LabelText = null; // CheckEdit draws the label itself (Text).
             LabelPosition = LabelPosition.None;
             ContentPanelTransparent = true;
-            var label = ((Objects.Abstract.Object)Model)?.GetLanguageString(Objects.Names.Attributes.FormViewWidget.Name);
+            var label = Model?.GetLanguageString(Objects.Names.Attributes.FormViewWidget.Name);
             valueControl = GuiFactory.CreateCheckEdit(label);
             valueControl.CheckedChanged += valueControlCheckedChanged;
             ValueControl = valueControl;

@@ -21,7 +21,7 @@ namespace de.ixvivia.Charis.Widgets
 {
   public class CheckboxGroupWidget : Widget
   {
-    protected bool Quiete;
+    protected bool Quiet;
     private CheckedListBoxControl valueControl;
     private Type referencedEntity;
     private Type targetEntity;
@@ -93,7 +93,7 @@ namespace de.ixvivia.Charis.Widgets
     public override void WriteFrontendValueToObject()
     {
       base.WriteFrontendValueToObject();
-      Quiete = true;
+      Quiet = true;
       try
       {
         // All ticks are cleared first so entries no longer linked show unticked; with no available
@@ -127,7 +127,7 @@ namespace de.ixvivia.Charis.Widgets
       }
       finally
       {
-        Quiete = false;
+        Quiet = false;
       }
     }
     public override void AssureUpToDate()
@@ -187,7 +187,7 @@ namespace de.ixvivia.Charis.Widgets
       }
       Log.Verbose($"{MethodBase.GetCurrentMethod().Fullname()}, invoked");
       base.AssignValueFromObject();
-      Quiete = true;
+      Quiet = true;
       try
       {
         // The source list is rebuilt only on first use or when it comes from a per-record
@@ -208,7 +208,7 @@ namespace de.ixvivia.Charis.Widgets
       }
       finally
       {
-        Quiete = false;
+        Quiet = false;
       }
     }
     private IList<Object> getAvailableObjects()
@@ -252,13 +252,12 @@ namespace de.ixvivia.Charis.Widgets
       {
         return;
       }
-      // Quiete is set while the control is filled or ticked from code, so those programmatic
+      // Quiet is set while the control is filled or ticked from code, so those programmatic
       // changes never reach the database.
-      if (Quiete)
+      if (Quiet)
       {
         return;
       }
-      Type referencedEntity = this.referencedEntity;
       if (referencedEntity == null)
       {
         return;

@@ -185,12 +185,12 @@ namespace de.ixvivia.Charis.Widgets
         {
             SqlGeometryItemStorage storage = new SqlGeometryItemStorage();
 
-            IList layerObjTmp = Reflection.GetProperty(layerObject, LayerObjectsAttributeName) as IList;
+            IList layerObjectList = Reflection.GetProperty(layerObject, LayerObjectsAttributeName) as IList;
 
             // Unlike the colour overload, this one adds no layer when the attribute is not a list.
-            if (layerObjTmp == null) { return; }
+            if (layerObjectList == null) { return; }
 
-            populateStorageFromObjectList(storage, layerObjTmp, LayerObjectsGeographyAttributeName);
+            populateStorageFromObjectList(storage, layerObjectList, LayerObjectsGeographyAttributeName);
 
             VectorItemsLayer vectorItemsLayer = CreateVectorItemsLayer(storage, minZoomLevel, "{AsString}", colorSet);
 

@@ -72,8 +72,8 @@ public class ImageFileWidget : FileWidgetBase
     {
         base.Configure(model, preview);
 
-        var width = ((Objects.Objects.FormViewWidgetBase?) Model)?.Width ?? GuiDefaults.ImageFileWidth;
-        var height = ((Objects.Objects.FormViewWidgetBase?) Model)?.Height ?? GuiDefaults.ImageFileHeight;
+        var width = Model?.Width ?? GuiDefaults.ImageFileWidth;
+        var height = Model?.Height ?? GuiDefaults.ImageFileHeight;
 
         pictureBox = createPictureBox(width, height);
         pictureBox.DoubleClick += pictureBoxDoubleClick;

@@ -51,7 +51,7 @@ public abstract class MapWidgetBase : Widget
         // Line order is fixed: geography, current region, layer, layer objects, layer objects
         // geography, center, current layer. Missing trailing lines leave those names null; lines
         // may end in "\n" or "\r\n".
-        var attributeNames = ((Objects.Objects.FormViewWidgetBase?) Model)?.Comment?.Trim().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+        var attributeNames = Model?.Comment?.Trim().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
         if (attributeNames != null)
         {
             if (attributeNames.Length > 0)
@@ -163,9 +163,9 @@ public abstract class MapWidgetBase : Widget
     {
         var mapItemAttribute = e.Item?.Attributes.FirstOrDefault(x => object.Equals(x.Name, "Object"));
 
-        var id = mapItemAttribute?.Value;
+        var itemObject = mapItemAttribute?.Value;
 
-        Serilog.Log.Debug($"{MethodBase.GetCurrentMethod().Fullname()}: {id}");
+        Serilog.Log.Debug($"{MethodBase.GetCurrentMethod().Fullname()}: {itemObject}");
 
         if (CurrentObject is not Objects.Abstract.Object currentObject)
         {
@@ -173,7 +173,7 @@ public abstract class MapWidgetBase : Widget
         }
 
         // After the object's handler runs, the map is refreshed so changes it made show up.
-        currentObject.InvokeVoidMethod("MapItemDoubleClick", id);
+        currentObject.InvokeVoidMethod("MapItemDoubleClick", itemObject);
 
         updateMap();
     }
@@ -242,9 +242,9 @@ public abstract class MapWidgetBase : Widget
 
         if (!string.IsNullOrEmpty(CenterAttributeName))
         {
-            if (CurrentObject.GetProperty(CenterAttributeName) is SqlGeography osmGeography)
+            if (CurrentObject.GetProperty(CenterAttributeName) is SqlGeography centerGeography)
             {
-                mapControl.CenterMap(osmGeography);
+                mapControl.CenterMap(centerGeography);
             }
         }
 
@@ -257,9 +257,9 @@ public abstract class MapWidgetBase : Widget
 
     private ImageLayer createMapLayer()
     {
-        var openStreetMapProvider = createBingMapDataProvider();
+        var bingMapDataProvider = createBingMapDataProvider();
 
-        var imageLayer = new ImageLayer { DataProvider = openStreetMapProvider };
+        var imageLayer = new ImageLayer { DataProvider = bingMapDataProvider };
 
         imageLayer.ViewportChanged += mapLayerOnViewportChanged;
 
@@ -422,9 +422,9 @@ public abstract class MapWidgetBase : Widget
 
         var mapFillColor = Color.FromArgb(40, itemColor);
         var highlightedItemColor = Color.FromArgb(80, itemColor);
-        var selectedItemColor2 = Color.FromArgb(80, selectedItemColor);
+        var selectedFillColor = Color.FromArgb(80, selectedItemColor);
 
-        return CreateVectorItemsLayer(storage, zoomLevel, mapFillColor, highlightedItemColor, selectedItemColor2, toolTipPattern);
+        return CreateVectorItemsLayer(storage, zoomLevel, mapFillColor, highlightedItemColor, selectedFillColor, toolTipPattern);
     }
 
     protected static VectorItemsLayer CreateVectorItemsLayer(IMapDataAdapter storage, int zoomLevel, Color itemColor, Color highlightedItemColor, Color selectedItemColor, string? toolTipPattern = null)

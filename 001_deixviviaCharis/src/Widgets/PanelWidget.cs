@@ -28,8 +28,8 @@ public class PanelWidget : Widget
 
         DisableTabstop();
 
-        var height = ((FormViewWidgetBase?) Model)?.Height ?? GuiDefaults.TextBoxHeight;
-        var width = ((FormViewWidgetBase?) Model)?.Width ?? 1;
+        var height = Model?.Height ?? GuiDefaults.TextBoxHeight;
+        var width = Model?.Width ?? 1;
         ValueControl = createPanelControl(width, height);
         MinWidth = Width;
         MinHeight = Height;

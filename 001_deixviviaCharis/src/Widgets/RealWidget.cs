@@ -86,10 +86,10 @@ namespace de.ixvivia.Charis.Widgets
         {
             base.Configure(model, preview);
             ValueAlignment = DevExpress.Utils.HorzAlignment.Far;
-            var FormatStr = ((FormViewWidgetBase)Model)?.FormatString;
-            if (!string.IsNullOrEmpty(FormatStr))
+            var modelFormatString = Model?.FormatString;
+            if (!string.IsNullOrEmpty(modelFormatString))
             {
-                formatString = FormatStr;
+                formatString = modelFormatString;
             }
         }
 

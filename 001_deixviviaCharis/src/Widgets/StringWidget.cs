@@ -67,8 +67,8 @@ public class StringWidget : TextBoxWidget
     protected override void Activate()
     {
         base.Activate();
-        var o = CurrentObject as Object;
-        var fv = FormView.CreateTranslationFormView(o, Model);
-        fv.Show(o, null, "Übersetzungen für " + Model?.Attribute?.Name, OwnerFormView);
+        var currentObject = CurrentObject as Object;
+        var translationFormView = FormView.CreateTranslationFormView(currentObject, Model);
+        translationFormView.Show(currentObject, null, "Übersetzungen für " + Model?.Attribute?.Name, OwnerFormView);
     }
 }

@@ -128,16 +128,16 @@ public class TextBoxWidget : Widget
 
         // The trimmed text is written back to the editor after saving, so the field shows what was
         // stored; with trimming turned off the object and the editor keep the untrimmed text.
-        var str = TrimValue ? StringValue?.Trim() : StringValue;
-        var val = Uncommittable
+        var editorValue = TrimValue ? StringValue?.Trim() : StringValue;
+        var storedValue = Uncommittable
             ? null
             : TrimValue
-                ? str
+                ? editorValue
                 : StringValue;
 
-        CurrentObject?.SetProperty(AttributeName, val);
+        CurrentObject?.SetProperty(AttributeName, storedValue);
 
-        if (!Equals(StringValue, str)) StringValue = str;
+        if (!Equals(StringValue, editorValue)) StringValue = editorValue;
     }
 
 

@@ -71,7 +71,7 @@ namespace de.ixvivia.Charis.Widgets
     public override void Configure(object model, bool preview)
     {
       base.Configure(model, preview);
-      var formatString = ((FormViewWidgetBase)Model)?.FormatString;
+      var formatString = Model?.FormatString;
       // An empty format keeps the default TimeSpan.ToString output.
       if (!string.IsNullOrEmpty(formatString))
         this.formatString = formatString;

@@ -63,7 +63,7 @@ namespace de.ixvivia.Charis.Widgets
 
             // Width from the model, falling back to the default when it has none; height is fixed
             // at 22.
-            var width = ((FormViewWidgetBase)Model)?.Width ?? GuiDefaults.YesNoWidth;
+            var width = Model?.Width ?? GuiDefaults.YesNoWidth;
             ComboBox = GuiFactory.CreateLookUpEdit();
             ComboBox.Size = new Size(width, 22);
             ComboBox.Properties.DataSource = yesNoList;
@@ -111,8 +111,7 @@ namespace de.ixvivia.Charis.Widgets
         public override void WriteFrontendValueToObject()
         {
             base.WriteFrontendValueToObject();
-            var obj = CurrentObject;
-            obj?.SetProperty(AttributeName, getFrontValue());
+            CurrentObject?.SetProperty(AttributeName, getFrontValue());
         }
 
         public override void RefreshFrontendValueFromObject()
