@@ -427,9 +427,9 @@ public class EmbeddedFormViewWidget : Widget, IObjectAdministration
 		widgetContainer.ApplyWidth(remainingWidth);
 		foreach (XtraTabPage tabPage in TabControl.TabPages)
 		{
-			if (tabPage.Tag is EmbeddedFormViewWidget evw)
+			if (tabPage.Tag is EmbeddedFormViewWidget embeddedWidget)
 			{
-				evw.ApplyWidth(remainingWidth);
+				embeddedWidget.ApplyWidth(remainingWidth);
 			}
 		}
 	}

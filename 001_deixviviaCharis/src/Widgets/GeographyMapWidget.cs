@@ -17,7 +17,7 @@ namespace de.ixvivia.Charis.Widgets
     {
         protected SqlGeography geography;
 
-        protected Objects.Abstract.Object obj;
+        protected Objects.Abstract.Object valueObject;
 
         protected override void ApplyNewValue(object newValue)
         {
@@ -29,13 +29,13 @@ namespace de.ixvivia.Charis.Widgets
             geography = newValue as SqlGeography;
             if (geography != null)
             {
-                obj = null;
+                valueObject = null;
                 updateFromGeography();
                 return;
             }
 
-            obj = newValue as Objects.Abstract.Object;
-            if (obj != null)
+            valueObject = newValue as Objects.Abstract.Object;
+            if (valueObject != null)
             {
                 geography = null;
                 updateFromObject();
@@ -43,7 +43,7 @@ namespace de.ixvivia.Charis.Widgets
             }
             
             geography = null;
-            obj = null;
+            valueObject = null;
         }
 
         private void updateFromGeography()
@@ -62,7 +62,7 @@ namespace de.ixvivia.Charis.Widgets
 
                 ? null
 
-                : Reflection.GetProperty(obj, GeographyAttributeName) as SqlGeography;
+                : Reflection.GetProperty(valueObject, GeographyAttributeName) as SqlGeography;
 
             // "{AsString}" is the tooltip pattern; the geography path passes null because its
             // items carry no AsString attribute.

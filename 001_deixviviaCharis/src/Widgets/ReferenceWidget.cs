@@ -57,7 +57,7 @@ namespace de.ixvivia.Charis.Widgets
         private IList<Guid> loidList;
         #endregion
 
-        #region Propteries
+        #region Properties
 
         public bool IsReferenceById
         {

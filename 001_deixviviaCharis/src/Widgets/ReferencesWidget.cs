@@ -852,27 +852,27 @@ namespace de.ixvivia.Charis.Widgets
 
         public void Await(IList<VoidBackgroundWorkerMethod> methods)
         {
-            ((IAwaiter)ObjectForm)?.Await(methods);
+            ObjectForm?.Await(methods);
         }
 
         public void Await(VoidBackgroundWorkerMethod method)
         {
-            ((IAwaiter)ObjectForm)?.Await(method);
+            ObjectForm?.Await(method);
         }
 
         public void Await(VoidBackgroundWorkerParamMethod method, object param)
         {
-            ((IAwaiter)ObjectForm)?.Await(method, param);
+            ObjectForm?.Await(method, param);
         }
 
         public void RunAsync(VoidBackgroundWorkerMethod method)
         {
-            ((IAwaiter)ObjectForm)?.RunAsync(method);
+            ObjectForm?.RunAsync(method);
         }
 
         public void RunAsync(VoidBackgroundWorkerParamMethod method, object param)
         {
-            ((IAwaiter)ObjectForm)?.RunAsync(method, param);
+            ObjectForm?.RunAsync(method, param);
         }
 
         #endregion
@@ -1757,7 +1757,7 @@ namespace de.ixvivia.Charis.Widgets
 
         #endregion
 
-        #region Semapthore
+        #region Current object
 
         private Object charisObj => CurrentObject as Object;
 
@@ -1818,14 +1818,13 @@ namespace de.ixvivia.Charis.Widgets
                 {
                     // The top row index recorded by the TopRowChanged handler is restored after
                     // selection, so selecting the object does not scroll the list away.
-                    var topRowIndex = recordedTopRowIndex;
                     try
                     {
                         selectObject(obj);
                     }
                     finally
                     {
-                        GridView.TopRowIndex = topRowIndex;
+                        GridView.TopRowIndex = recordedTopRowIndex;
                     }
                 }
                 else if (topRowIndex >= 0 && TopRowIndex != topRowIndex)
