@@ -454,13 +454,12 @@ namespace de.ixvivia.Charis.Forms
             // registerToBadgeValues.
             userEntryPointsWithQuantityAttribute = userEntryPoints.Where( x => x.QuantityAttribute != null ).ToList();
 
-            foreach ( var item in userEntryPoints )
+            foreach ( var userEntryPoint in userEntryPoints )
             {
-	            if (item == null)
+	            if (userEntryPoint == null)
 	            {
 		            continue;
 	            }
-                var userEntryPoint = item;
 
                 ListViewItem entryPointItem = new()
                 {
@@ -505,8 +504,8 @@ namespace de.ixvivia.Charis.Forms
 	                continue;
                 }
 
-                var type = userEntryPoint.AutoStart;
-                if ( !type.ValueAsBoolean() )
+                var autoStart = userEntryPoint.AutoStart;
+                if ( !autoStart.ValueAsBoolean() )
                 {
 	                continue;
                 }

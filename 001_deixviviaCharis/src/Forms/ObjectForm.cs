@@ -249,7 +249,7 @@ namespace de.ixvivia.Charis.Forms
 				// Example: a view named "Customer details" with Id 7 gives roughly
 				// "CustomerDetails [007]". Dehumanize removes the spaces, and the Id is padded to
 				// three digits.
-				TechnicalName = string.Format("{0} [{1:000}]", CurrentFormView?.Name?.Dehumanize(), ((Object) CurrentFormView)?.Id);
+				TechnicalName = string.Format("{0} [{1:000}]", CurrentFormView?.Name?.Dehumanize(), CurrentFormView?.Id);
 
 				if (CurrentFormView != null)
 				{
@@ -334,10 +334,9 @@ namespace de.ixvivia.Charis.Forms
 
 			if (IsDisposed) return;
 
-			// True when there is nothing to start. The variable name says the opposite.
-			var autoStartViewBehaviors = CurrentFormView == null || !CurrentFormView.AutoStartViewBehaviors.Any();
+			var noAutoStartViewBehaviors = CurrentFormView == null || !CurrentFormView.AutoStartViewBehaviors.Any();
 
-			if (autoStartViewBehaviors) return;
+			if (noAutoStartViewBehaviors) return;
 
 			foreach (var viewBehavior in CurrentFormView.AutoStartViewBehaviors)
 			{
@@ -606,7 +605,7 @@ namespace de.ixvivia.Charis.Forms
 
 			Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", invoked");
 
-			string obj = CurrentObject?.ToString();
+			string objectText = CurrentObject?.ToString();
 			// A custom name set through ShowObject wins over the entity name. It also becomes the
 			// large title in place of the object text.
 			string formViewName = name ?? CurrentFormView?.Entity?.Name;
@@ -615,7 +614,7 @@ namespace de.ixvivia.Charis.Forms
 
 			#region Title
 
-			string title = name ?? obj;
+			string title = name ?? objectText;
 
 			#endregion
 
@@ -759,8 +758,7 @@ namespace de.ixvivia.Charis.Forms
 						Attribute enablingCondition = viewBehavior.EnablingCondition;
 						if (enablingCondition != null)
 						{
-							string tn = enablingCondition.TechnicalName;
-							var result = Reflection.GetProperty(currentObject, tn) as bool?;
+							var result = Reflection.GetProperty(currentObject, enablingCondition.TechnicalName) as bool?;
 
 							if (result != true)
 							{
@@ -1090,7 +1088,7 @@ namespace de.ixvivia.Charis.Forms
 			// The shortcut is part of the button text, for example "Save (Ctrl+S)".
 			keyboardShortcut = viewBehavior.KeyboardShortcut.ToKeyboardShortcut();
 			string caption = viewBehavior.EffectiveCaption;
-			string toolTip = keyboardShortcut == null ? caption : $"{caption} ({keyboardShortcut})";
+			string text = keyboardShortcut == null ? caption : $"{caption} ({keyboardShortcut})";
 
 			var image = viewBehavior.Image != null ? viewBehavior.Image.GetImage(true) : BehaviorImageList.GetImage(validImageIndex(viewBehavior.ImageIndex));
 
@@ -1102,7 +1100,7 @@ namespace de.ixvivia.Charis.Forms
 				Name = viewBehavior.Behavior?.TechnicalName,
 				Size = new System.Drawing.Size(114, 34),
 				Tag = viewBehavior,
-				Text = toolTip,
+				Text = text,
 				RequiresValidity = viewBehavior.RequiresValidity == true,
 			};
 
@@ -1159,17 +1157,17 @@ namespace de.ixvivia.Charis.Forms
 				if (behavior == null) return;
 
 				string method = behavior.TechnicalName;
-				var parameter = behavior.ParameterEntity;
+				var parameterEntity = behavior.ParameterEntity;
 				var parameterFormView = behavior.ParameterFormView;
 
 				// A parameter entity without a form view cannot be filled in, so the behavior is
 				// rejected.
-				if (parameter != null && parameterFormView == null)
+				if (parameterEntity != null && parameterFormView == null)
 				{
-					throw new Exception("missing form view in behavior " + behavior.TechnicalName + "for parameter " + parameter.TechnicalName);
+					throw new Exception("missing form view in behavior " + behavior.TechnicalName + "for parameter " + parameterEntity.TechnicalName);
 				}
 
-				if (parameter == null)
+				if (parameterEntity == null)
 				{
 					RuntimeSettings.StartBatchMode();
 					try
@@ -1183,7 +1181,7 @@ namespace de.ixvivia.Charis.Forms
 					return;
 				}
 
-				var parameterObject = Reflection.InvokeStaticMethod<Object>(parameter.CodeType, "NewObject");
+				var parameterObject = Reflection.InvokeStaticMethod<Object>(parameterEntity.CodeType, "NewObject");
 				try
 				{
 					bool showDialog = true;
@@ -1673,7 +1671,7 @@ namespace de.ixvivia.Charis.Forms
 		/// </summary>
 		private void currentObjectAmended(object sender, EventArgs e)
 		{
-			Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + ((Object)CurrentFormView)?.ToIdString() + " started...");
+			Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + CurrentFormView?.ToIdString() + " started...");
 
 			if (isDisposing) return;
 
@@ -1683,28 +1681,28 @@ namespace de.ixvivia.Charis.Forms
 
 			if (updateOngoing)
 			{
-				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + ((Object)CurrentFormView)?.ToIdString() + ": updateOngoing");
+				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + CurrentFormView?.ToIdString() + ": updateOngoing");
 				return;
 			}
 
 			if (RuntimeSettings.BatchMode)
 			{
-				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + ((Object)CurrentFormView)?.ToIdString() + ": RuntimeSettings.BatchMode " + CurrentObject?.ToIdString());
+				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + CurrentFormView?.ToIdString() + ": RuntimeSettings.BatchMode " + CurrentObject?.ToIdString());
 				RuntimeSettings.RegisterAmendedObject(CurrentObject);
 				return;
 			}
 
-			Log.Verbose("CurrentObject.Amended => " + MethodBase.GetCurrentMethod().Fullname() + ", " + ((Object)CurrentFormView)?.ToIdString() + ", invoked");
+			Log.Verbose("CurrentObject.Amended => " + MethodBase.GetCurrentMethod().Fullname() + ", " + CurrentFormView?.ToIdString() + ", invoked");
 
 			if (CurrentObject == null)
 			{
-				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + ((Object)CurrentFormView)?.ToIdString() + ": CurrentObject is invalid");
+				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + CurrentFormView?.ToIdString() + ": CurrentObject is invalid");
 				return;
 			}
 
 			if (refreshTimerRunning)
 			{
-				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + ((Object)CurrentFormView)?.ToIdString() + ": refreshTimerRunning");
+				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + CurrentFormView?.ToIdString() + ": refreshTimerRunning");
 				return;
 			}
 
@@ -1724,7 +1722,7 @@ namespace de.ixvivia.Charis.Forms
 			}
 			finally
 			{
-				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + ((Object)CurrentFormView)?.ToIdString() + " finished");
+				Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", " + CurrentFormView?.ToIdString() + " finished");
 				refreshTimerRunning = false;
 			}
 		}
@@ -1899,7 +1897,7 @@ namespace de.ixvivia.Charis.Forms
 			isDisposing = true;
 			if (IsDisposed) return;
 
-			var name = Text;
+			var title = Text;
 
 			var methodBegin = DateTime.Now;
 
@@ -1923,7 +1921,7 @@ namespace de.ixvivia.Charis.Forms
 			}
 			finally
 			{
-				Logging.LogDuration(MethodBase.GetCurrentMethod(), methodBegin, name);
+				Logging.LogDuration(MethodBase.GetCurrentMethod(), methodBegin, title);
 			}
 		}
 
@@ -1966,11 +1964,11 @@ namespace de.ixvivia.Charis.Forms
 		/// </summary>
 		public void Reopen()
 		{
-			var obj = CurrentObject;
+			var shownObject = CurrentObject;
 			Close();
 			Dispose();
 
-			CurrentFormView.Show(obj, objectList, name, this);
+			CurrentFormView.Show(shownObject, objectList, name, this);
 		}
 
 		#endregion
@@ -2274,7 +2272,7 @@ namespace de.ixvivia.Charis.Forms
 			Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", invoked");
 
 			var methodBegin = DateTime.Now;
-			var activateControl = ActiveControl;
+			var activeControl = ActiveControl;
 
 			try
 			{
@@ -2286,7 +2284,7 @@ namespace de.ixvivia.Charis.Forms
 			}
 			finally
 			{
-				activateControl?.Focus();
+				activeControl?.Focus();
 
 				Logging.LogDuration(MethodBase.GetCurrentMethod(), methodBegin, CurrentObject?.ToTechnicalString());
 			}
@@ -2311,9 +2309,9 @@ namespace de.ixvivia.Charis.Forms
 
 			Log.Verbose(MethodBase.GetCurrentMethod().Fullname() + ", invoked");
 
-			using (var dlg = new ObjectForm(formView as FormView, true, false))
+			using (var previewForm = new ObjectForm(formView as FormView, true, false))
 			{
-				dlg.ShowDialog();
+				previewForm.ShowDialog();
 			}
 		}
 
@@ -2600,7 +2598,7 @@ namespace de.ixvivia.Charis.Forms
 			checkUpdatePaused = IsPreview;
 		}
 
-		#region IObjectAdministration-Membervon ObjectFrom v4.7
+		#region IObjectAdministration members
 
 		public void UpdateTitle()
 		{
