@@ -46,8 +46,8 @@ namespace de.ixvivia.Charis.Forms {
             userDatabaseChecker.DoWork += userDatabaseCheckerDoWork;
             CheckUserDatabaseAsync();
 
-            availableUserDatabasesUpdater.RunWorkerCompleted += availableAvailableUserDatabasesesCompleted;
-            availableUserDatabasesUpdater.DoWork += availableAvailableUserDatabasesesDoWork;
+            availableUserDatabasesUpdater.RunWorkerCompleted += availableUserDatabasesUpdaterCompleted;
+            availableUserDatabasesUpdater.DoWork += availableUserDatabasesUpdaterDoWork;
             UpdateAvailableUserDatabasesAsync();
         }
 
@@ -86,7 +86,7 @@ namespace de.ixvivia.Charis.Forms {
             }
         }
 
-        private void availableAvailableUserDatabasesesCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void availableUserDatabasesUpdaterCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (!rerunAvailableUserDatabasesUpdater) return;
 
@@ -94,7 +94,7 @@ namespace de.ixvivia.Charis.Forms {
             UpdateAvailableUserDatabasesAsync();
         }
 
-        private void availableAvailableUserDatabasesesDoWork(object sender, DoWorkEventArgs e)
+        private void availableUserDatabasesUpdaterDoWork(object sender, DoWorkEventArgs e)
         {
             // Short debounce, so several quick setter calls lead to a single listing.
             Thread.Sleep(100);
@@ -165,14 +165,14 @@ namespace de.ixvivia.Charis.Forms {
         /// Null and empty lists count as equal. Otherwise the lists must match element by element
         /// in the same order, so ["a","b"] and ["b","a"] differ.
         /// </summary>
-        private bool isSameList(IList<string> list1, IList<string> list2)
+        private bool isSameList(IList<string> first, IList<string> second)
         {
-            if ((list1 == null || !list1.Any()) && (list2 == null || !list2.Any())) return true;
-            if (list1 == null || !list1.Any()) return false;
-            if (list2 == null || !list2.Any()) return false;
-            if (list1.Count != list2.Count) return false;
+            if ((first == null || !first.Any()) && (second == null || !second.Any())) return true;
+            if (first == null || !first.Any()) return false;
+            if (second == null || !second.Any()) return false;
+            if (first.Count != second.Count) return false;
 
-            return !list1.Where((t, i) => !Equals(t, list2[i])).Any();
+            return !first.Where((t, i) => !Equals(t, second[i])).Any();
         }
 
         /// <summary>

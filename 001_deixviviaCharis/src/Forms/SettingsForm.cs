@@ -114,7 +114,7 @@ namespace de.ixvivia.Charis.Forms
 
         private void codingFolderTextBox_TextChanged(object sender, EventArgs e)
         {
-            handleCondingFolderChanged();
+            handleCodingFolderChanged();
         }
 
         private void StartButton_Click(object sender, EventArgs e)
@@ -282,7 +282,7 @@ namespace de.ixvivia.Charis.Forms
             settings.Password = passwordTextEdit.Text;
         }
 
-        private void handleCondingFolderChanged()
+        private void handleCodingFolderChanged()
         {
             if (initOngoing) return;
             settings.CodingFolderName = codingFolderTextBox.Text;
@@ -359,20 +359,20 @@ namespace de.ixvivia.Charis.Forms
             // Builds name=value; pairs, e.g.
             // "databaseHost=srv;userDatabase=Db;codingFolder=C:\Code;". Values are not quoted or
             // escaped.
-            var s = new System.Text.StringBuilder();
+            var arguments = new System.Text.StringBuilder();
 
             if (databaseTabControl.SelectedTabPageIndex == 0)
             {
-                appendIfGiven(s, "databaseHost", settings.DatabaseHostName);
-                appendIfGiven(s, "userDatabase", settings.UserDatabaseName);
+                appendIfGiven(arguments, "databaseHost", settings.DatabaseHostName);
+                appendIfGiven(arguments, "userDatabase", settings.UserDatabaseName);
             }
             else
             {
-                appendIfGiven(s, "userDatabaseFileName", settings.UserDatabaseFileName);
+                appendIfGiven(arguments, "userDatabaseFileName", settings.UserDatabaseFileName);
             }
 
             // The coding folder is added for both database kinds.
-            appendIfGiven(s, "codingFolder", settings.CodingFolderName);
+            appendIfGiven(arguments, "codingFolder", settings.CodingFolderName);
 
             var targetPath = Product.EntryAssembly?.Location;
 
@@ -382,7 +382,7 @@ namespace de.ixvivia.Charis.Forms
                 : System.IO.Path.GetFileNameWithoutExtension(settings.UserDatabaseFileName);
             if (!createShortcutOnDesktop(
                 name: name,
-                arguments: s.ToString(),
+                arguments: arguments.ToString(),
                 targetPath: targetPath))
                 return;
 
@@ -430,10 +430,10 @@ namespace de.ixvivia.Charis.Forms
                 databaseHostNameComboBox.Items.Clear();
                 databaseHostNameComboBox.AutoCompleteCustomSource.Clear();
 
-                foreach (var databaseName in settings.RecentlyUsedDatabaseHosts)
+                foreach (var databaseHostName in settings.RecentlyUsedDatabaseHosts)
                 {
-                    databaseHostNameComboBox.Items.Add(databaseName);
-                    databaseHostNameComboBox.AutoCompleteCustomSource.Add(databaseName);
+                    databaseHostNameComboBox.Items.Add(databaseHostName);
+                    databaseHostNameComboBox.AutoCompleteCustomSource.Add(databaseHostName);
                 }
 
                 databaseHostNameComboBox.Text = settings.DatabaseHostName;
@@ -469,19 +469,19 @@ namespace de.ixvivia.Charis.Forms
 
 
 
-        private static void appendIfGiven(System.Text.StringBuilder s, string name, string value)
+        private static void appendIfGiven(System.Text.StringBuilder arguments, string name, string value)
         {
             // Empty or whitespace values are left out, so the arguments never contain a pair
             // without a value.
             if (string.IsNullOrWhiteSpace(value)) return;
             if (string.IsNullOrWhiteSpace(name)) return;
 
-            append(s, name, value);
+            append(arguments, name, value);
         }
 
-        private static void append(System.Text.StringBuilder s, string name, string value)
+        private static void append(System.Text.StringBuilder arguments, string name, string value)
         {
-            s.Append($"{name}={value};");
+            arguments.Append($"{name}={value};");
         }
 
         private static bool createShortcutOnDesktop(string name, string arguments, string targetPath)

@@ -425,10 +425,10 @@ namespace de.ixvivia.Charis.Forms {
 
                             this.teamPasswordTextEdit.Text = RegistryProxy.GetSolutionValue("TeamPassword", "") as String;
 
-                            String usdeCase = RegistryProxy.GetSolutionValue("UseCase", "") as String;
+                            String useCase = RegistryProxy.GetSolutionValue("UseCase", "") as String;
 
-                            if(!String.IsNullOrEmpty(usdeCase)) {
-                                this.useCaseLookUpEdit.EditValue = usdeCase;
+                            if(!String.IsNullOrEmpty(useCase)) {
+                                this.useCaseLookUpEdit.EditValue = useCase;
                             }
 
                             break;
