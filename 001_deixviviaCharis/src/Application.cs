@@ -121,11 +121,11 @@ namespace de.ixvivia.Charis {
         }
         // Falls back to the executing assembly when no entry assembly is known. The result is
         // cached after the first call.
-        Assembly a = Product.EntryAssembly;
-        if (a == null) {
+        Assembly entryAssembly = Product.EntryAssembly;
+        if (entryAssembly == null) {
           return icon = Icon.ExtractAssociatedIcon(Assembly.GetExecutingAssembly().Location);
         }
-        return icon = Icon.ExtractAssociatedIcon(a.Location);
+        return icon = Icon.ExtractAssociatedIcon(entryAssembly.Location);
       }
     }
 
@@ -478,14 +478,14 @@ namespace de.ixvivia.Charis {
       if (viewBehavior == null) {
         return true;
       }
-      string caption = viewBehavior.GetConfirmationQuestion();
-      if (string.IsNullOrEmpty(caption)) {
+      string question = viewBehavior.GetConfirmationQuestion();
+      if (string.IsNullOrEmpty(question)) {
         return true;
       }
-      string message = viewBehavior.EffectiveCaption;
+      string caption = viewBehavior.EffectiveCaption;
       // The confirmation question is shown as the message text, and the caption is used as the
       // window title.
-      DialogResult result = XtraMessageBox.Show(caption, message, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+      DialogResult result = XtraMessageBox.Show(question, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
       return DialogResult.Yes == result;
     }
   }

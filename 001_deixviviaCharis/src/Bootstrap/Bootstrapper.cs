@@ -192,11 +192,11 @@ namespace de.ixvivia.Charis.Bootstrap {
       if (string.IsNullOrEmpty(RuntimeSettings.CodingFolder))
         return assemblies;
 
-      var strings = System.IO.Directory.GetFiles(shadowCopySolutionAssemblies(SourceCodeSettings.FormsProjectFolder), "*.Objects.dll", System.IO.SearchOption.TopDirectoryOnly);
-      if (strings.Length == 0)
+      var objectsAssemblyFiles = System.IO.Directory.GetFiles(shadowCopySolutionAssemblies(SourceCodeSettings.FormsProjectFolder), "*.Objects.dll", System.IO.SearchOption.TopDirectoryOnly);
+      if (objectsAssemblyFiles.Length == 0)
         return assemblies;
 
-      assemblies.AddRange(strings.Select(System.Reflection.Assembly.LoadFile));
+      assemblies.AddRange(objectsAssemblyFiles.Select(System.Reflection.Assembly.LoadFile));
       return assemblies;
     }
 
@@ -229,8 +229,8 @@ namespace de.ixvivia.Charis.Bootstrap {
           System.IO.Directory.CreateDirectory(d.Replace(sourceFolder, targetFolder));
 
         var sourceFiles = System.IO.Directory.GetFiles(sourceFolder, "*.*", System.IO.SearchOption.AllDirectories);
-        foreach (var s in sourceFiles) {
-          var fileName = System.IO.Path.GetFileName(s);
+        foreach (var sourceFile in sourceFiles) {
+          var fileName = System.IO.Path.GetFileName(sourceFile);
           // Framework, vendor and product assemblies are not copied. They are presumably resolved
           // from the application's own load context instead. Copied files are not filtered by
           // extension.
@@ -238,9 +238,9 @@ namespace de.ixvivia.Charis.Bootstrap {
             continue;
 
           // String.Replace swaps every occurrence of the source path, not just the prefix.
-          var destFile = s.Replace(sourceFolder, targetFolder);
+          var destFile = sourceFile.Replace(sourceFolder, targetFolder);
           // Overwrite is false. This works only because the target tree was just emptied.
-          System.IO.File.Copy(s, destFile);
+          System.IO.File.Copy(sourceFile, destFile);
           copiedFiles++;
         }
 
@@ -718,10 +718,10 @@ namespace de.ixvivia.Charis.Bootstrap {
 
     static void createFileTable(DatabaseSettings settings) {
       if (settings.IsSqlite) {
-        var insert = "create table [File] ("
+        var sql = "create table [File] ("
                    + getPrimaryKeyColumnsForSqlite(settings)
                    + "[CreatedOn] datetime default (current_timestamp) not null, [UpdatedOn] datetime default (current_timestamp) not null, [SortKey] int null, [Name] nvarchar(4000) null collate nocase, [Extension] nvarchar(4000) null collate nocase, [Size] nvarchar(4000) null collate nocase, [Fullname] nvarchar(4000) null collate nocase, [Content] image null)";
-        Database.ExecuteNonQuery(settings.ConnectionString(), insert, "sql initFile");
+        Database.ExecuteNonQuery(settings.ConnectionString(), sql, "sql initFile");
       } else {
         var sql = settings.LoidAsPrimaryKey ? Properties.Resources.initFileByLoid : Properties.Resources.initFileById;
         // Unlike the model script, every "GO" line is replaced, not just those after ";".
@@ -826,15 +826,15 @@ namespace de.ixvivia.Charis.Bootstrap {
     /// Compares only to whole seconds, so sub-second precision lost on one side still counts as
     /// equal. Non-DateTime values, DBNull included, never match.
     /// </summary>
-    static bool sameDateTime(object obj1, object obj2) {
+    static bool sameDateTime(object first, object second) {
       DateTime one;
-      if (obj1 is DateTime time)
+      if (first is DateTime time)
         one = time;
       else
         return false;
 
       DateTime other;
-      if (obj2 is DateTime dateTime)
+      if (second is DateTime dateTime)
         other = dateTime;
       else 
         return false;
@@ -909,22 +909,22 @@ namespace de.ixvivia.Charis.Bootstrap {
       if (objects == null || objects.Count == 0)
         return;
 
-      foreach (var o in objects) {
-        var obj = o as Object;
-        if (obj == null)
+      foreach (var item in objects) {
+        var sourceObject = item as Object;
+        if (sourceObject == null)
           continue;
 
         // The key is chosen from the runtime setting, not from the target database's
         // LoidAsPrimaryKey.
-        var deletQuery = RuntimeSettings.LoidAsPrimaryKey
-          ? $"delete from {tableName} where Loid='{obj.Loid}'"
-          : $"delete from {tableName} where Id={obj.Id}";
-        Database.ExecuteNonQuery(targetSettings.ConnectionString(), deletQuery, "delete model data row");
+        var deleteQuery = RuntimeSettings.LoidAsPrimaryKey
+          ? $"delete from {tableName} where Loid='{sourceObject.Loid}'"
+          : $"delete from {tableName} where Id={sourceObject.Id}";
+        Database.ExecuteNonQuery(targetSettings.ConnectionString(), deleteQuery, "delete model data row");
         var instance = Activator.CreateInstance(entityName.CodeType(sourceSettings.Name)) as Object;
         if (instance != null) {
           instance.DbSettings = targetSettings;
-          instance.CopyValuesFrom(obj);
-          instance.UpdatedOn = obj.UpdatedOn;
+          instance.CopyValuesFrom(sourceObject);
+          instance.UpdatedOn = sourceObject.UpdatedOn;
           instance.ForceCoreInsertIntoDatabase(targetSettings);
         }
       }
@@ -945,15 +945,15 @@ namespace de.ixvivia.Charis.Bootstrap {
       if (objects == null || objects.Count == 0)
         return;
 
-      foreach (var o in objects) {
-        var obj = o as Object;
-        if (obj == null)
+      foreach (var item in objects) {
+        var sourceObject = item as Object;
+        if (sourceObject == null)
           continue;
 
         var instance = Activator.CreateInstance(entityName.CodeType(sourceSettings.Name)) as Object;
         if (instance != null) {
           instance.DbSettings = targetSettings;
-          instance.CopyValuesFrom(obj);
+          instance.CopyValuesFrom(sourceObject);
           instance.ForceCoreInsertIntoDatabase(targetSettings);
         }
       }

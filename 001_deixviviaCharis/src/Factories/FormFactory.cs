@@ -76,8 +76,7 @@ namespace de.ixvivia.Charis.Factories {
 
       var graph = new Graph(title);
       foreach (var node in nodes) {
-        var n = createNode(node);
-        graph.AddNode(n);
+        graph.AddNode(createNode(node));
       }
 
       foreach (var edge in edges) {

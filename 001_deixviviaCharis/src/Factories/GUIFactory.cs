@@ -153,7 +153,7 @@ namespace de.ixvivia.Charis.Factories
             // 230 gives the colour (230, 230, 255).
             const int darkeningValue = 230;
 
-            Color horzLineColor = Color.FromArgb(darkeningValue, darkeningValue, Math.Min(255, (int)(darkeningValue + 25)));
+            Color horzLineColor = Color.FromArgb(darkeningValue, darkeningValue, Math.Min(255, darkeningValue + 25));
             GridView gridView = new GridView()
             {
                 Appearance =
@@ -696,10 +696,10 @@ namespace de.ixvivia.Charis.Factories
                 return;
             }
 
-            DXMenuItem lookUpEditoDeleteButton = new DXMenuItem { BeginGroup = true, Caption = "&Verweis löschen", ImageOptions = { Image = Resources.Action_Delete }, Tag = lookUpEdit };
-            lookUpEditoDeleteButton.Click += lookupEditDeleteClick;
+            DXMenuItem lookUpEditDeleteButton = new DXMenuItem { BeginGroup = true, Caption = "&Verweis löschen", ImageOptions = { Image = Resources.Action_Delete }, Tag = lookUpEdit };
+            lookUpEditDeleteButton.Click += lookupEditDeleteClick;
 
-            e.Menu.Items.Insert(0, lookUpEditoDeleteButton);
+            e.Menu.Items.Insert(0, lookUpEditDeleteButton);
 
             // Clearing the Tag stops the entry being added again the next time the menu opens.
             lookUpEdit.Tag = null;
