@@ -52,8 +52,8 @@ namespace de.ixvivia.Charis.Tests {
     }
 
     static ObjectForm show(object obj) {
-      var form = FormView.AllObjects().First(f => f.Entity.TechnicalName == obj.GetType().Name);
-      form.Show(obj);
+      var formView = FormView.AllObjects().First(f => f.Entity.TechnicalName == obj.GetType().Name);
+      formView.Show(obj);
       ObjectForm objectForm = null;
       pump(() => (objectForm = System.Windows.Forms.Application.OpenForms.OfType<ObjectForm>().LastOrDefault(f => !f.IsDisposed && Equals(f.CurrentObject, obj))) != null);
       return objectForm;

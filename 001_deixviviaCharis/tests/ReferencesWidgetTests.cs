@@ -220,17 +220,17 @@ namespace de.ixvivia.Charis.Tests {
     [Fact]
     public void ReferenceByLoidStoresTheChosenObjectsLoid() {
       MigrationTask task(string name) {
-        var t = MigrationTask.NewObject();
-        t.Name = name;
-        t.WriteToDatabase();
-        return t;
+        var migrationTask = MigrationTask.NewObject();
+        migrationTask.Name = name;
+        migrationTask.WriteToDatabase();
+        return migrationTask;
       }
       var t1 = task("t1");
       var t2 = task("t2");
-      var x = MigrationTaskExecution.NewObject();
-      x.MigrationTaskRef = t1;
-      x.WriteToDatabase();
-      var form = show(x);
+      var execution = MigrationTaskExecution.NewObject();
+      execution.MigrationTaskRef = t1;
+      execution.WriteToDatabase();
+      var form = show(execution);
       var reference = widget<ReferenceWidget>(form, "MigrationTaskRef");
       var combo = (LookUpEdit)reference.ValueControl;
       Assert.True(pump(() => (combo.Properties.DataSource as IList)?.Count == 2));
@@ -239,7 +239,7 @@ namespace de.ixvivia.Charis.Tests {
       combo.EditValue = t2.Loid;
       combo.ClosePopup();
       pump(() => false, 500);
-      Assert.Equal(t2, x.MigrationTaskRef);
+      Assert.Equal(t2, execution.MigrationTaskRef);
       form.SaveAmendments();
       Assert.Equal(t2.Loid.ToString(), Database.FetchAllRows(DatabaseSettings.UserDatabase.ConnectionString(), "select * from [MigrationTaskExecution]").Single()["MigrationTaskRef"].ToString());
 
@@ -249,7 +249,7 @@ namespace de.ixvivia.Charis.Tests {
       combo.EditValue = t1.Loid;
       raise(combo, "OnLeave", EventArgs.Empty);
       Assert.False(reference.IsBroken);
-      Assert.Equal(t1, x.MigrationTaskRef);
+      Assert.Equal(t1, execution.MigrationTaskRef);
     }
 
     [Fact]

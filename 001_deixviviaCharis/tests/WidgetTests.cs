@@ -165,9 +165,9 @@ namespace de.ixvivia.Charis.Tests {
     [Fact]
     public void ConditionsEnableShowAndLockWidgetsAndMandatoryAndCardinalityAreErrors() {
       void condition(string name, string kind, string by) {
-        var a = attributeOf("attribute", name);
-        a.SetProperty(kind, attributeOf("attribute", by));
-        a.WriteToDatabase();
+        var conditioned = attributeOf("attribute", name);
+        conditioned.SetProperty(kind, attributeOf("attribute", by));
+        conditioned.WriteToDatabase();
       }
       condition("Comment", "EnablingCondition", "Transient");
       condition("TechnicalName", "VisibilityCondition", "Inherited");
