@@ -225,8 +225,8 @@ namespace de.ixvivia.Charis.Bootstrap {
       try {
         var sourceFolders = System.IO.Directory.GetDirectories(sourceFolder, "*", System.IO.SearchOption.AllDirectories);
         // Recreates the directory tree first, so that File.Copy below finds every target folder.
-        foreach (var d in sourceFolders)
-          System.IO.Directory.CreateDirectory(d.Replace(sourceFolder, targetFolder));
+        foreach (var folder in sourceFolders)
+          System.IO.Directory.CreateDirectory(folder.Replace(sourceFolder, targetFolder));
 
         var sourceFiles = System.IO.Directory.GetFiles(sourceFolder, "*.*", System.IO.SearchOption.AllDirectories);
         foreach (var sourceFile in sourceFiles) {
